@@ -1,0 +1,8 @@
+/// <summary>
+/// Tag strings compared against FieldEffect.Tags.
+/// </summary>
+public static class FieldEffectTags
+{
+	public static string FavBar = "FavBar";
+	public static string Counter = "Counter";
+}

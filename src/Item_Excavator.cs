@@ -1,0 +1,40 @@
+using System.Collections;
+
+public class Item_Excavator : ItemResource
+{
+    public override string GetDescription()
+    {
+        return Utu.Tr("ITEM_EXCAVATOR");
+    }
+
+    public override string[] GetKeywords()
+    {
+        return System.Array.Empty<string>();
+    }
+
+    protected override IEnumerator OnEnable()
+    {
+        return Trigger();
+    }
+
+    /// <summary>
+    /// Each side discards one random card from hand; discard effects run first, and only the
+    /// player's discard-effect card is sent to discards.
+    /// </summary>
+    public override IEnumerator OnTrigger()
+    {
+        Card playerCard = Game.PlayerHand.DrawRandomCardIfAny();
+        if (playerCard.HasDiscardEffects())
+        {
+            yield return Game.PlayCard(playerCard, toDiscards: true, Card.PlayCardMode.DiscardEffectsOnly);
+        }
+        Game.PlayerDiscard.AddCard(playerCard);
+
+        Card npcCard = Game.NPCHand.DrawRandomCardIfAny();
+        if (npcCard.HasDiscardEffects())
+        {
+            yield return Game.PlayCard(npcCard, toDiscards: false, Card.PlayCardMode.DiscardEffectsOnly);
+        }
+        Game.NPCDiscard.AddCard(npcCard);
+    }
+}

@@ -1,0 +1,34 @@
+using System.Collections;
+
+public class Item_ShyPetTurtle : ItemResource
+{
+    public override string GetDescription()
+    {
+        return Utu.Tr("ITEM_GENERIC_ADDATTHESTART", 10, "[icon=shield]");
+    }
+
+    public override string GetSubLabel()
+    {
+        return Utu.Tr("COUNTER_SHIELD", 1);
+    }
+
+    public override string[] GetKeywords()
+    {
+        return new string[] { "on lose fav" };
+    }
+
+    protected override IEnumerator OnEnable()
+    {
+        return OnTrigger();
+    }
+
+    /// <summary>
+    /// Adds 10 shield counters once, on enable, to the owner's own area.
+    /// </summary>
+    public override IEnumerator OnTrigger()
+    {
+        Counter.Area area = IsPlayer ? Counter.Area.Player : Counter.Area.NPC;
+        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.NPC;
+        yield return Game.AddCounters<ShieldCounter>(new ShieldCounter(area), 10, source, true);
+    }
+}

@@ -1,0 +1,3 @@
+public partial class StickerEffect_Quiver : StickerEffect_ArcherHat
+{
+}

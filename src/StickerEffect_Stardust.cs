@@ -1,0 +1,31 @@
+using System;
+using System.Collections;
+
+public class StickerEffect_Stardust : StickerEffectResource, IResolvable, INegatable
+{
+	/// <summary>
+	/// Same rules and text keys as the star effect.
+	/// </summary>
+	protected int GainHowManyStars => int.Parse(Data.Parameters[0]);
+
+	public override string GetDescription(int quantity)
+	{
+		return Utu.Tr("STICKER_GALAXY", GainHowManyStars * quantity);
+	}
+
+	public override string[] GetKeywords(int quantity)
+	{
+		return Array.Empty<string>();
+	}
+
+	public string GetNegatedDescription(int quantity)
+	{
+		return Utu.Tr("STICKER_GALAXY_NEGATIVE", GainHowManyStars * quantity);
+	}
+
+	public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
+	{
+		// Grants points to the playing side only.
+		yield return game.AddFav(GainHowManyStars * quantity, isPlayer);
+	}
+}

@@ -1,0 +1,66 @@
+using Godot;
+using System.Collections.Generic;
+using System.Linq;
+
+/// <summary>
+/// Tutorial opponent: plays the first affordable card and never discards by choice.
+/// </summary>
+public class Tutorial_AIAgent : AIAgent
+{
+	public override StartSelection EvaluateCardOrCandySelection(Game game, CardPile hand, int candyCount)
+	{
+		// If candy count is greater than or equal to three and it's greater than the highest card in the player's hand.
+		if (candyCount >= 3 && candyCount >= GetHightestCardCost(hand))
+		{
+			return StartSelection.Card;
+		}
+		else
+		{
+			return StartSelection.Candy;
+		}
+	}
+
+	private int GetHightestCardCost(CardPile hand)
+	{
+		int highestCost = 0;
+		foreach (Card card in hand.Cards)
+		{
+			if (card.CardCost.Cost > highestCost)
+			{
+				highestCost = card.CardCost.Cost;
+			}
+		}
+		return highestCost;
+	}
+
+	public override Card EvaluateCardToPlay(Game game, CardPile hand, int candyCount, int cardsPlayed, bool tryPlayInOrder)
+	{
+		// A negative per-turn limit means no limit on cards played.
+		if (game.OpponentMaxAmountCardPerTurn >= 0 && cardsPlayed >= game.OpponentMaxAmountCardPerTurn)
+		{
+			return null;
+		}
+		// Restrict to only playing cards that don't cost more than the candy count.
+		List<Card> allowedCards = hand.Cards.Where(c => c.CardCost.Cost <= candyCount).ToList();
+
+		if (allowedCards.Count == 0)
+		{
+			return null;
+		}
+
+		// Return the first card.
+		return allowedCards[0];
+	}
+
+	protected override bool TryGetOptionalDiscard(Game game, IEnumerable<Card> hand, int howManyMoreToDiscard, out Card optionalDiscard)
+	{
+		optionalDiscard = null;
+		return false;
+	}
+
+	protected override Card GetMandatoryDiscard(Game game, IEnumerable<Card> hand)
+	{
+		// Discard first card in hand.
+		return hand.First();
+	}
+}

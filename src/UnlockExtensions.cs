@@ -1,0 +1,35 @@
+using System;
+using System.Linq;
+using Godot;
+
+public static class UnlockExtensions {
+	/// <summary>
+	/// When achievements are disabled and test mode is off, nothing is ever locked.
+	/// </summary>
+	public static bool IsLocked(this IUnlock unlock) {
+
+		if (!StartScene.Instance.TestAchievementsWithoutSteam && !Achievements.Enabled) {
+			return false;
+		}
+
+		// Every all-of requirement must be completed, and at least one any-of requirement must be
+		// completed. An empty list imposes no condition.
+		if (unlock.UnlockRequirements.Any()) {
+			if (!unlock.UnlockRequirements.All(requirement => RunInfo.CompletedAchievements.Contains(requirement))) {
+				return true;
+			}
+		}
+
+		if (unlock.AnyOneOfUnlockRequirements.Any()) {
+			if (!unlock.AnyOneOfUnlockRequirements.Any(requirement => RunInfo.CompletedAchievements.Contains(requirement))) {
+				return true;
+			}
+		}
+
+		return false;
+	}
+
+	public static bool IsUnlocked(this IUnlock unlock) {
+		return !unlock.IsLocked();
+	}
+}

@@ -1,0 +1,8 @@
+using Godot;
+using static Godot.GetTreeExtensions;
+
+public partial class VFX_Number_ChangeFever : Node2D
+{
+	[Export] public AnimationPlayer AnimationPlayer;
+	[Export] public OutLineLabel Number;
+}
