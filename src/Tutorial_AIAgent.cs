@@ -63,4 +63,9 @@ public class Tutorial_AIAgent : AIAgent
 		// Discard first card in hand.
 		return hand.First();
 	}
+
+	public override CounterResource EvaluateCounterToRemove(Game game)
+	{
+		return Char2_AIAgent.EvaluateCounterToRemove_Char2(game);
+	}
 }
