@@ -1,0 +1,6 @@
+using Godot;
+
+public interface IDevConsoleContext
+{
+    void SetBase(GodotObject obj);
+}

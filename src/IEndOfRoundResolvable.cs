@@ -1,0 +1,7 @@
+using System.Collections;
+
+public interface IEndOfRoundResolvable
+{
+    IEnumerator EndOfRoundResolve_BeforeFavBattle();
+    IEnumerator EndOfRoundResolve_AfterFavBattle();
+}

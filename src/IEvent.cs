@@ -1,0 +1,4 @@
+public interface IEvent
+{
+    void InitializeEvent(string poolId, string[] parameters);
+}

@@ -1,0 +1,7 @@
+public interface IHoldable
+{
+    /// <summary>
+    /// How many end-of-turn ticks the sticker has been held for.
+    /// </summary>
+    int IncrementCount { get; }
+}

@@ -1,0 +1,4 @@
+public interface IHoverable
+{
+    bool IsHovered { get; }
+}

@@ -1,0 +1,4 @@
+public interface IId
+{
+    string Id { get; }
+}

@@ -1,0 +1,4 @@
+public interface IItemTags
+{
+    bool ContainsAnyTags(string[] tags);
+}

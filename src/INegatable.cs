@@ -1,0 +1,4 @@
+public interface INegatable
+{
+    string GetNegatedDescription(int quantity);
+}

@@ -1,0 +1,5 @@
+public interface IUnlock
+{
+    string[] UnlockRequirements { get; }
+    string[] AnyOneOfUnlockRequirements { get; }
+}
