@@ -218,6 +218,8 @@ public partial class StartScene : Control, ISave
 			yield return null;
 		}
 
+		TutorialRunner.Running = true;
+		yield return TutorialRunner.TryRun("Start-Prompt", null);
 		TutorialRunner.CompleteCheckpoint("Start-Prompt");
 	}
 

@@ -67,4 +67,9 @@ public class StoryDnd_AIAgent : AIAgent
 		// Discard first card in hand.
 		return hand.FirstOrDefault();
 	}
+
+	public override CounterResource EvaluateCounterToRemove(Game game)
+	{
+		return Char2_AIAgent.EvaluateCounterToRemove_Char2(game);
+	}
 }

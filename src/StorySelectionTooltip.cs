@@ -1,0 +1,31 @@
+using Godot;
+
+/// <summary>
+/// Tooltip of a story choice that shows the card the choice concerns (for example the card a
+/// StorySelection_LoseCard takes away). Hidden until its choice is hovered.
+/// </summary>
+public partial class StorySelectionTooltip : Control
+{
+    [Export] public Control CardContainer { get; set; }
+
+    public override void _Ready()
+    {
+        Visible = false;
+    }
+
+    /// <summary>
+    /// Shows a copy, so the deck's own card node stays where it is.
+    /// </summary>
+    public void SetCard(Card card)
+    {
+        foreach (var child in CardContainer.GetChildren())
+        {
+            CardContainer.RemoveChild(child);
+            child.QueueFree();
+        }
+
+        var cardCopy = (Card)card.Duplicate();
+        CardContainer.AddChild(cardCopy);
+        cardCopy.Position = Vector2.Zero;
+    }
+}
