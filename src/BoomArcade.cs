@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using static RewardPoolRepository;
 
-public class BoomArcade : Control, IEvent, IView
+public partial class BoomArcade : Control, IEvent, IView
 {
 	[Export]
 	public Array<Control> ItemContainers;

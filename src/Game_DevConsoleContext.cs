@@ -19,7 +19,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 
 		((Game)Base).PlayerDraw.AddCard(card);
 
-		CoroutineRunner.Run(((Game)Base).DrawCards(true));
+		CoroutineRunner.Run(((Game)Base).DrawCards(true, 1));
 	}
 
 	public void AddItem(string itemId, bool isPlayer)
@@ -44,7 +44,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 	/// Stickers are separated by single spaces and all get the same effect. Doubled spaces produce
 	/// empty sticker ids.
 	/// </summary>
-	private void AddCard_Internal(string stickerIDs, bool isPlayer, int effect = (int)Sticker.Effect.Default)
+	private void AddCard_Internal(string stickerIDs, bool isPlayer, int effect = (int)Sticker.Effect.None)
 	{
 		var stickers = stickerIDs.Split(" ").Select(s => (s, (Sticker.Effect)effect)).ToArray();
 
@@ -61,7 +61,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 			((Game)Base).NPCDraw.AddCard(card);
 		}
 
-		CoroutineRunner.Run(((Game)Base).DrawCards(isPlayer));
+		CoroutineRunner.Run(((Game)Base).DrawCards(isPlayer, 1));
 	}
 
 	public void OpponentPlayCard(string stickerIds, bool enableHolo = true)
@@ -70,7 +70,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 
 		// Each sticker is Holographic with a one-in-three chance (RandiRange is inclusive, so 3 is
 		// one of 1, 2 and 3), and only when enableHolo is set.
-		var stickers = stickerIds.Split(" ").Select(s => (s, enableHolo && RunInfo.RNG.RandiRange(1, 3) == 3 ? Sticker.Effect.Holographic : Sticker.Effect.Default)).ToArray();
+		var stickers = stickerIds.Split(" ").Select(s => (s, enableHolo && RunInfo.RNG.RandiRange(1, 3) == 3 ? Sticker.Effect.Holographic : Sticker.Effect.None)).ToArray();
 
 		var card = CardFactory.Create(
 			GameDb.CardBaseRepository.GetRandomCardBaseId(),
@@ -83,7 +83,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 		{
 			// Playing the card waits three seconds after the command is entered.
 			yield return new WaitForSeconds(3);
-			yield return ((Game)Base).PlayCard(card, isPlayer);
+			yield return ((Game)Base).PlayCard(card, isPlayer, Card.PlayCardMode.Normal);
 		}
 	}
 
@@ -92,7 +92,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 	/// </summary>
 	public void AddCard(string stickerIDs, bool isPlayer)
 	{
-		var stickers = stickerIDs.Split(" ").Select(s => (s, RunInfo.RNG.RandiRange(1,3) == 3 ? Sticker.Effect.Holographic : Sticker.Effect.Default)).ToArray();
+		var stickers = stickerIDs.Split(" ").Select(s => (s, RunInfo.RNG.RandiRange(1,3) == 3 ? Sticker.Effect.Holographic : Sticker.Effect.None)).ToArray();
 
 		var card = CardFactory.Create(
 			GameDb.CardBaseRepository.GetRandomCardBaseId(),
@@ -108,7 +108,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 			((Game)Base).NPCDraw.AddCard(card);
 		}
 
-		CoroutineRunner.Run(((Game)Base).DrawCards(isPlayer));
+		CoroutineRunner.Run(((Game)Base).DrawCards(isPlayer, 1));
 	}
 
 
@@ -198,7 +198,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 	public void SetFavCaps(int amount)
 	{
 		var game = (Game)Base;
-		game.FavBar.SetFavCap(amount);
+		game.FavBar.SetFavCap(amount, true);
 		game.FavBar.SetFavCap(amount, isPlayer: false);
 	}
 
@@ -222,7 +222,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 	/// </summary>
 	public void AddCardToDraw(string stickerIDs)
 	{
-		var stickers = stickerIDs.Split(" ").Select(s => (s, RunInfo.RNG.RandiRange(1, 3) == 3 ? Sticker.Effect.Holographic : Sticker.Effect.Default)).ToArray();
+		var stickers = stickerIDs.Split(" ").Select(s => (s, RunInfo.RNG.RandiRange(1, 3) == 3 ? Sticker.Effect.Holographic : Sticker.Effect.None)).ToArray();
 
 		var card = CardFactory.Create(
 			GameDb.CardBaseRepository.GetRandomCardBaseId(),
