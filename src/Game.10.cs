@@ -10,7 +10,6 @@ public partial class Game : Control, IEvent, IView
 
 	#pragma warning disable 169, 1591 // Remove annoying warning messages
 	
-	[Signal] public delegate void BackButtonEventHandler();
 	/// <summary>
 	/// Struct to allow counter areas to have a clean key in a dictionary.
 	/// </summary>
@@ -34,7 +33,16 @@ public partial class Game : Control, IEvent, IView
 	{
 		GlobalEffect,
 		Player,
-		Opponent
+		Opponent,
+		NPC = Opponent,
+		Npc = Opponent,
+		NpcSticker = Opponent,
+		NPCCounter = Opponent,
+		OpponentEvent = Opponent,
+		Dealer = Opponent,
+		PlayerSticker = Player,
+		PlayerCounter = Player,
+		PlayerEvent = Player
 	}
 
 	public enum Turn

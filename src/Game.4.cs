@@ -1,12 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
-using StatusEffects;
 using System;
 using Godot;
 using System.Collections;
 using System.Text.Json;
-using CardGameProto.StateMachine;
-using CardGameProto.GameRules;
 
 
 #nullable enable

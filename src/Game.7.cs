@@ -6,7 +6,17 @@ using System.Collections.Generic;
 public enum SpecialFieldEffectType
 {
     BlackHole,
-    Dragon
+    Dragon,
+    CatPaw,
+    Cat_Player,
+    Cat_Opponent,
+    Snake_Player,
+    Snake_Opponent,
+    Crocodile,
+    Shark,
+    Stegosaurus,
+    PlayerSnakeCounter = Snake_Player,
+    OpponentSnakeCounter = Snake_Opponent
 }
 
 /// <summary>
@@ -18,7 +28,9 @@ public enum PlayerFlags : short
 {
     None = 0,
     Player = 1,
-    NPC = 2
+    NPC = 2,
+    Opponent = NPC,
+    Both = Player | NPC
 }
 
 public partial class Game : Control, IEvent, IView

@@ -1,11 +1,8 @@
-using Api;
-using Game.UI.DevConsole;
 using Godot;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Game;
 
 [Tool]
 [ScriptPath("res://Core/Game/Game.cs")]

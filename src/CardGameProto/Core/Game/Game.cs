@@ -2,28 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CardGameProto.Addons;
-using CardGameProto.Core.Card;
-using CardGameProto.Core.CoreLoop;
-using CardGameProto.Core.Dialogue;
-using CardGameProto.Core.Game;
-using CardGameProto.Core.Game.UI;
-using CardGameProto.Core.IEvents;
-using CardGameProto.Core.Items;
-using CardGameProto.Core.Items.Resources;
-using CardGameProto.Core.Music;
-using CardGameProto.Core.Run;
-using CardGameProto.Core.Tutorial;
-using CardGameProto.Core.Util;
-using CardGameProto.Core.VFX;
-using CardGameProto.Core.VFX.UI;
 using Godot;
-using Utils;
 using Vector2 = Godot.Vector2;
 
-namespace CardGameProto.Core.Game;
-
-[Tool]
 public partial class Game : Control, IEvent, IView {
     public IEnumerator AddFav(int amount, bool isPlayer, bool skipCardAnimation = false, bool shielded = false) {
         // Per-point animation runs only for the side whose turn it is. Gains or losses on the
