@@ -700,6 +700,10 @@ public partial class Game : Control, IEvent, IView
 		}
 	}
 
+	/// <summary>
+	/// Shows the given cards in a temporary hand and lets the player choose. It then discards the
+	/// chosen cards, or with inverseSelection the unchosen ones, running effects and listeners.
+	/// </summary>
 	private IEnumerator PlayerDiscardCardsFromSelection(
 		Action<Card> onDiscard,
 		StickerEffectResource stickerEffectResource,
@@ -710,168 +714,155 @@ public partial class Game : Control, IEvent, IView
 		List<Card> cards,
 		bool inverseSelection = false)
 	{
-		PlayerHand.ShowCards(true);
-		_discardSelection.Visible = true;
-		_discardSelection.ResetView();
+		bool waitForSelection;
+		List<Card> cardsToDiscard;
+		int selectionCount;
 
-		_discardSelection.DiscardDescription = TextIcon.ReplaceImageSize(stickerEffectResource.GetDiscardDescription(stickerQuantity, cards, PlayerHand.Cards.Count(), 82), 82);
-		_discardSelection.EffectDescription = $"[center]{(cards.Count == 0 ? TextIcon.ReplaceImageSize(stickerEffectResource.GetDiscardEffectDescription(stickerQuantity, cards, 50), 50) : TextIcon.ReplaceImageSize(stickerEffectResource.GetDiscardEffectDescriptionAfterSelection(stickerQuantity, cards, 50), 50))}[/center]";
-
-		_discardSelection.PickAmount = 0;
-
-		// The loop body runs at least once with an empty list: it shows the picker, gathers picks,
-		// and repeats until the count lies within discardMin..discardMax and is non-zero.
-		while ((cards.Count < discardMin || cards.Count > discardMax) || cards.Count == 0)
+		// The picks are checked against discardMin..discardMax; in inverse mode those are the
+		// cards kept, not the ones discarded.
+		void UpdateDescriptions()
 		{
-			_discardSelection.Button.Disabled = true;
-			UpdateAllCardCosts();
-			// Token visuals are forced reduced while cards are moved to the pile and the player's
-			// setting is restored afterwards.
-			bool previousReduceVisuals = GameSettings.Instance.ReduceTokenVisuals;
-			foreach (Card pcard in cards)
+			_discardSelection.DiscardDescription = TextIcon.ReplaceImageSize(stickerEffectResource.GetDiscardDescription(stickerQuantity, cardsToDiscard, PlayerHand.Cards.Count(), 82), 82);
+			_discardSelection.EffectDescription = $"[center]{(cardsToDiscard.Count == 0 ? TextIcon.ReplaceImageSize(stickerEffectResource.GetDiscardEffectDescription(stickerQuantity, cardsToDiscard, 50), 50) : TextIcon.ReplaceImageSize(stickerEffectResource.GetDiscardEffectDescriptionAfterSelection(stickerQuantity, cardsToDiscard, 50), 50))}[/center]";
+
+			_discardSelection.Button.Disabled = selectionCount < discardMin || selectionCount > discardMax;
+		}
+
+		// Toggles the card in the pending list. Clicking the same card again deselects it.
+		void OnSelectionChanged(Card card)
+		{
+			if (cardsToDiscard.Contains(card))
+				cardsToDiscard.Remove(card);
+			else
+				cardsToDiscard.Add(card);
+			selectionCount = inverseSelection ? cards.Count - cardsToDiscard.Count : cardsToDiscard.Count;
+			UpdateDescriptions();
+		}
+
+		void OnDiscardPressed()
+		{
+			waitForSelection = false;
+		}
+
+		// The Discard phase and the disabled end-turn button hold the turn until the selection
+		// resolves. Both are restored at the end, and only on the player's turn.
+		_playerTurnPhase = PlayerTurnPhase.Discard;
+		_discardSelection.CancelButton.GetParentControl().Visible = false;
+		EndTurnButton.SetDisable(true);
+		waitForSelection = true;
+		Hand hand = GD.Load<PackedScene>("res://Core/Hand/Hand.tscn").Instantiate<Hand>();
+		_playerDiscardHandPoint.AddChild(hand);
+		hand.Scale = PlayerHand.Scale;
+		hand.HoverOffset = new Vector2(PlayerHand.HoverOffset.X, -150f);
+		hand.NormalViewHoverOffset = new Vector2(PlayerHand.NormalViewHoverOffset.X, -15f);
+		foreach (Card card in cards)
+		{
+			hand.AddCard(card);
+			// Cards are dealt 0.1 seconds apart, so 5 cards take about half a second before
+			// selection opens.
+			yield return new WaitForSeconds(0.1f, true);
+		}
+
+		_discardSelection.Button.Text = inverseSelection ? Utu.Tr("DISCARDSELECTION_DRAW") : Utu.Tr("DISCARDSELECTION_DISCARD");
+		_discardSelection.Visible = true;
+		// In inverse mode every card starts marked for discard and selecting removes it. A
+		// selection of 2 out of 5 keeps those 2 and discards 3.
+		cardsToDiscard = inverseSelection ? new List<Card>(cards) : new List<Card>();
+		selectionCount = 0;
+		UpdateDescriptions();
+		hand.SetCardsSelectable(true);
+		foreach (Card card in hand.Cards)
+		{
+			card.SelectionChanged += OnSelectionChanged;
+			card.Play_Default_Animation();
+			card.Visible = true;
+		}
+		_discardSelection.OnDiscardPressed += OnDiscardPressed;
+
+		while (waitForSelection)
+		{
+			yield return null;
+		}
+
+		// Handlers are unhooked before cards leave the temporary hand, so late selection events
+		// can't change the list.
+		_discardSelection.OnDiscardPressed -= OnDiscardPressed;
+		foreach (Card card in hand.Cards)
+		{
+			card.SelectionChanged -= OnSelectionChanged;
+			card.SetSelected(false);
+			card.SetSelectable(false);
+		}
+		yield return WaitForSeconds(0.1f);
+
+		// onDiscard fires for every chosen card before any effect plays. Unlike the whole-hand
+		// discard, this happens up front rather than per card.
+		foreach (Card card in cardsToDiscard)
+		{
+			onDiscard?.Invoke(card);
+		}
+		// Cards are removed from the temporary hand in reverse order. Only cards with discard
+		// effects are moved to the focus point.
+		for (int i = cardsToDiscard.Count - 1; i >= 0; i--)
+		{
+			Card card = cardsToDiscard[i];
+			card.SetSelected(false);
+			card.SetSelectable(false);
+			hand.RemoveCard(card);
+			if (card.HasDiscardEffects())
 			{
-				GameSettings.Instance.ReduceTokenVisuals = true;
-				// The card whose effect triggered the discard is never moved to the pile here,
-				// even if selected.
-				if (pcard == cardBeingResolved)
-				{
-					continue;
-				}
-				LogDiscardedCard(pcard);
-				yield return PlayerDiscard.AddCardWithDelay(pcard);
-				onDiscard?.Invoke(pcard);
-				pcard.Visible = false;
-				// Discarded cards drop their candy value as they leave.
-				DropCandyValue(pcard, PlayerCandyBar.GetRequiredCandyDrop(pcard));
-				pcard.ResetHoldableStates();
-				GameDb.AchievementTracker.IncrementCodexEntry(CardDbId.BasicDiscardSticker);
+				_cardFocusPoint.AddCard(card, false);
+				card.Play_Focus_Animation();
 			}
-			GameSettings.Instance.ReduceTokenVisuals = previousReduceVisuals;
-
-			yield return AdvanceAllAreasTokenDiscard(PlayerDiscard);
-
-			OnCounterChanged();
-			yield return PlayerDiscardPile_RemoveLowestCounterToken();
-			// Fresh list each round; picks from the previous pass have already been discarded
-			// above.
-			cards = new List<Card>();
-			_discardSelection.PickAmount = 0;
-			PlayerHand.ShowCards(true);
-			// Selection only runs during the player's turn; if the turn ends, the loop exits with
-			// whatever was picked.
-			while (_turn == Turn.Player)
-			{
-				var validCards = GetPlayerHandAndPlayQueueCards().Where(x => stickerEffectResource.IsDiscardable(x, this));
-				List<Card> selectableCards;
-				if (!inverseSelection)
-				{
-					selectableCards = validCards.ToList();
-				}
-				else
-				{
-					// With inverse selection, already picked cards are taken out of the
-					// candidates.
-					selectableCards = validCards.Except(cards).ToList();
-				}
-				// Too few eligible cards to reach the minimum ends selection early.
-				if (selectableCards.Count() < discardMin)
-				{
-					break;
-				}
-				// A negative discardMax means no upper limit.
-				if (discardMax >= 0 && cards.Count() >= discardMax)
-				{
-					break;
-				}
-
-				_discardSelection.Button.Disabled = cards.Count() < discardMin || cards.Count() > discardMax;
-
-				foreach (var card in validCards)
-				{
-					card?.SetHighlighted(card.IsOverPlayArea);
-				}
-				if (_discardSelection.AllowCancel)
-				{
-					_discardSelection.Button.Visible = false;
-				}
-				IEnumerable<Card> allSelectableCards = selectableCards;
-				if (!GetPlayerHandAndPlayQueueCards().Any())
-				{
-					_discardSelection.Button.Visible = true;
-				}
-				else
-				{
-					foreach (var card in validCards)
-					{
-						card?.SetHighlighted(card.IsOverPlayArea);
-					}
-
-					_itemFocusPoint.GetFocusCard(out var focusCard);
-					// A card held in the item focus point is also selectable alongside hand cards.
-					allSelectableCards = selectableCards.Concat(focusCard is Card ? new Card[] { (Card)focusCard } : new Card[0]);
-
-					foreach (var card in allSelectableCards)
-					{
-						card?.SetHighlighted(card.IsOverPlayArea);
-					}
-
-					if (_discardSelection.AllowCancel)
-					{
-						_discardSelection.Button.Visible = cards.Count == 0;
-					}
-				}
-
-				// Besides normal candidates, an over-play-area card counts only while nothing has
-				// been picked yet.
-				var hoveredCard = allSelectableCards.FirstOrDefault(x => x.IsHovered && (selectableCards.Contains(x) || (!cards.Any() && x.IsOverPlayArea)));
-				VisualizeStickerCardCost(stickerEffectResource, stickerQuantity, ref hoveredCard, cards);
-
-
-				if (Input.IsActionJustPressed("Mouse_Left") && allSelectableCards.Any(x => (selectableCards.Contains(x) || (!cards.Any() && x.IsOverPlayArea)) && x.IsHovered))
-				{
-					// add card to discard queue
-					cards.Add(hoveredCard);
-
-					// The selection panel flips one slot per picked card until it matches the pick
-					// count, with a sound for each.
-					while (_discardSelection.PickAmount < cards.Count)
-					{
-						SfxController.Instance.PlayUI(Audio.SFX.UI.CardKeepSelect);
-						_discardSelection.FlipNext();
-					}
-					stickerEffectResource.PlayDiscardStickersAnimations(cardBeingResolved, stickerQuantity, cards);
-					_discardSelection.DiscardDescription = TextIcon.ReplaceImageSize(stickerEffectResource.GetDiscardDescription(stickerQuantity, cards, PlayerHand.Cards.Count(), 82), 82);
-					_discardSelection.EffectDescription = $"[center]{TextIcon.ReplaceImageSize(stickerEffectResource.GetDiscardEffectDescriptionAfterSelection(stickerQuantity, cards, 50), 50)}[/center]";
-
-					yield return cardBeingResolved.AddStickerOnTopCard(stickerEffectResource);
-					yield return this.WaitForSeconds(0.1f);
-
-				}
-				else if (cardBeingResolved != null &&
-					cards.Any(card => cardBeingResolved.GetStickers().Any(sticker => sticker.Sticker.AnimationState != StickerAnimationToken.Idle) ||
-						  cardBeingResolved.GetStickerEffects().Any(sticker => sticker.AnimationState != StickerEffectAnimationToken.Idle)))
-				{
-					PlayerHand.ShowCards(false);
-					while (cardBeingResolved.GetStickers().Any(sticker => sticker.Sticker.AnimationState != StickerAnimationToken.Idle) ||
-							cardBeingResolved.GetStickerEffects().Any(sticker => sticker.AnimationState != StickerEffectAnimationToken.Idle))
-					{
-						_discardSelection.Button.Disabled = true;
-						yield return null;
-					}
-					_discardSelection.Button.Disabled = false;
-					PlayerHand.ShowCards(true);
-					stickerEffectResource.ResetDiscardStickersAnimations(cardBeingResolved);
-				}
-				yield return null;
-			}
-			stickerEffectResource.ResetDiscardStickersAnimations(cardBeingResolved);
-			// Waits for any dragged hand card to be released before the next pass.
-			while (PlayerHand.Cards.Any(x => x.IsBeingDragged))
+		}
+		// The temporary hand is detached and freed once the chosen cards have left it. Any cards
+		// still in it are cleared rather than discarded.
+		_playerDiscardHandPoint.RemoveChild(hand);
+		hand.SetCardsSelectable(false);
+		hand.Clear();
+		hand.QueueFree();
+		foreach (Card card in _cardFocusPoint.AllCards())
+		{
+			card.Visible = true;
+			card.Play_Focus_Animation();
+		}
+		// Discarding starts only after every focus card has finished its animation.
+		foreach (Card card in _cardFocusPoint.AllCards())
+		{
+			while (card.AnimationPlayer.IsPlaying())
 			{
 				yield return null;
 			}
 		}
-		_discardSelection.Visible = false;
+
+		foreach (Card card in cardsToDiscard)
+		{
+			card.SetSelected(false);
+			card.SetSelectable(false);
+			if (card.HasDiscardEffects())
+			{
+				yield return PlayCard(card, true, Card.PlayCardMode.DiscardEffectsOnly);
+			}
+
+			PlayerDiscard.AddCard(card);
+			card.ResetHoldableStates();
+			if (PlayerDiscardedCard != null)
+			{
+				foreach (Func<Card, IEnumerator> handler in PlayerDiscardedCard.GetInvocationList().Cast<Func<Card, IEnumerator>>())
+				{
+					yield return handler?.Invoke(card);
+				}
+			}
+		}
+
+		// Costs and labels are refreshed once after all discards rather than per card.
+		UpdateAllCardCosts();
+		UpdateAllCardLabels();
+		if (_turn == Turn.Player)
+		{
+			_playerTurnPhase = PlayerTurnPhase.PlayCards;
+			EndTurnButton.SetDisable(false);
+		}
 	}
 
 	private IEnumerator PlayerHandDiscardCards(Action<Card> onDiscard, string title, int discardMin, int discardMax, Action onCancel, bool allowCancel)
@@ -911,24 +902,44 @@ public partial class Game : Control, IEvent, IView
 	{
 		if (isPlayer)
 		{
-			var playerTurnPhaseBefore = _playerTurnPhase;
-
-			_playerIsDiscardingCards++;
-			// Any count from zero to the full hand is allowed, with cancel disabled.
-			yield return PlayerHandDiscardCards(onDiscard, "", 0, PlayerHand.Cards.Count, null, false);
-			_playerIsDiscardingCards--;
-
-			if (_turn == Turn.Player)
-			{
-				_playerTurnPhase = playerTurnPhaseBefore;
-				EndTurnButton.SetDisable(false);
-			}
+			// The queue is cleared before the snapshot because the player's snapshot includes
+			// queued cards as well as the hand.
+			ClearPlayCardQueue();
 		}
-		else
+		// A copy is iterated, because discard effects and listeners may change the hand while the
+		// loop runs.
+		Card[] cards = isPlayer ? GetPlayerHandAndPlayQueueCards().ToArray() : NPCHand.Cards.ToArray();
+		CardPile hand = isPlayer ? PlayerHand : NPCHand;
+		CardPile discardPile = isPlayer ? PlayerDiscard : NPCDiscard;
+		foreach (Card card in cards)
 		{
-			// The opponent may discard anywhere from none to its whole hand, as its AI or fallback
-			// decides.
-			yield return NpcDiscardCards(onDiscard, 0, NPCHand.Cards.Count, null);
+			// Clearing again catches cards that entered the queue after the first clear.
+			if (isPlayer && IsCardInPlayQueue(card))
+			{
+				ClearPlayCardQueue();
+			}
+			hand.RemoveCard(card);
+			card.SetSelected(false);
+			card.SetSelectable(false);
+			if (card.HasDiscardEffects())
+			{
+				yield return PlayCard(card, isPlayer, Card.PlayCardMode.DiscardEffectsOnly);
+			}
+
+			// The card joins the discard pile only after its discard effects finish. Listeners
+			// therefore see it already in the pile.
+			discardPile.AddCard(card);
+			card.ResetHoldableStates();
+			var discardedCard = isPlayer ? PlayerDiscardedCard : OpponentDiscardedCard;
+			if (discardedCard != null)
+			{
+				foreach (Func<Card, IEnumerator> handler in discardedCard.GetInvocationList().Cast<Func<Card, IEnumerator>>())
+				{
+					yield return handler?.Invoke(card);
+				}
+			}
+			// The callback fires once per discarded card, after all listeners for that card.
+			onDiscard?.Invoke(card);
 		}
 	}
 }

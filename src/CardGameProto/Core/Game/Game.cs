@@ -382,6 +382,110 @@ public partial class Game : Control, IEvent, IView {
         yield return CoroutineRunner.WaitAll(effects.ToArray());
     }
     
+    /**
+     * Adds amount tokens of the counter's type to its area: the intercept hooks run first and may
+     * change the amount, then the visual is created if the type is absent, then the quantity is added
+     */
+    public IEnumerator AddCounters<T>(T counter, int amount, Source source, bool triggerEffects = false) where T : CounterResource {
+        if (InterceptAddCounters != null) {
+            // Each intercept handler is invoked separately so every one can yield its own coroutine
+            // and adjust the amount before the next sees it. Once a hook has reduced the amount to
+            // zero, the rest of the hooks are skipped and the add is abandoned.
+            foreach (var intercept in InterceptAddCounters.GetInvocationList().Cast<Func<CounterResource, int, Source, (IEnumerator, InterceptAddCountersResult)>>()) {
+                if (amount == 0) {
+                    yield break;
+                }
+                var (interceptCoroutine, result) = intercept(counter, amount, source);
+                yield return interceptCoroutine;
+                amount = result.AdjustedCountersCount;
+            }
+        }
+        if (amount == 0) {
+            yield break;
+        }
+
+        if (_turn == Turn.Player) {
+            // Per-turn totals are kept only during the player's turn, keyed by area and token id.
+            // They accumulate across calls, so a second add of 6 after an add of 4 reaches the
+            // snowflake threshold of 10.
+            TokenKey key = new TokenKey { Area = counter.Area, TokenId = counter.Id };
+            _playerTurnTokenChangeTracker.TryAdd(key, 0);
+            int turnTotal = _playerTurnTokenChangeTracker[key] += amount;
+            if (counter.Id == "Snowflake" && turnTotal >= 10) {
+                Achievement.AddTenSnowflakesDuringSingleTurn.Progress();
+            }
+        }
+
+        // Dictionary and effect bar are picked by area. Global uses the bar for both sides combined.
+        var counters = counter.Area switch {
+            Counter.Area.Global => _sharedCounters,
+            Counter.Area.Player => _playerCounters,
+            Counter.Area.Opponent => _opponentCounters,
+            _ => throw new ArgumentOutOfRangeException()
+        };
+        var effectBar = counter.Area switch {
+            Counter.Area.Global => _effectBars[PlayerFlags.Player | PlayerFlags.Opponent],
+            Counter.Area.Player => _effectBars[PlayerFlags.Player],
+            Counter.Area.Opponent => _effectBars[PlayerFlags.Opponent],
+            _ => throw new ArgumentOutOfRangeException()
+        };
+        Type counterType = counter.GetType();
+        if (!counters.TryGetValue(counterType, out Counter existingCounter)) {
+            // A zero or negative amount never creates a new visual for a token type that is
+            // absent. A negative amount on an existing token still goes through AddQuantity.
+            if (amount <= 0) {
+                yield break;
+            }
+            var (visual, createVisual) = counter.CreateVisualRepresentation(this);
+            existingCounter = visual;
+            yield return createVisual;
+
+            // The new visual is wired and registered only after its creation coroutine finishes,
+            // so listeners never see a half-built token.
+            existingCounter.QuantityDecremented += OnQuantityDecremented;
+            counters.Add(counterType, existingCounter);
+            effectBar.Container.AddChild(existingCounter);
+            // Egg, chicken and hen tokens are pinned to child slots 0, 1 and 2 so the chain reads
+            // in order in the bar.
+            switch (counter) {
+                case ChickenEggCounter:
+                    existingCounter.GetParent().MoveChild(existingCounter, 0);
+                    break;
+                case ChickenCounter:
+                    existingCounter.GetParent().MoveChild(existingCounter, 1);
+                    break;
+                case HenCounter:
+                    existingCounter.GetParent().MoveChild(existingCounter, 2);
+                    break;
+            }
+        }
+
+        yield return existingCounter.AddQuantity(amount, triggerEffects);
+
+        // Runs after the quantity animation, so cost updates and achievement checks see the new
+        // count.
+        CheckUpdateCardCosts(counter);
+        if (PlayerItems.AllItems.Any(x => x.ItemId == "JackOLantern") && GetCounterCountOfType<SpiderWebCounter>(Counter.AreaFlags.Player) >= 5) {
+            Achievement.HaveJackOLanternAndFiveSpiders.Progress();
+        }
+        if (GetCounterCountOfType<ShieldCounter>(Counter.AreaFlags.Player) >= 50) {
+            Achievement.HaveAtLeast50ShieldTokens.Progress();
+        }
+        if (GetCounterCountOfType<CatCounter>(Counter.AreaFlags.Opponent) >= 5) {
+            Achievement.Have5OrMoreCatTokensOnOpponentSide.Progress();
+        }
+
+        // An emptied token leaves its area: it is unregistered and its visual destroyed.
+        IEnumerator OnQuantityDecremented(int quantity, bool effects) {
+            if (existingCounter.Quantity > 0) {
+                yield break;
+            }
+            existingCounter.QuantityDecremented -= OnQuantityDecremented;
+            counters.Remove(counterType);
+            yield return existingCounter.Destroy();
+        }
+    }
+
     private void CheckUpdateCardCosts(CounterResource counterChanged) {
         if (counterChanged is SnowflakeCounter or DayCounter or NightCounter or CandyTaxCounter) {
             UpdateAllCardCosts();
