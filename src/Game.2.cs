@@ -10,11 +10,11 @@ public partial class Game : Control, IEvent, IView
 {
 
 	/// <summary>
-	/// Hands the whole discard flow to the hand and waits until it finishes.
+	/// Runs the whole discard flow from the hand and waits until it finishes.
 	/// </summary>
 	private IEnumerator PlayerHandDiscardCards(Action<Card> onDiscard, Action<int, List<Card>, int, int>updateDescriptions, int stickerQuantity, int discardMin, int discardMax, Card cardBeingResolved, Action onCancel, bool allowCancel)
 	{
-		yield return PlayerHand.ShowAndDiscardCards(onDiscard, updateDescriptions, stickerQuantity, discardMin, discardMax, onCancel, allowCancel);
+		yield return DiscardCardsFromHand(onDiscard, stickerQuantity, discardMin, discardMax, updateDescriptions, onCancel, allowCancel);
 	}
 
 	/// <summary>

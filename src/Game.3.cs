@@ -127,7 +127,7 @@ public partial class Game : Control, IEvent, IView
 				if (subPoints > pointDiff)
 				{
 					int finalSubPoints = subPoints - pointDiff;
-					yield return targetBar.AddPoints(-finalSubPoints, addingPointsDueToFever: true);
+					yield return targetBar.AddPoints(-finalSubPoints, animateSimultaneously: true);
 				}
 			}
 			else
@@ -185,7 +185,7 @@ public partial class Game : Control, IEvent, IView
 		instance.GlobalPosition = spawnLocation;
 		instance.ZIndex = 1000;
 
-		BugsToStarsCurveAnimator.Animate(instance, target, onCompleted: () => instance.QueueFree());
+		BugsToStarsCurveAnimator.Animate(instance, target, onFinished: () => instance.QueueFree());
 	}
 
 	private void CreateStarExplosions(List<Vector2> explosionPoints)
@@ -818,7 +818,7 @@ public partial class Game : Control, IEvent, IView
 		int NPCExcessTurnCardToDiscard = Mathf.Max(0, NPCHand.Cards.Count() - GameDb.Rules.MaxHandSize);
 		if (NPCExcessTurnCardToDiscard > 0)
 		{
-			yield return NpcDiscardCards(count: NPCExcessTurnCardToDiscard, maxCount: NPCExcessTurnCardToDiscard);
+			yield return NpcDiscardCards(null, NPCExcessTurnCardToDiscard, NPCExcessTurnCardToDiscard);
 		}
 
 		yield return CheckForFeverDecrease();

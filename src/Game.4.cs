@@ -99,7 +99,7 @@ public partial class Game : Control, IEvent, IView
             // already has cards draw normally.
             foreach (var c in cards)
             {
-                hand.AddCard(c,insertIndex: 0);
+                hand.AddCard(c,index: 0);
                 c.GlobalPosition = startPosition;
                 c.Rotation = Mathf.DegToRad(CardDrawStartRotation);
                 hand.SetCardsInput(false);
@@ -194,7 +194,7 @@ public partial class Game : Control, IEvent, IView
                         // With insertBack the card goes to the end of the hand. Otherwise it goes
                         // at the first visible slot, so the new card shows up in view.
                         int insertIndex = insertBack ? PlayerHand.Cards.Count() : PlayerHand.FirstCardInViewIndex;
-                        PlayerHand.AddCard(card, insertIndex: insertIndex);
+                        PlayerHand.AddCard(card, index: insertIndex);
                         MusicManager.PlaySound("Card_Draw_Hand");
                         // Past 7 cards the hand scrolls one step left, keeping the newest card in
                         // view.

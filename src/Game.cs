@@ -335,9 +335,9 @@ public partial class Game : Control, IEvent, IView
 
 		// Highlight cards that player can play
 		Card hoveredCard = null;
-		for (int i = 0; i < PlayerHand.Cards.Count; i++)
+		for (int i = 0; i < PlayerHand.Cards.Count(); i++)
 		{
-			var card = PlayerHand.Cards[i];
+			var card = PlayerHand.Cards.ElementAt(i);
 			// Highlight only during the player's play phase and only while the card sits over the
 			// play area.
 			card?.SetHighlighted(_turn == Turn.Player && _playerTurnPhase == PlayerTurnPhase.PlayCards && card.IsOverPlayArea);

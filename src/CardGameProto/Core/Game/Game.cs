@@ -775,11 +775,11 @@ public partial class Game : Control, IEvent, IView {
                 yield return OpponentTurn();
             }
             else {
-                yield return PlayerTurn();
+                yield return StartTurnPlayer();
             }
 
             if (opponentGoesFirst) {
-                yield return PlayerTurn();
+                yield return StartTurnPlayer();
             }
             else {
                 yield return OpponentTurn();
