@@ -256,14 +256,13 @@ public partial class Game : Control, IEvent, IView
 			counter.GetParent().RemoveChild(counter);
 			_counterSelection.AddCounter(counter, oldPosition, oldSize);
 			
+			selectionCoroutine = CoroutineRunner.Run(onSelected(counter.CounterResource), this);
+
 			//Once we've chosen enough cards, close the selection
 			if (selectedCounters >= max)
 			{
 				completed = true;
-				return;
 			}
-
-			selectionCoroutine = CoroutineRunner.Run(onSelected(counter.CounterResource), this);
 		}
 
 		foreach (Counter counter in counters)

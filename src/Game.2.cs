@@ -434,6 +434,25 @@ public partial class Game : Control, IEvent, IView
 		_playCardCoroutine = new Coroutine(PlayCardSequence());
 		CoroutineRunner.Run(_playCardCoroutine);
 		return;
+
+		IEnumerator PlayCardSequence()
+		{
+			// The two achievements exclude each other: a card costing 10 or more never counts
+			// toward the zero-cost one, and a zero-or-below cost needs at least 10 stickers.
+			if (card.CardCost.Cost >= 10)
+			{
+				Achievement.PlayACardThatCosts10OrMoreCandy.Progress();
+			}
+			else if (card.CardCost.Cost <= 0 && card.GetStickerCount() >= 10)
+			{
+				Achievement.PlayACardThatCosts0AndHas10Stickers.Progress();
+			}
+
+			// The cost is paid as negative candy before the card is played.
+			yield return AddCandy(-card.CardCost.Cost, true, true);
+			yield return PlayCard(card, true, Card.PlayCardMode.Normal);
+			PlayerPlayedCardSuccesfully?.Invoke();
+		}
 	}
 
 	public override void _Notification(int what)

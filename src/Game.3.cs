@@ -1254,6 +1254,11 @@ public partial class Game : Control, IEvent, IView
 		return YieldNothing();
 	}
 
+	private System.Collections.IEnumerator YieldNothing()
+	{
+		yield break;
+	}
+
 	private System.Collections.IEnumerator CombineFavCountersOnScreen()
 	{
 		var isPlayer = _turn == Turn.Player;

@@ -264,56 +264,13 @@ public partial class Game : Control, IEvent, IView {
     
     private IEnumerator SelectPlayerCountersToRemove(Counter.AreaFlags areaFlags, int min, int max,
         Func<CounterResource, IEnumerator> onSelected, string? title, Func<CounterResource, bool>? canRemoveCheck) {
-        yield return HidePlayedCards();
+        // Each counter the player picks loses one token before onSelected runs for it.
+        yield return CounterSelection(max, areaFlags, title ?? Utu.Tr("GAME_REMOVE_COUNTERS_TAY_DEFAULT_TITLE"), RemoveSelectedCounter, min, canRemoveCheck);
 
-        bool isCancel = false;
-
-        var areas = new List<Counter.Area>();
-        if (areaFlags.HasFlag(Counter.AreaFlags.Global)) areas.Add(Counter.Area.Global);
-        if (areaFlags.HasFlag(Counter.AreaFlags.Player)) areas.Add(Counter.Area.Player);
-        if (areaFlags.HasFlag(Counter.AreaFlags.Opponent)) areas.Add(Counter.Area.Opponent);
-        
-        yield return _removeTokenTray.Appear(
-                title == null ? new[] {Utu.Tr("GAME_REMOVE_COUNTERS_TAY_DEFAULT_TITLE")}: new[] {title}, 
-                max,
-                listener: new GenericCardListener() {
-                    OnCancel = self => {
-                        isCancel = true;
-                        return default;
-                    }
-                },
-                counter => areas.Contains(counter.Area) && counter.Quantity > 0,
-                additionalRemovalCheck:canRemoveCheck, 
-                flags:Counter.AreaFlags.All);
-
-        _cardFocusPoint.EmptySelection();
-        {
-            // Only the cancel flag is read here. The chosen counters are read again after the
-            // cards reappear.
-            var (selectedCounters, isCancelled) = _removeTokenTray.SelectedCounters;
-            isCancel = isCancel || isCancelled;
+        IEnumerator RemoveSelectedCounter(CounterResource counter) {
+            yield return AddCounters(counter, -1, Source.Player);
+            yield return onSelected(counter);
         }
-
-        yield return ShowPlayedCards();
-        
-        if (isCancel) yield break;
-
-
-        foreach (var counter in _removeTokenTray.SelectedCounters.Counters) {
-            while (true) {
-                yield return AddCounters(counter.counter, -1, Source.Player);
-                yield return onSelected(counter.counter);
-                // If a number-selection counter returns Back, the tray undoes that pick and the
-                // same entry is processed again.
-                if (counter.counter is NumberCounterResource {Navigable: CounterSelectionTray.INavigableNumberSelection selection} && selection.Result.Choice == CounterSelectionTray.ENavigableNumberResult.Back) {
-                    _removeTokenTray.Undo();
-                    continue;
-                }
-                break;
-            }
-        }
-        // ^ This is a bit fun. If one of the counters has a Navigable, we are still allowed to travel back and undo the selection. So we force the tray to remain active and listen to the user
-        // until a choice for that counter has been made or the player goes back. In which case we exit the force selection for this specific counter, and allow them to pick another
     }
 
     public IEnumerator AddFlower(string counterId, Counter.Area area, int quantity) {
