@@ -71,7 +71,7 @@ public partial class Game : Control, IEvent, IView {
     /**
      * Get the amount of fav points for either the player or the opponent + optionally include all animated fav point counters 
      */
-    public int GetFav(bool isPlayer, bool excludeActiveFavCounters = false) {
+    public int GetFav(bool isPlayer = true, bool excludeActiveFavCounters = false) {
         int amount = (isPlayer ? _playerFavPointBar : _npcFavPointBar).Points;
         if (excludeActiveFavCounters) return amount;
         if ((isPlayer && _turn is Turn.Player) ||
@@ -544,7 +544,7 @@ public partial class Game : Control, IEvent, IView {
         }
     }
 
-    public int GetCounterCountOfType<T>(Counter.AreaFlags flags) where T : CounterResource {
+    public int GetCounterCountOfType<T>(Counter.AreaFlags flags = Counter.AreaFlags.All) where T : CounterResource {
         var counters = GetCounters(flags);
         int quantity = 0;
         foreach (var counter in counters) {
@@ -570,7 +570,7 @@ public partial class Game : Control, IEvent, IView {
         }
     }
 
-    public List<Counter> GetCounters(Counter.AreaFlags flags) {
+    public List<Counter> GetCounters(Counter.AreaFlags flags = Counter.AreaFlags.All) {
         List<Counter> counters = new();
         
         if (flags.HasFlag(Counter.AreaFlags.Global))
@@ -608,7 +608,7 @@ public partial class Game : Control, IEvent, IView {
         return cards;
     }
 
-    public IEnumerator DrawCards(bool isPlayer, int amount) {
+    public IEnumerator DrawCards(bool isPlayer, int amount = 1) {
         if (isPlayer) {
             yield return DrawCardsPlayer(amount);
         } else {
