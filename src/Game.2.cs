@@ -6,100 +6,15 @@ using System.Linq;
 using System.Text.Json;
 using Godot;
 
-[Tool]
 public partial class Game : Control, IEvent, IView
 {
-	[Export]
-	public FeverBar FeverBar;
-
-	public FavBar FavBar;
-
-	[Export]
-	public CardPile PlayerDraw;
-
-	[Export]
-	public Hand PlayerHand;
-
-	[Export]
-	public CardPile PlayerDiscard;
-
-	[Export]
-	public CardPile NPCDraw;
-
-	[Export]
-	public CardPile NPCHand;
-
-	[Export]
-	public CardPile NPCDiscard;
-
-	[Export]
-	public Items PlayerItems;
-
-	[Export]
-	public Items OpponentItems;
-
-	[Export]
-	public Label RoundNumber;
-	public MessageCard MessageCard;
-
-	private FavPointBar _playerFavPointBar;
-	private FavPointBar _npcFavPointBar;
-	public EndTurnButton EndTurnButton;
-	
-	private Turn _turn;
-	private PlayerTurnPhase _playerTurnPhase;
-	private CardOrCandyPopup _turnStartPopup;
-	private MatchWinScreen _matchWinScreen;
-	private MatchLoseScreen _matchLoseScreen;
-
-	private Character _playerCharacter;
-	private Character _opponentCharacter;
-	private CardFocusPoint _cardFocusPoint;
-
-	private VFX_Number_FavPoint _activeFavPointCounter;
-	private PackedScene _vfxDragonFire;
-	private PackedScene _vfxBlackHole;
-	
-	private int _opponentCandyEachTurn;
-	private int _playerCandyEachTurn;
-	
-	public OpponentData Opponent;
-
-	private Control _background;
-	private Control _opponentPortrait;
-	private Control _playerPortrait;
-	private FishTank _fishTank;
-	private SuddenShowdown_Start _suddenShowdownStart;
-	private SuddenShowdown_Countdown _suddenShowdownCountdown;
-	private BattleStart _battleStartPopup;
-	private TurnChangePopup _playerTurnChangePopup;
-	private TurnChangePopup _opponentTurnChangePopup;
-	private Queue<Card> _playCardsQueue;
-	private AIAgent _opponentAI;
-	private int _roundNumber;
-	private Coroutine _endDialogueCoroutine;
-	private Coroutine _playCardCoroutine;
-
-	private readonly Dictionary<SpecialFieldEffectType, Node> _specialFieldEffects =
-		new Dictionary<SpecialFieldEffectType, Node>();
-	private readonly Dictionary<PlayerFlags, CounterBar> _effectBars = new Dictionary<PlayerFlags, CounterBar>();
-
-	public bool IsCardPlayBeingResolved => _cardFocusPoint?.Cards.Count > 0;
-	
-	/// <summary>
-	/// True only between the minimum and maximum discard picks. With MaxDiscard 3, a count of 1 or
-	/// 2 is true, while 0 or 3 is false.
-	/// </summary>
-	private bool IsPlayerDiscardingCards => _discardingCards 
-		&& _discardResult.SelectedCards.Count > 0
-		&& _discardResult.SelectedCards.Count < _discardResult.MaxDiscard;
 
 	/// <summary>
-	/// Hands the whole discard flow to the hand and waits until it finishes.
+	/// Runs the whole discard flow from the hand and waits until it finishes.
 	/// </summary>
 	private IEnumerator PlayerHandDiscardCards(Action<Card> onDiscard, Action<int, List<Card>, int, int>updateDescriptions, int stickerQuantity, int discardMin, int discardMax, Card cardBeingResolved, Action onCancel, bool allowCancel)
 	{
-		yield return PlayerHand.ShowAndDiscardCards(onDiscard, updateDescriptions, stickerQuantity, discardMin, discardMax, onCancel, allowCancel);
+		yield return DiscardCardsFromHand(onDiscard, stickerQuantity, discardMin, discardMax, updateDescriptions, onCancel, allowCancel);
 	}
 
 	/// <summary>
@@ -519,6 +434,25 @@ public partial class Game : Control, IEvent, IView
 		_playCardCoroutine = new Coroutine(PlayCardSequence());
 		CoroutineRunner.Run(_playCardCoroutine);
 		return;
+
+		IEnumerator PlayCardSequence()
+		{
+			// The two achievements exclude each other: a card costing 10 or more never counts
+			// toward the zero-cost one, and a zero-or-below cost needs at least 10 stickers.
+			if (card.CardCost.Cost >= 10)
+			{
+				Achievement.PlayACardThatCosts10OrMoreCandy.Progress();
+			}
+			else if (card.CardCost.Cost <= 0 && card.GetStickerCount() >= 10)
+			{
+				Achievement.PlayACardThatCosts0AndHas10Stickers.Progress();
+			}
+
+			// The cost is paid as negative candy before the card is played.
+			yield return AddCandy(-card.CardCost.Cost, true, true);
+			yield return PlayCard(card, true, Card.PlayCardMode.Normal);
+			PlayerPlayedCardSuccesfully?.Invoke();
+		}
 	}
 
 	public override void _Notification(int what)

@@ -2,28 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CardGameProto.Addons;
-using CardGameProto.Core.Card;
-using CardGameProto.Core.CoreLoop;
-using CardGameProto.Core.Dialogue;
-using CardGameProto.Core.Game;
-using CardGameProto.Core.Game.UI;
-using CardGameProto.Core.IEvents;
-using CardGameProto.Core.Items;
-using CardGameProto.Core.Items.Resources;
-using CardGameProto.Core.Music;
-using CardGameProto.Core.Run;
-using CardGameProto.Core.Tutorial;
-using CardGameProto.Core.Util;
-using CardGameProto.Core.VFX;
-using CardGameProto.Core.VFX.UI;
 using Godot;
-using Utils;
 using Vector2 = Godot.Vector2;
 
-namespace CardGameProto.Core.Game;
-
-[Tool]
 public partial class Game : Control, IEvent, IView {
     public IEnumerator AddFav(int amount, bool isPlayer, bool skipCardAnimation = false, bool shielded = false) {
         // Per-point animation runs only for the side whose turn it is. Gains or losses on the
@@ -90,7 +71,7 @@ public partial class Game : Control, IEvent, IView {
     /**
      * Get the amount of fav points for either the player or the opponent + optionally include all animated fav point counters 
      */
-    public int GetFav(bool isPlayer, bool excludeActiveFavCounters = false) {
+    public int GetFav(bool isPlayer = true, bool excludeActiveFavCounters = false) {
         int amount = (isPlayer ? _playerFavPointBar : _npcFavPointBar).Points;
         if (excludeActiveFavCounters) return amount;
         if ((isPlayer && _turn is Turn.Player) ||
@@ -283,56 +264,13 @@ public partial class Game : Control, IEvent, IView {
     
     private IEnumerator SelectPlayerCountersToRemove(Counter.AreaFlags areaFlags, int min, int max,
         Func<CounterResource, IEnumerator> onSelected, string? title, Func<CounterResource, bool>? canRemoveCheck) {
-        yield return HidePlayedCards();
+        // Each counter the player picks loses one token before onSelected runs for it.
+        yield return CounterSelection(max, areaFlags, title ?? Utu.Tr("GAME_REMOVE_COUNTERS_TAY_DEFAULT_TITLE"), RemoveSelectedCounter, min, canRemoveCheck);
 
-        bool isCancel = false;
-
-        var areas = new List<Counter.Area>();
-        if (areaFlags.HasFlag(Counter.AreaFlags.Global)) areas.Add(Counter.Area.Global);
-        if (areaFlags.HasFlag(Counter.AreaFlags.Player)) areas.Add(Counter.Area.Player);
-        if (areaFlags.HasFlag(Counter.AreaFlags.Opponent)) areas.Add(Counter.Area.Opponent);
-        
-        yield return _removeTokenTray.Appear(
-                title == null ? new[] {Utu.Tr("GAME_REMOVE_COUNTERS_TAY_DEFAULT_TITLE")}: new[] {title}, 
-                max,
-                listener: new GenericCardListener() {
-                    OnCancel = self => {
-                        isCancel = true;
-                        return default;
-                    }
-                },
-                counter => areas.Contains(counter.Area) && counter.Quantity > 0,
-                additionalRemovalCheck:canRemoveCheck, 
-                flags:Counter.AreaFlags.All);
-
-        _cardFocusPoint.EmptySelection();
-        {
-            // Only the cancel flag is read here. The chosen counters are read again after the
-            // cards reappear.
-            var (selectedCounters, isCancelled) = _removeTokenTray.SelectedCounters;
-            isCancel = isCancel || isCancelled;
+        IEnumerator RemoveSelectedCounter(CounterResource counter) {
+            yield return AddCounters(counter, -1, Source.Player);
+            yield return onSelected(counter);
         }
-
-        yield return ShowPlayedCards();
-        
-        if (isCancel) yield break;
-
-
-        foreach (var counter in _removeTokenTray.SelectedCounters.Counters) {
-            while (true) {
-                yield return AddCounters(counter.counter, -1, Source.Player);
-                yield return onSelected(counter.counter);
-                // If a number-selection counter returns Back, the tray undoes that pick and the
-                // same entry is processed again.
-                if (counter.counter is NumberCounterResource {Navigable: CounterSelectionTray.INavigableNumberSelection selection} && selection.Result.Choice == CounterSelectionTray.ENavigableNumberResult.Back) {
-                    _removeTokenTray.Undo();
-                    continue;
-                }
-                break;
-            }
-        }
-        // ^ This is a bit fun. If one of the counters has a Navigable, we are still allowed to travel back and undo the selection. So we force the tray to remain active and listen to the user
-        // until a choice for that counter has been made or the player goes back. In which case we exit the force selection for this specific counter, and allow them to pick another
     }
 
     public IEnumerator AddFlower(string counterId, Counter.Area area, int quantity) {
@@ -401,6 +339,110 @@ public partial class Game : Control, IEvent, IView {
         yield return CoroutineRunner.WaitAll(effects.ToArray());
     }
     
+    /**
+     * Adds amount tokens of the counter's type to its area: the intercept hooks run first and may
+     * change the amount, then the visual is created if the type is absent, then the quantity is added
+     */
+    public IEnumerator AddCounters<T>(T counter, int amount, Source source, bool triggerEffects = false) where T : CounterResource {
+        if (InterceptAddCounters != null) {
+            // Each intercept handler is invoked separately so every one can yield its own coroutine
+            // and adjust the amount before the next sees it. Once a hook has reduced the amount to
+            // zero, the rest of the hooks are skipped and the add is abandoned.
+            foreach (var intercept in InterceptAddCounters.GetInvocationList().Cast<Func<CounterResource, int, Source, (IEnumerator, InterceptAddCountersResult)>>()) {
+                if (amount == 0) {
+                    yield break;
+                }
+                var (interceptCoroutine, result) = intercept(counter, amount, source);
+                yield return interceptCoroutine;
+                amount = result.AdjustedCountersCount;
+            }
+        }
+        if (amount == 0) {
+            yield break;
+        }
+
+        if (_turn == Turn.Player) {
+            // Per-turn totals are kept only during the player's turn, keyed by area and token id.
+            // They accumulate across calls, so a second add of 6 after an add of 4 reaches the
+            // snowflake threshold of 10.
+            TokenKey key = new TokenKey { Area = counter.Area, TokenId = counter.Id };
+            _playerTurnTokenChangeTracker.TryAdd(key, 0);
+            int turnTotal = _playerTurnTokenChangeTracker[key] += amount;
+            if (counter.Id == "Snowflake" && turnTotal >= 10) {
+                Achievement.AddTenSnowflakesDuringSingleTurn.Progress();
+            }
+        }
+
+        // Dictionary and effect bar are picked by area. Global uses the bar for both sides combined.
+        var counters = counter.Area switch {
+            Counter.Area.Global => _sharedCounters,
+            Counter.Area.Player => _playerCounters,
+            Counter.Area.Opponent => _opponentCounters,
+            _ => throw new ArgumentOutOfRangeException()
+        };
+        var effectBar = counter.Area switch {
+            Counter.Area.Global => _effectBars[PlayerFlags.Player | PlayerFlags.Opponent],
+            Counter.Area.Player => _effectBars[PlayerFlags.Player],
+            Counter.Area.Opponent => _effectBars[PlayerFlags.Opponent],
+            _ => throw new ArgumentOutOfRangeException()
+        };
+        Type counterType = counter.GetType();
+        if (!counters.TryGetValue(counterType, out Counter existingCounter)) {
+            // A zero or negative amount never creates a new visual for a token type that is
+            // absent. A negative amount on an existing token still goes through AddQuantity.
+            if (amount <= 0) {
+                yield break;
+            }
+            var (visual, createVisual) = counter.CreateVisualRepresentation(this);
+            existingCounter = visual;
+            yield return createVisual;
+
+            // The new visual is wired and registered only after its creation coroutine finishes,
+            // so listeners never see a half-built token.
+            existingCounter.QuantityDecremented += OnQuantityDecremented;
+            counters.Add(counterType, existingCounter);
+            effectBar.Container.AddChild(existingCounter);
+            // Egg, chicken and hen tokens are pinned to child slots 0, 1 and 2 so the chain reads
+            // in order in the bar.
+            switch (counter) {
+                case ChickenEggCounter:
+                    existingCounter.GetParent().MoveChild(existingCounter, 0);
+                    break;
+                case ChickenCounter:
+                    existingCounter.GetParent().MoveChild(existingCounter, 1);
+                    break;
+                case HenCounter:
+                    existingCounter.GetParent().MoveChild(existingCounter, 2);
+                    break;
+            }
+        }
+
+        yield return existingCounter.AddQuantity(amount, triggerEffects);
+
+        // Runs after the quantity animation, so cost updates and achievement checks see the new
+        // count.
+        CheckUpdateCardCosts(counter);
+        if (PlayerItems.AllItems.Any(x => x.ItemId == "JackOLantern") && GetCounterCountOfType<SpiderWebCounter>(Counter.AreaFlags.Player) >= 5) {
+            Achievement.HaveJackOLanternAndFiveSpiders.Progress();
+        }
+        if (GetCounterCountOfType<ShieldCounter>(Counter.AreaFlags.Player) >= 50) {
+            Achievement.HaveAtLeast50ShieldTokens.Progress();
+        }
+        if (GetCounterCountOfType<CatCounter>(Counter.AreaFlags.Opponent) >= 5) {
+            Achievement.Have5OrMoreCatTokensOnOpponentSide.Progress();
+        }
+
+        // An emptied token leaves its area: it is unregistered and its visual destroyed.
+        IEnumerator OnQuantityDecremented(int quantity, bool effects) {
+            if (existingCounter.Quantity > 0) {
+                yield break;
+            }
+            existingCounter.QuantityDecremented -= OnQuantityDecremented;
+            counters.Remove(counterType);
+            yield return existingCounter.Destroy();
+        }
+    }
+
     private void CheckUpdateCardCosts(CounterResource counterChanged) {
         if (counterChanged is SnowflakeCounter or DayCounter or NightCounter or CandyTaxCounter) {
             UpdateAllCardCosts();
@@ -502,7 +544,7 @@ public partial class Game : Control, IEvent, IView {
         }
     }
 
-    public int GetCounterCountOfType<T>(Counter.AreaFlags flags) where T : CounterResource {
+    public int GetCounterCountOfType<T>(Counter.AreaFlags flags = Counter.AreaFlags.All) where T : CounterResource {
         var counters = GetCounters(flags);
         int quantity = 0;
         foreach (var counter in counters) {
@@ -528,7 +570,7 @@ public partial class Game : Control, IEvent, IView {
         }
     }
 
-    public List<Counter> GetCounters(Counter.AreaFlags flags) {
+    public List<Counter> GetCounters(Counter.AreaFlags flags = Counter.AreaFlags.All) {
         List<Counter> counters = new();
         
         if (flags.HasFlag(Counter.AreaFlags.Global))
@@ -566,7 +608,7 @@ public partial class Game : Control, IEvent, IView {
         return cards;
     }
 
-    public IEnumerator DrawCards(bool isPlayer, int amount) {
+    public IEnumerator DrawCards(bool isPlayer, int amount = 1) {
         if (isPlayer) {
             yield return DrawCardsPlayer(amount);
         } else {
@@ -690,11 +732,11 @@ public partial class Game : Control, IEvent, IView {
                 yield return OpponentTurn();
             }
             else {
-                yield return PlayerTurn();
+                yield return StartTurnPlayer();
             }
 
             if (opponentGoesFirst) {
-                yield return PlayerTurn();
+                yield return StartTurnPlayer();
             }
             else {
                 yield return OpponentTurn();
