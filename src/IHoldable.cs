@@ -3,5 +3,5 @@ public interface IHoldable
     /// <summary>
     /// How many end-of-turn ticks the sticker has been held for.
     /// </summary>
-    int IncrementCount { get; }
+    int IncrementCount { get; set; }
 }
