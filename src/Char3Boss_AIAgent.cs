@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using CardGameDef;
 
 /// <summary>
 /// Boss opponent for chapter three; it keeps no state between calls, so every decision is worked

@@ -2,8 +2,6 @@ using Godot;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using CardGameDef;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Sticker that, on resolve, gains favour scaled by the copies of this sticker ordered before it on
@@ -58,7 +56,7 @@ public class StickerEffect_Knight : StickerEffectResource, IResolvable
 
     public override string GetCardSubDescription(int quantity)
     {
-        return new ShieldCounter(CardGameDef.Counter.Area.Global).GetDescription(1);
+        return new ShieldCounter(Counter.Area.Global).GetDescription(1);
     }
 
     public override string[] GetKeywords(int quantity)
@@ -99,9 +97,9 @@ public class StickerEffect_Knight : StickerEffectResource, IResolvable
         return 0;
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        CardGameDef.Counter.Area area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
+        Counter.Area area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
         // Favour is granted before the shields are added.
         yield return game.AddFav(GetGainHowManyStarsTotal(quantity, card), isPlayer);
         var source = GetSource(isPlayer);

@@ -1,7 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef;
-using CardGameDef.Unity;
 
 public class StickerEffect_Lavender : StickerEffectResource, IResolvable
 {
@@ -34,7 +32,7 @@ public class StickerEffect_Lavender : StickerEffectResource, IResolvable
         return new[] { "recover" };
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         // Positive only when the bar leans toward the other side, from this side's point of view.
         int fav = isPlayer ? -game.FavBar.Fav : game.FavBar.Fav;

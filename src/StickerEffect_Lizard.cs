@@ -1,6 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Spends global bugs to draw cards, one card per bug removed.
@@ -28,13 +27,13 @@ public class StickerEffect_Lizard : StickerEffectResource, IResolvable
         return new[] {"convert"};
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        int bugsInWholeField = game.GetCounterCountOfType<BugCounter>(CardGameDef.Counter.AreaFlags.Global);
+        int bugsInWholeField = game.GetCounterCountOfType<BugCounter>(Counter.AreaFlags.Global);
         // Never removes more bugs than the field holds, so with no bugs nothing is drawn.
         int cardsToDraw = Mathf.Min(bugsInWholeField, GetHowManyTimes(quantity));
         var source = GetSource(isPlayer);
-        yield return game.AddCounters(new BugCounter(CardGameDef.Counter.Area.Global), -cardsToDraw, source, true);
+        yield return game.AddCounters(new BugCounter(Counter.Area.Global), -cardsToDraw, source, true);
         yield return game.DrawCards(isPlayer, cardsToDraw);
     }
 }

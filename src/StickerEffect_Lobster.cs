@@ -1,6 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Adds fish and bugs to the global area, both multiplied by the stack size.
@@ -31,13 +30,13 @@ public class StickerEffect_Lobster : StickerEffectResource, IResolvable
     public override string GetCardSubDescription(int quantity)
     {
         // Explains both counter types, one per line, each led by its icon.
-        return Utu.Tr("COUNTER_MULTIPLE_ICON_PREFIX", TextIcon.Fish(30)) + new FishCounter(CardGameDef.Counter.Area.Global).GetDescription(1) + " \n" + Utu.Tr("COUNTER_MULTIPLE_ICON_PREFIX", TextIcon.Bug(30)) + new BugCounter(CardGameDef.Counter.Area.Global).GetDescription(1);
+        return Utu.Tr("COUNTER_MULTIPLE_ICON_PREFIX", TextIcon.Fish(30)) + new FishCounter(Counter.Area.Global).GetDescription(1) + " \n" + Utu.Tr("COUNTER_MULTIPLE_ICON_PREFIX", TextIcon.Bug(30)) + new BugCounter(Counter.Area.Global).GetDescription(1);
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         var source = GetSource(isPlayer);
-        yield return game.AddCounters(new FishCounter(CardGameDef.Counter.Area.Global), GainHowManyFish * quantity, source, true);
-        yield return game.AddCounters(new BugCounter(CardGameDef.Counter.Area.Global), GainHowManyBugs * quantity, source, true);
+        yield return game.AddCounters(new FishCounter(Counter.Area.Global), GainHowManyFish * quantity, source, true);
+        yield return game.AddCounters(new BugCounter(Counter.Area.Global), GainHowManyBugs * quantity, source, true);
     }
 }

@@ -20,7 +20,7 @@ public class StickerEffect_Lollipop : StickerEffectResource, IResolvable
         return Utu.Tr("STICKER_LOLLIPOP");
     }
 
-    public override string GetCardDescription(int quantity, CardGameDef.Unity.Card card)
+    public override string GetCardDescription(int quantity, Card card)
     {
         if (quantity > 1)
         {
@@ -36,7 +36,7 @@ public class StickerEffect_Lollipop : StickerEffectResource, IResolvable
         return new string[0];
     }
 
-    public IEnumerator Resolve(Game game, bool isPLayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPLayer, int quantity, Card card)
     {
         // A card costing zero grants nothing.
         yield return game.AddFav(GainHowManyStarsForEachCandy * quantity * card.CardCost.Cost, isPLayer);

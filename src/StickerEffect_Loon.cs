@@ -1,7 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Trades this side's candy for global fish, at most UpToHowManyTimes candy per resolve.
@@ -39,7 +37,7 @@ public class StickerEffect_Loon : StickerEffectResource, IResolvable
         return new []{"convert"};
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         var candyToConvert = Mathf.Min(game.GetCandyCount(isPlayer), UpToHowManyTimes);
         yield return game.AddCandy(-candyToConvert, isPlayer);

@@ -1,6 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Raises the candy a card yields by a percentage after the card's results are known.
@@ -28,7 +27,7 @@ public class StickerEffect_ManaPotion : StickerEffectResource, ICardResultResolv
         return new[] {"boost"};
     }
 
-    public IEnumerator CardResult_Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator CardResult_Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         if (card.GetCardResults(game, isPlayer).CandyGained <= 0)
         {

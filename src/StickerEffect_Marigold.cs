@@ -1,6 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef;
 
 /// <summary>
 /// Adds Marigold counters to the owner's side per leaf on the whole field.
@@ -25,7 +24,7 @@ public class StickerEffect_Marigold : StickerEffectResource, IResolvable
 
     public override string GetCardSubDescription(int quantity)
     {
-        return new MarigoldCounter(CardGameDef.Counter.Area.Global).GetDescription(1);
+        return new MarigoldCounter(Counter.Area.Global).GetDescription(1);
     }
 
     public override string[] GetKeywords(int quantity)
@@ -33,9 +32,9 @@ public class StickerEffect_Marigold : StickerEffectResource, IResolvable
         return new string[0];
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        var owner = isPlayer ? CardGameDef.Counter.Area.Player : CardGameDef.Counter.Area.Opponent;
+        var owner = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
         int leafCountForWholeExuberance = GetLeafCounterQuantities(game, Counter.AreaFlags.All);
         var source = GetSource(isPlayer);
         // With no leaves this adds zero counters.

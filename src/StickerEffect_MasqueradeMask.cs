@@ -1,6 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Both hands are discarded before either side draws, so every card drawn comes after both
@@ -23,7 +22,7 @@ public class StickerEffect_MasqueradeMask : StickerEffectResource, IResolvable
         return new string[0];
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         yield return game.DiscardAllCards(isPlayer);
         yield return game.DiscardAllCards(!isPlayer);

@@ -1,7 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Spends the streak to gain favour per streak counter.
@@ -23,7 +21,7 @@ public class StickerEffect_Microphone : StickerEffectResource, IResolvable
         return new[] {"convert"};
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         var side = isPlayer ? Counter.AreaFlags.Player : Counter.AreaFlags.Opponent;
         // The streak count is read before ResetStreak clears it.

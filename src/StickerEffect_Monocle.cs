@@ -1,6 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef;
 
 /// <summary>
 /// Adds fever equal to this side's favour times the stack size.
@@ -17,7 +16,7 @@ public class StickerEffect_Monocle: StickerEffectResource, IResolvable
         return new []{"fever", "fever mult"};
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         var fav = game.GetFav(isPlayer);
         // Negative favour gives negative fever.

@@ -1,7 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Gives candy and draws cards, both scaled linearly by stack size.
@@ -28,7 +26,7 @@ public class StickerEffect_Mouse : StickerEffectResource, IResolvable
         return new string[0];
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         // Candy is added before the cards are drawn.
         yield return game.AddCandy(quantity * GainHowManyCandy, isPlayer);

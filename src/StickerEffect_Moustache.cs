@@ -2,8 +2,6 @@ using Godot;
 using System;
 using System.Collections;
 using System.Linq;
-using CardGameDef;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Both hands refill one card at a time until each reaches the limit or runs out of cards.
@@ -30,7 +28,7 @@ public class StickerEffect_Moustache : StickerEffectResource, IResolvable
         return new string[0];
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         // Continues while either side can still progress, so one empty side does not stop the
         // other.

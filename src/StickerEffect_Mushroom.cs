@@ -1,6 +1,4 @@
 using System.Collections;
-using CardGameDef;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Adds one mushroom to the owner's side; each copy beyond the first gives one candy.

@@ -1,7 +1,5 @@
 using Godot;
 using System.Collections;
-using CardGameDef;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Gains candy for each streak counter, capped, then grows the streak, repeated once per stacked
@@ -49,7 +47,7 @@ public class StickerEffect_MusicNote : StickerEffectResource, IResolvable
         return StreakCounter.GetCounterDescription(Counter.Area.Player);
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         for (int i = 0; i < quantity; i++)

@@ -1,8 +1,6 @@
 using Godot;
 using System.Collections;
 using System.Collections.Generic;
-using CardGameDef;
-using CardGameDef.Unity;
 
 /// <summary>
 /// Looks at draw + discard cards from the owner's pile, the owner discards the surplus, and keeps

@@ -23,7 +23,7 @@ public class StickerEffect_Orc : StickerEffectResource, IResolvable
         return new string[0];
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         if (card.GetStickerEffects().Where(x => x.Visible).Count() > 1)
         {

@@ -18,7 +18,7 @@ public class StickerEffect_Ostrich : StickerEffectResource, IResolvable
         return new[] {"fever mult"};
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         // Base favour plus (quantity + 1) times the current fever multiplier; 2 copies at base 3
         // and multiplier 2 give 6 + 6 = 12.

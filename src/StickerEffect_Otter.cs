@@ -1,8 +1,6 @@
 using Godot;
 using System;
 using System.Collections;
-using CardGameDef;
-using CardGameDef.Unity;
 
 public class StickerEffect_Otter : StickerEffectResource, IResolvable
 {

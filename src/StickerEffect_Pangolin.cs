@@ -26,9 +26,9 @@ public class StickerEffect_Pangolin : StickerEffectResource, IResolvable
         return new string[0];
     }
 
-    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, CardGameDef.Unity.Card card)
+    public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        int shieldCount = GetShieldCounterQuantities(game, CardGameDef.Counter.AreaFlags.All);
+        int shieldCount = GetShieldCounterQuantities(game, Counter.AreaFlags.All);
 
         if (shieldCount <= 0)
         {
