@@ -1,5 +1,4 @@
 using Godot;
-using static Pridevan.GDStuff;
 
 [Tool]
 public partial class MessageCard : Control

@@ -1,6 +1,5 @@
 using Godot;
-using static Pridevan.GDStuff;
-using static Pridevan.Utu;
+using static Utu;
 
 public partial class MotivationAmount : Control
 {
@@ -29,7 +28,7 @@ public partial class MotivationAmount : Control
         if (tooltip.UseDefaultTooltipInstead)
             return null;
         
-        tooltip.RichTextLabel.Text = Pridevan.Utu.Tr("MOTIVATION_TOOLTIP");
+        tooltip.RichTextLabel.Text = Utu.Tr("MOTIVATION_TOOLTIP");
 
         return tooltip;
     }

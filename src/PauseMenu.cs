@@ -47,7 +47,7 @@ public partial class PauseMenu : Control
             GameSettings.Instance.GameSpeed = (float)value;
             GameSettings.Instance.Save();
             // Broadcast reaches this menu too, whose handler resets the slider to the saved value.
-            GetTree().Root.PropagateNotification(ZentatraNotifications.GameSpeedChanged);
+            GetTree().Root.PropagateNotification(UtuNotifications.GameSpeedChanged);
         };
         ResetToDefault.Pressed += OnResetToDefaultPressed;
     }
@@ -71,7 +71,7 @@ public partial class PauseMenu : Control
         var defaultSettings = new GameSettings();
         GameSettings.Instance.GameSpeed = defaultSettings.GameSpeed;
         GameSettings.Instance.Save();
-        GetTree().Root.PropagateNotification(ZentatraNotifications.GameSpeedChanged);
+        GetTree().Root.PropagateNotification(UtuNotifications.GameSpeedChanged);
     }
 
     private void OnCardContinuePressed()
@@ -81,7 +81,7 @@ public partial class PauseMenu : Control
         GameSettings.Instance.CardContinueButton = !GameSettings.Instance.CardContinueButton;
         CardContinueButton.ButtonPressed = GameSettings.Instance.CardContinueButton;
         GameSettings.Instance.Save();
-        GetTree().Root.PropagateNotification(ZentatraNotifications.PauseCardsChanged);
+        GetTree().Root.PropagateNotification(UtuNotifications.PauseCardsChanged);
     }
 
     private bool IsInGameScene()
@@ -109,11 +109,11 @@ public partial class PauseMenu : Control
 
         // Re-reading settings keeps this menu in sync when another instance or the reset changes
         // them.
-        if (what == ZentatraNotifications.GameSpeedChanged)
+        if (what == UtuNotifications.GameSpeedChanged)
         {
             InitGameSpeedSetting();
         }
-        if (what == ZentatraNotifications.PauseCardsChanged)
+        if (what == UtuNotifications.PauseCardsChanged)
         {
             InitCardContinueButton();
         }

@@ -243,7 +243,7 @@ public partial class RewardOverlay : Control
             else
             {
                 RunInfo.SelectedItemIds.Add(rewardId);
-                GetTree().Root.PropagateNotification(ZentatraNotifications.ItemsChanged);
+                GetTree().Root.PropagateNotification(UtuNotifications.ItemsChanged);
             }
         }
         else
@@ -518,7 +518,7 @@ public partial class RewardOverlay : Control
 
         if (rewardTypeId == RewardTypes.Sticker)
         {
-            SetText(Zentatra.Tr("menu.sticker"));
+            SetText(Utu.Tr("menu.sticker"));
             var instance = Card.CachedStickerScene.Instantiate<Sticker>();
 
             if (hoverHighlight)
@@ -629,7 +629,7 @@ public partial class RewardOverlay : Control
             targetContainer.AddChild(instance);
             targetContainer.GetParent<Control>().Visible = true;
             _hoverables.Add(instance);
-            SetText(Zentatra.Tr("menu.candy_coins"));
+            SetText(Utu.Tr("menu.candy_coins"));
         }
         else if (rewardTypeId == RewardTypes.BoosterPack)
         {
@@ -655,7 +655,7 @@ public partial class RewardOverlay : Control
             targetContainer.AddChild(instance);
             targetContainer.GetParent<Control>().Visible = true;
             _hoverables.Add(instance);
-            SetText(Zentatra.Tr("menu.booster_pack"));
+            SetText(Utu.Tr("menu.booster_pack"));
         }
         else if (rewardTypeId == RewardTypes.Item)
         {
@@ -682,7 +682,7 @@ public partial class RewardOverlay : Control
             targetContainer.AddChild(instance);
             targetContainer.GetParent<Control>().Visible = true;
             _hoverables.Add(instance);
-            SetText(Zentatra.Tr("menu.item"));
+            SetText(Utu.Tr("menu.item"));
 
             if (tooltipContainer is not null)
             {

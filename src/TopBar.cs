@@ -150,7 +150,7 @@ public partial class TopBar : Control
 			return;
 		if (what == 60001)
 			UpdateCoins();
-		if (what == ZentatraNotifications.ItemsChanged)
+		if (what == UtuNotifications.ItemsChanged)
 			UpdateItems();
 		if (what == 60001)
 			UpdateMotivation();
@@ -173,7 +173,7 @@ public partial class TopBar : Control
 	public void UpdateMotivation()
 	{
 		_motivationText.Text = RunInfo.Motivation.ToString();
-		_motivationText.GetParent<Control>().TooltipText = Zentatra.Tr("MOTIVATION_TOOLTIP");
+		_motivationText.GetParent<Control>().TooltipText = Utu.Tr("MOTIVATION_TOOLTIP");
 		_motivationCount = RunInfo.Motivation;
 	}
 
@@ -224,7 +224,7 @@ public partial class TopBar : Control
 			_daysContainer.RemoveChild(child);
 			child.QueueFree();
 		}
-		_weekText.Text = Zentatra.Tr("TOPBAR_WEEK", RunInfo.Week);
+		_weekText.Text = Utu.Tr("TOPBAR_WEEK", RunInfo.Week);
 		// This gives a zero-based weekday with day 1 as its first day. For example, day 10 gives
 		// index 2, so slots 0 and 1 are past and slot 2 is today.
 		var dayIndex   = (RunInfo.Day - 1) % 7;

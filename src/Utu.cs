@@ -60,7 +60,7 @@
         /// and upper-cased, so " cardName " looks up "CARDNAME". Icons are expanded before
         /// keywords, so icon markers inside keyword text are not expanded by this pass.
         /// </summary>
-        public static string Tr(string key)
+        public static string Tr(this string key)
         {
             try
             {
@@ -79,7 +79,7 @@
             }
         }
 
-        public static string Tr(string key, params object[] args)
+        public static string Tr(this string key, params object[] args)
         {
             try
             {
