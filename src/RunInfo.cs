@@ -130,7 +130,7 @@ public static class RunInfo
         {
             foreach (Sticker sticker in card.GetAllStickers())
             {
-                StickerData stickerData = GameDb.StickerRepository.GetSticker(sticker.StickerId);
+                StickerRepository.StickerData stickerData = GameDb.StickerRepository.GetSticker(sticker.StickerId);
                 foreach (string category in stickerData.Categories)
                 {
                     categories.TryAdd(category, 0);

@@ -1,5 +1,6 @@
 using System;
 using Godot;
+using static Counter;
 
 public class StreakCounter : CounterResource
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Godot;
+using static Counter;
 
 /// <summary>
 /// Tennis Ball: When removed, get 1 star.

@@ -1,5 +1,6 @@
 using System.Collections;
 using Godot;
+using static Counter;
 
 /// <summary>
 /// Tulip: Bloom at the beginning of your next turn. Get 3 stars per tulip.

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using Godot;
+using static Counter;
 
 /// <summary>
 /// Base class for counters that get affected when or if a turn is started in their owners area.
