@@ -1,5 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text.Json;
 using Godot;
+using FileAccess = Godot.FileAccess;
 using Steamworks;
 
 public class Achievement

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Godot;
 using Godot.Bridge;
-using GameDb;
+using static GameDb;
 
 public partial class CardEditor : Control, IEvent, IView
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Godot;
+using Range = System.Range;
 
 public partial class Collections : Control, IEvent, IView
 {

@@ -1,5 +1,4 @@
 using Godot;
-using godot_proj;
 
 public partial class DevConsoleContext : GodotObject, IDevConsoleContext
 {

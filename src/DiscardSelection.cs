@@ -1,8 +1,5 @@
 using Godot;
 using System;
-using static CardGameProto.Utils;
-using static CardGameProto.Data;
-using CardGameProto;
 
 
 public partial class DiscardSelection : Control

@@ -1,4 +1,3 @@
-using CardGameProto.Core.Tutorial;
 using Godot;
 using System;
 using System.Collections;

@@ -1,7 +1,6 @@
 using Godot;
 using System;
 using System.Collections;
-using CardGameProto.Metasystem.Tutorial;
 
 /*
 Call the Appear method to show the turn change popup.

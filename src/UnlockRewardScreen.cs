@@ -175,7 +175,7 @@ public partial class UnlockRewardScreen : Control, IEvent, IView
 				child.QueueFree();
 			}
 
-			InstantiateStickerRewards(unlockedStickers.Take(new Range(i, i + _stickersAtOnce)), stickerEffect);
+			InstantiateStickerRewards(unlockedStickers.Take(new System.Range(i, i + _stickersAtOnce)), stickerEffect);
 
 			StickersRewardRoot.Visible = true;
 			yield return PlayAnimation(_stickersAppearAnimation);

@@ -1,5 +1,4 @@
 using Godot;
-using static Godot.GetTreeExtensions;
 
 public partial class VFX_Number_ChangeFever : Node2D
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Godot;
-using static Godot.GetTreeExtensions;
 
 public partial class VFX_Number_FavPoint : Node2D
 {
