@@ -18,7 +18,7 @@ public abstract class CSVReader
         return line.Any(part => !string.IsNullOrWhiteSpace(part) && !string.IsNullOrEmpty(part));
     }
 
-    public CSVReader Read(string path)
+    internal CSVReader ReadFile(string path)
     {
         var watch = Stopwatch.StartNew();
         // A missing file is only logged; the repository stays as it was and callers still get the
@@ -67,4 +67,10 @@ public abstract class CSVReader
     {
         return line.Split(',');
     }
+}
+
+public static class CSVReaderExtensions
+{
+    // Typed like the repository it is called on, so a chained Read can be assigned to it.
+    public static T Read<T>(this T reader, string path) where T : CSVReader => (T)reader.ReadFile(path);
 }
