@@ -67,4 +67,10 @@ public class StoryDnd_AIAgent : AIAgent
 		// Discard first card in hand.
 		return hand.FirstOrDefault();
 	}
+
+	public override CounterResource EvaluateCounterToRemove(Game game)
+	{
+		// Remove the first counter on the player's or the global side, never a cat counter.
+		return game.GetCounters(Counter.AreaFlags.Global | Counter.AreaFlags.Player).FirstOrDefault(x => x.CounterResource.GetType() != typeof(CatCounter))?.CounterResource;
+	}
 }
