@@ -19,7 +19,7 @@ public class BaseBallCounter : CounterResource
 
 	public override string GetDescription(int quantity)
 	{
-		if (Area == Counter.Area.Card)
+		if (Area == Counter.Area.Global)
 		{
 			if (quantity > 1) return Utu.Tr("COUNTER_BASEBALL_MULTIPLE", GiveHowManyStars, quantity);
 			return Utu.Tr("COUNTER_BASEBALL", GiveHowManyStars);
@@ -45,9 +45,9 @@ public class BaseBallCounter : CounterResource
 	{
 		// Example: 2 stars per counter with 3 removed gives 6 favour points.
 		int amount = GiveHowManyStars * quantity;
-		// Counters on a card grant nothing when removed; only player or opponent areas award
+		// Global counters grant nothing when removed; only player or opponent areas award
 		// favour.
-		if (Area == Counter.Area.Card)
+		if (Area == Counter.Area.Global)
 		{
 			yield break;
 		}
@@ -57,7 +57,7 @@ public class BaseBallCounter : CounterResource
 		}
 		else
 		{
-			// Any area other than Card or Player counts as the opponent and passes false.
+			// Any area other than Global or Player counts as the opponent and passes false.
 			yield return Game.AddFav(amount, false);
 		}
 	}

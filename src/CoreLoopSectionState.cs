@@ -8,6 +8,7 @@ public class CoreLoopSectionState
     Incomplete,
     CompletedOrWin,
     Lost,
+    Skipped,
   }
 
   public string EventId { get; set; }

@@ -32,6 +32,6 @@ public class Item_Fluffy : ItemResource
     /// </summary>
     public override IEnumerator OnTrigger()
     {
-        yield return Game.FeverBar.AddFever(FeverAmount, IsPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.NPC);
+        yield return Game.FeverBar.AddFever(FeverAmount, IsPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.Opponent);
     }
 }

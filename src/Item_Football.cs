@@ -44,6 +44,6 @@ public class Item_Football : ItemResource
 
     public override IEnumerator OnTrigger()
     {
-        yield return Game.FeverBar.AddFever(3, IsPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.NPC);
+        yield return Game.FeverBar.AddFever(3, IsPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.Opponent);
     }
 }

@@ -26,6 +26,6 @@ public class Item_GameConsole : ItemResource
     /// </summary>
     public override IEnumerator OnTrigger()
     {
-        yield return Game.FeverBar.AddFever(10, IsPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.NPC);
+        yield return Game.FeverBar.AddFever(10, IsPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.Opponent);
     }
 }

@@ -46,6 +46,6 @@ public class Item_GardenHose : ItemResource
 
     public override IEnumerator OnTrigger()
     {
-        yield return Game.FeverBar.AddFever(-DecreaseHowMuchFever, IsPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.NPC);
+        yield return Game.FeverBar.AddFever(-DecreaseHowMuchFever, IsPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.Opponent);
     }
 }

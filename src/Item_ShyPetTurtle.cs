@@ -27,7 +27,7 @@ public class Item_ShyPetTurtle : ItemResource
     /// </summary>
     public override IEnumerator OnTrigger()
     {
-        Counter.Area area = IsPlayer ? Counter.Area.Player : Counter.Area.NPC;
+        Counter.Area area = IsPlayer ? Counter.Area.Player : Counter.Area.Opponent;
         Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.NPC;
         yield return Game.AddCounters<ShieldCounter>(new ShieldCounter(area), 10, source, true);
     }

@@ -1106,5 +1106,7 @@ public partial class Sticker : Control, ISave, IHoverable
         Gold = 2,
         Disposable = 3,
         Worn = 4,
+        Negative = 5,
+        Aberrant = 6,
     }
 }

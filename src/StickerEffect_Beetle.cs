@@ -39,7 +39,7 @@ public class StickerEffect_Beetle : StickerEffectResource, IResolvable
     /// </summary>
     public System.Collections.IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        var area = isPlayer ? Counter.Area.Local : Counter.Area.Opponent;
+        var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
         var source = GetSource(isPlayer);
         yield return game.AddCounters<BugCounter>(new BugCounter(Counter.Area.Global), GainHowManyBugs * quantity, source);
         yield return game.AddCounters(new ShieldCounter(area), GainHowManyShield * quantity, source);

@@ -47,7 +47,7 @@ public class StickerEffect_BikeHelmet : StickerEffectResource, IResolvable
         // Stars are removed before the shields are added, so anything reacting to the star loss
         // runs first.
         yield return game.AddFav(-favToRemove, isPlayer);
-        var area = isPlayer ? Counter.Area.Local : Counter.Area.Opponent;
+        var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
         var source = GetSource(isPlayer);
 
         yield return game.AddCounters(new ShieldCounter(area), favToRemove * GetHowManyShieldsPerStar(quantity), source);

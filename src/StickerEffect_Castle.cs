@@ -30,7 +30,7 @@ public class StickerEffect_Castle : StickerEffectResource, IResolvable
 
     public System.Collections.IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        var area = isPlayer ? Counter.Area.Local : Counter.Area.Opponent;
+        var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
 
         // Counts tokens in every area, not only the resolving side's.
         if (game.GetCounters(Counter.AreaFlags.All).Count < RequiredCount)

@@ -26,7 +26,7 @@ public class StickerEffect_Cat : StickerEffectResource, IResolvable
     }
     public System.Collections.IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        var area = isPlayer ? Counter.Area.Opponent : Counter.Area.Local;
+        var area = isPlayer ? Counter.Area.Opponent : Counter.Area.Player;
 
         var source = GetSource(isPlayer);
         // Adds one token per copy; CounterHowManyCards only feeds the description.

@@ -28,7 +28,7 @@ public class StickerEffect_Cerberus : StickerEffectResource, IResolvable
 
     public System.Collections.IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        var area = isPlayer ? Counter.Area.Local : Counter.Area.Opponent;
+        var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
         // Checks the other side's stars, not the resolving side's.
         if (game.GetFav(!isPlayer) < RequiredCount)
             yield break;

@@ -23,7 +23,7 @@ public class StickerEffect_Parrot :
     public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         // Parrots go to the resolving side's own area, with one token per stacked sticker.
-        var area = isPlayer ? Counter.Area.Player : Counter.Area.NPC;
+        var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
         var source = isPlayer ? Game.Source.Player : Game.Source.Npc;
         yield return game.AddCounters<ParrotCounter>(
             new ParrotCounter(area), quantity, source,

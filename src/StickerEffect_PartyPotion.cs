@@ -28,6 +28,6 @@ public class StickerEffect_PartyPotion : StickerEffectResource, ICardResultResol
                            card.GetCardResults(game, isPlayer).FeverGained);
         yield return game.FeverBar.AddFever(result, isPlayer
             ? FeverBar.FeverSource.Player
-            : FeverBar.FeverSource.Npc);
+            : FeverBar.FeverSource.Opponent);
     }
 }

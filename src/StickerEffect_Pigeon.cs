@@ -44,7 +44,7 @@ public class StickerEffect_Pigeon :
     
     public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        var area = isPlayer ? Counter.Area.Player : Counter.Area.NPC;
+        var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
         var source = GetSource(isPlayer);
         yield return game.AddCounters<PigeonCounter>(
             new PigeonCounter(area), AddHowManyPigeons,

@@ -19,6 +19,6 @@ public class StickerEffect_Planet :
     {
         yield return game.FeverBar.AddFever(GainHowMuchFever * quantity, isPlayer
             ? FeverBar.FeverSource.Player
-            : FeverBar.FeverSource.Npc);
+            : FeverBar.FeverSource.Opponent);
     }
 }

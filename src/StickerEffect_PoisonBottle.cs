@@ -50,7 +50,7 @@ public class StickerEffect_PoisonBottle :
         }
 
         // Poison goes to the opponent's area.
-        var area = isPlayer ? Counter.Area.NPC : Counter.Area.Player;
+        var area = isPlayer ? Counter.Area.Opponent : Counter.Area.Player;
         yield return game.AddCounters<PoisonCounter>(
             new PoisonCounter(area), pieces,
             source, true);

@@ -27,7 +27,7 @@ public class StickerEffect_Prince :
     
     public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        var area = isPlayer ? Counter.Area.Player : Counter.Area.NPC;
+        var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
         
         var candyBar = isPlayer ? game.PlayerCandyBar : game.NpcCandyBar;
         // Fires only when the resolver's candy equals RequiredCount exactly.

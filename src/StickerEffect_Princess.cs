@@ -29,7 +29,7 @@ public class StickerEffect_Princess :
 
     public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        var area = isPlayer ? Counter.Area.Player : Counter.Area.NPC;
+        var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
 
         var hand = isPlayer ? game.PlayerHand.Cards.Count() : game.NPCHand.Cards.Count();
         // Fires only when the resolver's hand size equals RequiredCount exactly.

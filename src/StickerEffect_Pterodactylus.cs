@@ -25,7 +25,7 @@ public class StickerEffect_Pterodactylus :
 
     public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        var area = isPlayer ? Counter.Area.Player : Counter.Area.NPC;
+        var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
 
         var source = GetSource(isPlayer);
 

@@ -24,6 +24,6 @@ public partial class StickerEffect_UFO : StickerEffectResource, IResolvable
         // At or above the threshold multiplier the sticker gives nothing at all.
         if (game.FeverBar.FeverMultiplier >= FeverMultiplierThreshold) yield break;
         yield return game.AddFav(GainHowManyStars * quantity, isPlayer);
-        yield return game.FeverBar.AddFever(GainHowMuchFever * quantity, isPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.NPC);
+        yield return game.FeverBar.AddFever(GainHowMuchFever * quantity, isPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.Opponent);
     }
 }

@@ -24,7 +24,7 @@ public partial class StickerEffect_WarHorn : StickerEffectResource, ICardResultR
 		{
 			// Percent of fever gained, truncated toward zero: 25% of 10 fever gives 2.
 			var totalFever = (int)(BoostPercentage * quantity / 100.0f * card.GetCardResults(game, isPlayer).FeverGained);
-			yield return game.FeverBar.AddFever(totalFever, isPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.NPC);
+			yield return game.FeverBar.AddFever(totalFever, isPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.Opponent);
         }
 		if (card.GetCardResults(game, isPlayer).StarsGained > 0)
 		{

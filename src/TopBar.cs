@@ -207,7 +207,7 @@ public partial class TopBar : Control
 				// Every slot of a schedule selection is drawn with the state of the one schedule
 				// item it belongs to.
 				var state = item == currentSection ? Event.EState.Present : Event.EState.Upcoming;
-				if (item.State != CoreLoopSectionState.EState.Upcoming)
+				if (item.State != CoreLoopSectionState.EState.Incomplete)
 					state = Event.EState.Past;
 
 				var rotation = GD.RandRange(-10.0, 10.0);
