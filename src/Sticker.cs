@@ -979,7 +979,7 @@ public partial class Sticker : Control, ISave, IHoverable
         foreach (IStickerArea stickerArea in StickerArea.Areas)
         {
             int requirement = 0;
-            if (stickerArea.VerticeRequirementForStickers == IStickerArea.VerticeRequirement.One)
+            if (stickerArea.VerticeRequirementForStickers == IStickerArea.VerticeRequirement.Single)
             {
                 requirement = 1;
             }
