@@ -112,7 +112,7 @@ public partial class CandyBar : Control
 		// Keeps the cost preview in step with the new count.
 		VisualizeCardCost(_currentCardCost);
 	}
-	public void AddCandy(int amount, int? limit)
+	public void AddCandy(int amount, int? limit = null)
 	{
 		CandyCount += amount;
 		// Clamps to zero first, then to the optional limit, so a limit below zero would still win.
@@ -123,4 +123,9 @@ public partial class CandyBar : Control
 		}
 		UpdatePointVisuals();
 	}
+
+	/// <summary>
+	/// A discarded card drops its candy value, its cost.
+	/// </summary>
+	public int GetRequiredCandyDrop(Card card) => card.CardCost.Cost;
 }

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Godot;
@@ -84,6 +85,12 @@ public partial class CardPile : Control
 		}
 
 		CardAdded?.Invoke(card);
+	}
+
+	public IEnumerator AddCardWithDelay(Card card)
+	{
+		AddCard(card);
+		yield return new WaitForSeconds(0.1f);
 	}
 
 	public void RemoveCard(Card card)

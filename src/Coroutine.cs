@@ -11,6 +11,7 @@ public class Coroutine
 {
     protected IEnumerator Enumerator;
     public bool HasCompleted { get; protected set; }
+    public static double EngineGetProcessDeltaTime => CoroutineRunner.LastDelta;
 
     public Coroutine(IEnumerator enumerator)
     {

@@ -51,9 +51,18 @@ public static class CoroutineRunner
         _stackList.Add(coroutine);
     }
 
-    public static void Run(IEnumerator enumerator)
+    public static Coroutine Run(IEnumerator enumerator, GodotObject owner = null)
     {
-        _stackList.Add(new Coroutine(enumerator));
+        // An owned coroutine stops once its owner has been freed.
+        var coroutine = new Coroutine(owner == null ? enumerator : WhileValid(enumerator, owner));
+        _stackList.Add(coroutine);
+        return coroutine;
+    }
+
+    private static IEnumerator WhileValid(IEnumerator enumerator, GodotObject owner)
+    {
+        while (GodotObject.IsInstanceValid(owner) && enumerator.MoveNext())
+            yield return enumerator.Current;
     }
 
     /// <summary>

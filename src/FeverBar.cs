@@ -19,6 +19,8 @@ public partial class FeverBar : Control
 
     public int Fever { get; private set; } = 0;
     public int FeverMultiplier { get; private set; } = 1;
+    // FeverMultiplier values by name; Lightning is the top multiplier (Fever at MaxFever).
+    public enum FeverStates { MinusSnake = 1, NoChange = 2, Lightning = 4 }
     public int MaxFever = 30;
 
     double _feverAnimationStart = 0;

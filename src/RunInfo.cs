@@ -7,6 +7,8 @@ using Godot;
 public static class RunInfo
 {
     public static int MaxHandSize { get; set; } = 5;
+    // Index of the current combat station of the run: the number of combats won so far.
+    public static int CurrentStationIndex => RunInfoStats.GetCardBattleWinCount();
     private static int _coins;
 
     /// <summary>
@@ -290,6 +292,9 @@ public static class RunInfoStats
     }
 
     public static RunInfoStatsData Data { get; set; }
+
+    // Sticker ids that the breakdown groups into families.
+    private enum Stickers { Bug1, Bug2, Bug4, Candy1, Candy2 }
 
     public static void Initialize()
     {

@@ -288,7 +288,7 @@ public partial class UnlockRewardScreen : Control, IEvent, IView
 	{
 		for (int i = 0; i < StickersRewardContainer.GetChildCount(); ++i)
 		{
-			yield return new WaitForSeconds(_delayBetweenStickerRevealSeconds, processAlways: true);
+			yield return new WaitForSeconds(_delayBetweenStickerRevealSeconds, applyGameSpeed: false);
 
 			if (!IsInstanceValid(this) || i >= StickersRewardContainer.GetChildCount() || !_showStickers)
 			{
