@@ -19,4 +19,14 @@ public partial class CounterSelection : Control
 		// invoked without a null check.
 		Button.Pressed += () => OnDiscardPressed();
 	}	
+
+	/// <summary>
+	/// Shows a picked counter on the panel where it stood on the board.
+	/// </summary>
+	public void AddCounter(Counter counter, Vector2 globalPosition, Vector2 size)
+	{
+		CardPoint.AddChild(counter);
+		counter.GlobalPosition = globalPosition;
+		counter.Size = size;
+	}
 }
