@@ -5,7 +5,7 @@ using static Sticker;
 
 public class CardFactory
 {
-  public static Card Create(string cardBaseId, IEnumerable<(string, Effect)> stickers, bool isOwnedByPlayer)
+  public static Card Create(string cardBaseId, IEnumerable<(string, Effect)> stickers, bool isOwnedByPlayer = true)
   {    
     return Create(GameDb.CardBaseRepository.GetScene(cardBaseId), stickers, isOwnedByPlayer);
   }
@@ -34,7 +34,7 @@ public class CardFactory
     return card;
   }
 
-  public static Card CreateCopy(Card card, bool isOwnedByPlayer)
+  public static Card CreateCopy(Card card, bool isOwnedByPlayer = true)
   {
     // The base is found from the source card's scene path, so the copy uses the same card base.
     var cardBaseId = GameDb.CardBaseRepository.GetCardBaseId(card.SceneFilePath);

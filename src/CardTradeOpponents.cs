@@ -228,7 +228,7 @@ public partial class CardTradeOpponents : Control
 			if (selectedCard != null)
 			{
 				yield return CardFactory.Create(selectedCard.CardBaseId, selectedCard.Stickers
-					, forceInteractable: true);
+					, isOwnedByPlayer: true);
 			}
 		}
 	}

@@ -19,7 +19,7 @@ public class Checkpoint_CombatItem : TutorialCheckpoint
 
         // Built from the whole entry with an explicit scene path, and parented to the default
         // point rather than to the game.
-        TextBox textBox = TextBox.Create(entry, position: tbOrigin.GlobalPosition, parent: tbOrigin, TextBoxScenePath: "res://Art/UI/TextBox.tscn");
+        TextBox textBox = TextBox.Create(entry, position: tbOrigin.GlobalPosition, parent: tbOrigin, scenepath: "res://Art/UI/TextBox.tscn");
         textBox.SetNextButtonVisibility(true);
 
         yield return textBox.Appear();

@@ -22,7 +22,7 @@ public class Checkpoint_CombatPlayCard : TutorialCheckpoint
         AnimationPlayer animationPlayer = arrow.GetNode("AnimationPlayer") as AnimationPlayer;
         animationPlayer.Play("Tutorial_Arrow_PlayCard_Animation");
 
-        TextBox textBox = TextBox.Create(entry, position: tbOrigin.GlobalPosition, parent: tbOrigin, TextBoxScenePath: "res://Art/UI/TextBox.tscn");
+        TextBox textBox = TextBox.Create(entry, position: tbOrigin.GlobalPosition, parent: tbOrigin, scenepath: "res://Art/UI/TextBox.tscn");
         textBox.SetNextButtonVisibility(false);
 
         yield return textBox.Appear();

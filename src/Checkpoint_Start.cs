@@ -25,7 +25,7 @@ public class Checkpoint_Start : TutorialCheckpoint
 
 		// Every attempt starts from a fresh run state, so a resumed tutorial does not carry over
 		// sections, stickers or coins from an earlier attempt.
-		RunInfo.Initialize(usePlayerCharacter: true);
+		RunInfo.Initialize(initializeLoop: true);
 		RunInfo.CoreLoopState.SectionStates.Clear();
 		RunInfo.StickerBook.ClearAllStickers();
 		ChooseStarterPack.RecordSelection("Tutorial");

@@ -14,7 +14,7 @@ public class Checkpoint_StartPrompt : TutorialCheckpoint
 		var startScene = tutorialParameters.StartScene;
 		
 		GameDb.Initialize();
-		RunInfo.Initialize(usePlayerCharacter: true);
+		RunInfo.Initialize(initializeLoop: true);
 		RunInfo.CoreLoopState.SectionStates.Clear();
 		RunInfo.StickerBook.ClearAllStickers();
 		ChooseStarterPack.RecordSelection("Tutorial");

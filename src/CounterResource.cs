@@ -22,10 +22,10 @@ public abstract class CounterResource
 
     protected Game Game { get; private set; }
 
-    protected CounterResource(string id, Counter.Area area)
+    protected CounterResource(string type, Counter.Area defaultArea)
     {
-        Id = id;
-        Area = area;
+        Id = type;
+        Area = defaultArea;
     }
 
     public abstract CounterResource CreateNew(Counter.Area area);

@@ -144,7 +144,7 @@ public partial class RunWinScreen : Control, IEvent, IView
         var scene = GD.Load<PackedScene>("res://Core/ShareDeckScreen/ShareDeckScreen.tscn");
         var node = scene.Instantiate<ShareDeckScreen>();
         // The projection is lazy. The copies are built only when Initialize enumerates them.
-        var cardData = RunInfo.PlayerCards.Select(c => CardFactory.CreateCopy(c, tempCopy: true));
+        var cardData = RunInfo.PlayerCards.Select(c => CardFactory.CreateCopy(c, isOwnedByPlayer: true));
 
         var tree = GetTree();
         var root = tree.Root.GetChild<StartScene>(0);

@@ -179,8 +179,8 @@ public partial class TextBox : Control
 		return textBox;
 	}
 
-	public static TextBox Create(string dialogue, string texturePath, string videoPath, Vector2 position, Node parent, string scenepath = "res://Art/UI/TextBox.tscn")
+	public static TextBox Create(string content, string texturePath, string videoPath, Vector2 position, Node parent, string scenepath = "res://Art/UI/TextBox.tscn")
 	{
-		return Create(dialogue, texturePath, videoPath, null, null, position, parent, scenepath);
+		return Create(content, texturePath, videoPath, null, null, position, parent, scenepath);
 	}
 }

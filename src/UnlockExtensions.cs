@@ -6,22 +6,25 @@ public static class UnlockExtensions {
 	/// <summary>
 	/// When achievements are disabled and test mode is off, nothing is ever locked.
 	/// </summary>
-	public static bool IsLocked(this IUnlock unlock) {
+	public static bool IsLocked(this IUnlock unlock, string[] newAchievements = null) {
 
 		if (!StartScene.Instance.TestAchievementsWithoutSteam && !Achievements.Enabled) {
 			return false;
 		}
 
+		// Achievements in newAchievements count as completed too.
+		var completed = RunInfo.CompletedAchievements.Concat(newAchievements ?? Array.Empty<string>());
+
 		// Every all-of requirement must be completed, and at least one any-of requirement must be
 		// completed. An empty list imposes no condition.
 		if (unlock.UnlockRequirements.Any()) {
-			if (!unlock.UnlockRequirements.All(requirement => RunInfo.CompletedAchievements.Contains(requirement))) {
+			if (!unlock.UnlockRequirements.All(requirement => completed.Contains(requirement))) {
 				return true;
 			}
 		}
 
 		if (unlock.AnyOneOfUnlockRequirements.Any()) {
-			if (!unlock.AnyOneOfUnlockRequirements.Any(requirement => RunInfo.CompletedAchievements.Contains(requirement))) {
+			if (!unlock.AnyOneOfUnlockRequirements.Any(requirement => completed.Contains(requirement))) {
 				return true;
 			}
 		}
@@ -29,7 +32,7 @@ public static class UnlockExtensions {
 		return false;
 	}
 
-	public static bool IsUnlocked(this IUnlock unlock) {
-		return !unlock.IsLocked();
+	public static bool IsUnlocked(this IUnlock unlock, string[] newAchievements = null) {
+		return !unlock.IsLocked(newAchievements);
 	}
 }
