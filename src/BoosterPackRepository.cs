@@ -79,7 +79,7 @@ public class BoosterPackRepository : CSVReader
     }
   }
 
-  public BoosterPack CreateBoosterPack(StringName boosterPackId, bool hasQuantity, bool hasPrice)
+  public BoosterPack CreateBoosterPack(StringName boosterPackId, bool hasQuantity = false, bool hasPrice = false)
   {
     // Needs PreloadScenes to have run; an unknown id throws KeyNotFoundException.
     BoosterPack satchel = _cachedScenes[boosterPackId].Instantiate<BoosterPack>();

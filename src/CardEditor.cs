@@ -294,7 +294,7 @@ public partial class CardEditor : Control, IEvent, IView
     /// Sorting methods
     private int Sort_Color(Card c)
     {
-        return CardBaseRepository.CardColorSortValue(CardBaseRepository.GetCardBaseId(c.SceneFilePath));
+        return CardBaseRepository.CardColorSortValue(GameDb.CardBaseRepository.GetCardBaseId(c.SceneFilePath));
     }
     
     private int Sort_StickerAmount(Card c)
@@ -542,7 +542,7 @@ public partial class CardEditor : Control, IEvent, IView
     
     private Card CreateCardBase()
     {
-        return CardFactory.Create(CardBaseRepository.GetRandomCardBaseId(), Array.Empty<(string, Sticker.Effect)>());
+        return CardFactory.Create(GameDb.CardBaseRepository.GetRandomCardBaseId(), Array.Empty<(string, Sticker.Effect)>());
     }
 
     public void InitializeEvent(string poolId, string[] parameters)

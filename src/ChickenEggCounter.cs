@@ -9,7 +9,7 @@ public class ChickenEggCounter : CounterResource
 		return new ChickenEggCounter(area);
 	}
 
-	public static string Description(int quantity)
+	public static string Description(int quantity = 1)
 	{
 		// Quantity fills all three slots, so 3 reads as converting 3 eggs into 3 chickens and
 		// gaining 3 stars.

@@ -433,7 +433,7 @@ public partial class ClawMachine : Control, IEvent, IView
 
         if (reward.RewardTypeId == RewardTypes.BoosterPack)
         {
-            BoosterPack ui = GameDb.BoosterPackRepository.CreateBoosterPack(reward.RewardId, upgraded: false, half: false);
+            BoosterPack ui = GameDb.BoosterPackRepository.CreateBoosterPack(reward.RewardId, false, false);
             container.Scale = Vector2.One * 0.8f;
             container.AddChild(ui);
             

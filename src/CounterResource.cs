@@ -30,6 +30,7 @@ public abstract class CounterResource
 
     public abstract CounterResource CreateNew(Counter.Area area);
     public abstract string GetDescription(int quantity);
+    public string GetDescription() => GetDescription(1);
     public abstract string[] GetKeywords(int quantity);
 
     public virtual string GetTypeLabel(int quantity) { return string.Empty; }

@@ -128,7 +128,7 @@ public partial class FavBar : Control
 
     #region animationChanger
 
-    public void SetFavCap(int amount, bool isPlayer) {
+    public void SetFavCap(int amount, bool isPlayer = true) {
 		if(isPlayer)
             SetFavCaps(amount, _maxFav);
         else

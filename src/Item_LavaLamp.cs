@@ -24,9 +24,9 @@ public class Item_LavaLamp : ItemResource
     public override IEnumerator OnTrigger()
     {
         int favCap = (int)(Game.FavBar.PlayerTotalFav * 1.1f);
-        Game.FavBar.SetFavCap(favCap, isPlayers: true);
+        Game.FavBar.SetFavCap(favCap, isPlayer: true);
         favCap = (int)(Game.FavBar.OpponentTotalFav * 1.1f);
-        Game.FavBar.SetFavCap(favCap, isPlayers: false);
+        Game.FavBar.SetFavCap(favCap, isPlayer: false);
         yield break;
     }
 }

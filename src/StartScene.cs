@@ -992,12 +992,12 @@ public partial class StartScene : Control, ISave
 
 	void OnExitPressed()
 	{
-		_Notification(NotificationWMCloseRequest);
+		_Notification((int)NotificationWMCloseRequest);
 	}
 
 	void OnMainMenuPressed()
 	{
-		_Notification(NotificationWMCloseRequest);
+		_Notification((int)NotificationWMCloseRequest);
 	}
 
 	/// <param name="initialize">The things to do before the scene transition hides the old screen. Will always work.</param>
@@ -1123,7 +1123,7 @@ public partial class StartScene : Control, ISave
 			card.SetEditMode(false);
 			card.Visible = false;
 		}
-		RunInfo.StickerBook.SetNodeData(_stickerBookNodeData, deleteChildren: false);
+		RunInfo.StickerBook.SetNodeData(_stickerBookNodeData, false);
 		RunInfo.StickerBook.SetSelected(false);
 		RunInfo.StickerBook.SetSelectable(false);
 	}

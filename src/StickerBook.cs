@@ -220,7 +220,7 @@ public partial class StickerBook : Control
         }
     }
 
-    public void SetEditMode(bool enabled, bool allowHover)
+    public void SetEditMode(bool enabled, bool allowHover = true)
     {
         for (int i = 0; i < StickerContainer.GetChildCount(includeInternal: false); i++)
         {

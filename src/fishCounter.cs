@@ -19,7 +19,7 @@ public class FishCounter : CounterResource, IEndOfRoundResolvable
         return GetCounterDescription(quantity);
     }
 
-    public static string GetCounterDescription(int quantity)
+    public static string GetCounterDescription(int quantity = 1)
     {
         return Utu.Tr("COUNTER_FISH");
     }
