@@ -84,7 +84,7 @@ public partial class RewardOverlay : Control
         for (int i = _hoverables.Count - 1; i >= 0; i--)
         {
             var hoverable = _hoverables[i];
-            if (!IsInstanceValid(hoverable))
+            if (!IsInstanceValid(hoverable as GodotObject))
             {
                 _hoverables.Remove(hoverable);
                 continue;

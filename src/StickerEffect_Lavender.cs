@@ -51,6 +51,6 @@ public class StickerEffect_Lavender : StickerEffectResource, IResolvable
         // Recovery is the per-leaf amount times leaves, capped by the lean and by the stacked
         // maximum; 2 leaves at 6 with lean 10 and max 20 give 10.
         var howMuchFavToRecover = Mathf.Clamp(Mathf.Min(GetRecoveryAmountPerLeaf(quantity) * leafCountForWholeExuberance, fav), 0, GetMaximumRecoveryAmount(quantity));
-        yield return game.FavBar.AddFav(isPlayer ? howMuchFavToRecover : -howMuchFavToRecover, card);
+        yield return game.FavBar.AddFav(isPlayer ? howMuchFavToRecover : -howMuchFavToRecover, new[] { card });
     }
 }
