@@ -294,7 +294,7 @@ public partial class CardEditor : Control, IEvent, IView
     /// Sorting methods
     private int Sort_Color(Card c)
     {
-        return CardBaseRepository.CardColorSortValue(GameDb.CardBaseRepository.GetCardBaseId(c.SceneFilePath));
+        return GameDb.CardBaseRepository.CardColorSortValue(GameDb.CardBaseRepository.GetCardBaseId(c.SceneFilePath));
     }
     
     private int Sort_StickerAmount(Card c)
