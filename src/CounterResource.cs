@@ -22,14 +22,15 @@ public abstract class CounterResource
 
     protected Game Game { get; private set; }
 
-    protected CounterResource(string id, Counter.Area area)
+    protected CounterResource(string type, Counter.Area defaultArea)
     {
-        Id = id;
-        Area = area;
+        Id = type;
+        Area = defaultArea;
     }
 
     public abstract CounterResource CreateNew(Counter.Area area);
     public abstract string GetDescription(int quantity);
+    public string GetDescription() => GetDescription(1);
     public abstract string[] GetKeywords(int quantity);
 
     public virtual string GetTypeLabel(int quantity) { return string.Empty; }

@@ -1,8 +1,5 @@
 using Godot;
 using System;
-using static CardGameProto.Utils;
-using static CardGameProto.Data;
-using CardGameProto;
 
 
 public partial class DiscardSelection : Control
@@ -29,6 +26,23 @@ public partial class DiscardSelection : Control
 
 	[Export] private OutlineRichTextLabel DiscardDescriptionLabel { get; set; }
 	[Export] private OutlineRichTextLabel EffectDescriptionLabel { get; set; }
+
+	/// <summary>
+	/// How many pick slots have been flipped so far.
+	/// </summary>
+	public int PickAmount { get; set; }
+
+	public bool AllowCancel => CancelButton.GetParentControl().Visible;
+
+	public void FlipNext()
+	{
+		PickAmount++;
+	}
+
+	public void ResetView()
+	{
+		PickAmount = 0;
+	}
 
 	public override void _Ready()
 	{

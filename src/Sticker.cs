@@ -106,6 +106,7 @@ public partial class Sticker : Control, ISave, IHoverable
     public event Action? EventHoverStop;
     
     public AnimationPlayer? AnimationPlayer { get; private set; }
+    public StickerAnimationToken AnimationState { get; set; } = StickerAnimationToken.Idle;
 
     public StickerEffectResource Resource { get; private set; }
     public Effect StickerEffect => Resource.StickerEffect;
@@ -979,7 +980,7 @@ public partial class Sticker : Control, ISave, IHoverable
         foreach (IStickerArea stickerArea in StickerArea.Areas)
         {
             int requirement = 0;
-            if (stickerArea.VerticeRequirementForStickers == IStickerArea.VerticeRequirement.One)
+            if (stickerArea.VerticeRequirementForStickers == IStickerArea.VerticeRequirement.Single)
             {
                 requirement = 1;
             }
@@ -1106,5 +1107,7 @@ public partial class Sticker : Control, ISave, IHoverable
         Gold = 2,
         Disposable = 3,
         Worn = 4,
+        Negative = 5,
+        Aberrant = 6,
     }
 }

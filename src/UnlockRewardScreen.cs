@@ -175,7 +175,7 @@ public partial class UnlockRewardScreen : Control, IEvent, IView
 				child.QueueFree();
 			}
 
-			InstantiateStickerRewards(unlockedStickers.Take(new Range(i, i + _stickersAtOnce)), stickerEffect);
+			InstantiateStickerRewards(unlockedStickers.Take(new System.Range(i, i + _stickersAtOnce)), stickerEffect);
 
 			StickersRewardRoot.Visible = true;
 			yield return PlayAnimation(_stickersAppearAnimation);
@@ -288,7 +288,7 @@ public partial class UnlockRewardScreen : Control, IEvent, IView
 	{
 		for (int i = 0; i < StickersRewardContainer.GetChildCount(); ++i)
 		{
-			yield return new WaitForSeconds(_delayBetweenStickerRevealSeconds, processAlways: true);
+			yield return new WaitForSeconds(_delayBetweenStickerRevealSeconds, applyGameSpeed: false);
 
 			if (!IsInstanceValid(this) || i >= StickersRewardContainer.GetChildCount() || !_showStickers)
 			{
