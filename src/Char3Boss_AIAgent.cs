@@ -76,8 +76,8 @@ public class Char3Boss_AIAgent : AIAgent
 		List<Counter> playerCounters = game.GetCounters(Counter.AreaFlags.Player);
 		// Own fav minus the poison quantity in the opponent area; with fav 10 and 3 poison this
 		// gives 7.
-		int favDetrimentalEffects = game.GetFav(opponent: false, usePreview: false) - NpcFavDetrimentalEffects(opponentCounters);
-		int favPotential = game.GetFav(opponent: true, usePreview: false) + PlayerFavPotential(playerCounters);
+		int favDetrimentalEffects = game.GetFav(isPlayer: false, excludeActiveFavCounters: true) - NpcFavDetrimentalEffects(opponentCounters);
+		int favPotential = game.GetFav(isPlayer: true, excludeActiveFavCounters: true) + PlayerFavPotential(playerCounters);
 		// A tie counts as not ahead, so the stegosaur check below is skipped.
 		bool npcAhead = favDetrimentalEffects > favPotential;
 		CounterResource counter;
@@ -122,8 +122,8 @@ public class Char3Boss_AIAgent : AIAgent
 			return null;
 		}
 		// Despite its name this holds the opponent's fav, not a poison-adjusted score.
-		int favDetrimentalEffects = game.GetFav(opponent: true, usePreview: false);
-		int npcFav = game.GetFav(opponent: false, usePreview: false);
+		int favDetrimentalEffects = game.GetFav(isPlayer: true, excludeActiveFavCounters: true);
+		int npcFav = game.GetFav(isPlayer: false, excludeActiveFavCounters: true);
 		// A tie is not a lead, so the stegosaur fallback at the end still applies.
 		bool npcInLead = favDetrimentalEffects < npcFav;
 		//choose free free card over a candy card if opponent has a cat counter

@@ -66,8 +66,8 @@ public class Char3V2_AIAgent : AIAgent
 		{
 			return null;
 		}
-		int favDetrimentalEffects = game.GetFav(opponent: true, usePreview: false);
-		int npcFav = game.GetFav(opponent: false, usePreview: false);
+		int favDetrimentalEffects = game.GetFav(isPlayer: true, excludeActiveFavCounters: true);
+		int npcFav = game.GetFav(isPlayer: false, excludeActiveFavCounters: true);
 		bool npcInLead = favDetrimentalEffects < npcFav;
 		//choose free free card over a candy card if opponent has a cat counter
 		if (game.GetCounterCountOfType<CatCounter>(Counter.AreaFlags.Opponent) > 0 && TryFindFreeCard(list, out var freeCard))
@@ -142,8 +142,8 @@ public class Char3V2_AIAgent : AIAgent
 
 	private bool ShouldPlayDragon(Game game, List<Card> cards, int candyCount, out Card card)
 	{
-		int favDetrimentalEffects = game.GetFav(opponent: true, usePreview: false);
-		int npcFav = game.GetFav(opponent: false, usePreview: false);
+		int favDetrimentalEffects = game.GetFav(isPlayer: true, excludeActiveFavCounters: true);
+		int npcFav = game.GetFav(isPlayer: false, excludeActiveFavCounters: true);
 		card = null;
 		if (TryFindCardWithStickerEffect<StickerEffect_Dragon>(cards, out var c))
 		{

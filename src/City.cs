@@ -1,5 +1,5 @@
 using Godot;
-public class City : Control
+public partial class City : Control
 {
 	/// <summary>
 	/// Empty engine hooks; the town screen has no per-frame logic.

@@ -174,7 +174,7 @@ public partial class Game : Control, IEvent, IView
 		}
 	}
 	
-	public Control CreateFireVFXToPosition(Vector2 position, Node target)
+	public Control CreateFireVFXToPosition(Vector2 position, Node target = null)
 	{
 		
 		var _currentVfxDragonFire = _vfxDragonFire.Instantiate() as VFX_Dragon_Fire;

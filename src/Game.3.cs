@@ -466,6 +466,9 @@ public partial class Game : Control, IEvent, IView
 		_vfxFever.Visible = false;
 	}
 
+#if PLAYER_TURN_PROTOTYPE
+	// An older form of the player's turn, kept out of the build: TurnUpdate runs StartTurnPlayer
+	// (Game.10.cs), and this one calls a dozen members that exist nowhere.
 	private System.Collections.IEnumerator PlayerTurn()
 	{
 		// Resets per-turn state before the turn popup appears.
@@ -731,6 +734,7 @@ public partial class Game : Control, IEvent, IView
 
 		_turn = Turn.None;
 	}
+#endif
 
 	private System.Collections.IEnumerator OpponentTurn()
 	{

@@ -821,14 +821,6 @@ public partial class Hand : CardPile
 		}
 	}
 
-	/// <summary>
-	/// Cold cards cost no candy, so they can be played whatever the candy count.
-	/// </summary>
-	public int CountCold()
-	{
-		return _cards.Count(c => c.CardCost.Cost <= 0);
-	}
-
 	public void ShowCards(bool show)
 	{
 		foreach (var card in _cards)

@@ -26,14 +26,14 @@ public class Item_Excavator : ItemResource
         Card playerCard = Game.PlayerHand.DrawRandomCardIfAny();
         if (playerCard.HasDiscardEffects())
         {
-            yield return Game.PlayCard(playerCard, toDiscards: true, Card.PlayCardMode.DiscardEffectsOnly);
+            yield return Game.PlayCard(playerCard, isPlayer: true, Card.PlayCardMode.DiscardEffectsOnly);
         }
         Game.PlayerDiscard.AddCard(playerCard);
 
         Card npcCard = Game.NPCHand.DrawRandomCardIfAny();
         if (npcCard.HasDiscardEffects())
         {
-            yield return Game.PlayCard(npcCard, toDiscards: false, Card.PlayCardMode.DiscardEffectsOnly);
+            yield return Game.PlayCard(npcCard, isPlayer: false, Card.PlayCardMode.DiscardEffectsOnly);
         }
         Game.NPCDiscard.AddCard(npcCard);
     }

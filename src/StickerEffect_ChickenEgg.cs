@@ -29,6 +29,6 @@ public class StickerEffect_ChickenEgg : StickerEffectResource, IResolvable
 		yield return game.AddCounters<ChickenEggCounter>(
 			new ChickenEggCounter(
 				area),
-			quantity, source, doAnimate: true);
+			quantity, source);
 	}
 }

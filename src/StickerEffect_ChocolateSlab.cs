@@ -23,6 +23,6 @@ public class StickerEffect_ChocolateSlab : StickerEffectResource, IResolvable, I
 	public System.Collections.IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
 	{
 		// Candy grows linearly: a parameter of 2 at quantity 3 gives 6.
-		yield return game.AddCandy(GainHowManyCandy * quantity, isPlayer, doAnimate: true);
+		yield return game.AddCandy(GainHowManyCandy * quantity, isPlayer);
 	}
 }

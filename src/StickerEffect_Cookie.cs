@@ -23,6 +23,6 @@ public class StickerEffect_Cookie : StickerEffectResource, IResolvable, INegatab
 	/// </summary>
 	public System.Collections.IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
 	{
-		yield return game.AddCandy(GainHowManyCandy * quantity, isPlayer, doAnimate: true);
+		yield return game.AddCandy(GainHowManyCandy * quantity, isPlayer);
 	}
 }

@@ -65,7 +65,7 @@ public class StickerEffect_CrystalBall : StickerEffectResource, IResolvable
 		if (discardCount <= 0 || takeAmount <= 0)
 			yield break;
 
-		yield return game.DiscardCards(discardAction: (c) =>
+		yield return game.DiscardCards(onDiscard: (c) =>
 		{
 			// Discarded cards are pulled from the draw pile only if still there, so one that
 			// already left is not removed twice.
@@ -73,6 +73,6 @@ public class StickerEffect_CrystalBall : StickerEffectResource, IResolvable
 			{
 				drawPile.RemoveCard(c);
 			}
-		}, isPlayer, this, quantity, takeAmount, discardCount, cards: lookedAtCards);
+		}, isPlayer, this, quantity, takeAmount, discardCount, cardSelection: lookedAtCards);
 	}
 }

@@ -32,7 +32,7 @@ public partial class StickerEffect_Shark : StickerEffectResource, IResolvable
     public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         //Visuals
-        Control sharkEffect = game.GetSpecialFieldEffect(SpecialFieldEffectType.Shark);
+        Control sharkEffect = (Control)game.GetSpecialFieldEffect(SpecialFieldEffectType.Shark);
         AnimationTree sharkEffectAnimationTree = sharkEffect.GetNode("AnimationTree") as AnimationTree;
         // Toggling Active off then on restarts the animation tree from the beginning.
         sharkEffectAnimationTree.Active = false;

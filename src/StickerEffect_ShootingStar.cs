@@ -24,8 +24,7 @@ public class StickerEffect_ShootingStar : StickerEffectResource, IResolvable
 
 		// Points go toward the side currently trailing, whichever side played the sticker.
 		yield return game.AddFav(GetGiveHowManyStars(quantity),
-									 isPlayerOpponentInLead: game.FavBar.IsOpponentInLead(),
-									 isBonus: false);
+									 isPlayer: game.FavBar.IsOpponentInLead());
 	}
 
 	private int GetGiveHowManyStars(int quantity)

@@ -26,6 +26,6 @@ public class StickerEffect_Speakers : StickerEffectResource, IResolvable
 	    var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
 	    // The streak is reset after its tokens are counted, so the count is taken first.
 	    yield return game.ResetStreak(source);
-        yield return game.AddCandy(candyCount, isPlayer: isPlayer, showCandyAnimation: true);
+        yield return game.AddCandy(candyCount, isPlayer: isPlayer);
     }
 }

@@ -19,7 +19,6 @@ public static class TutorialRunner
 	
 	public static bool Running = false;
 	public static bool IsOnTutorialRun = false;
-	public static List<TutorialHighlight.Trigger> TriggerHighlightList { get; } = new();
 	private static TutorialParameters _parameters;
 	/// <summary>
 	/// Ids are case-sensitive; duplicates collapse, so completing twice writes the id once.

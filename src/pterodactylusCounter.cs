@@ -40,12 +40,12 @@ public class PterodactylusCounter : CounterResource, IStartOfTurnResolvable
         // same total.
         yield return Game.SelectCountersToRemove(
             isPlayer: Area == Counter.Area.Player,
-            fromAreas: Counter.AreaFlags.All,
-            ignoreQuantity: 0,
-            amount: DestroyHowManyCounters * Quantity,
-            alternateMaxCta: null,
-            titleOverride: Utu.Tr("GAME_REMOVEUPTOXTOKENS_TITLE", new object[] { DestroyHowManyCounters * Quantity }),
-            ignoredCounters: null
+            areaFlags: Counter.AreaFlags.All,
+            min: 0,
+            max: DestroyHowManyCounters * Quantity,
+            onSelected: null,
+            title: Utu.Tr("GAME_REMOVEUPTOXTOKENS_TITLE", new object[] { DestroyHowManyCounters * Quantity }),
+            canRemoveCheck: null
         );
     }
 }

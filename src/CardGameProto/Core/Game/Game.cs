@@ -627,7 +627,7 @@ public partial class Game : Control, IEvent, IView {
         }
         else {
             if (_cardPlayedThisTurn == false) {
-                yield return FeverBar.AddFever(-1, _turn == Turn.Player ? FeverBar.FeverSource.Player : FeverBar.FeverSource.NPC);
+                yield return FeverBar.AddFever(-1, _turn == Turn.Player ? FeverBar.FeverSource.Player : FeverBar.FeverSource.Opponent);
                 // some cards may be able to react to not playing card
                 if (_turn == Turn.Player) {
                     if (PlayerDidNotPlayCardThisTurn is not null) {
@@ -826,7 +826,7 @@ public partial class Game : Control, IEvent, IView {
         }
 
         if (RunInfo.Week == 3 &&
-            RunInfo.CoreLoopState.SectionStates.Count(state => state is {State: CoreLoopSectionState.EState.Completed, EventId: not "_CombatReward" and not "ScheduleSelection"} && 
+            RunInfo.CoreLoopState.SectionStates.Count(state => state is {State: CoreLoopSectionState.EState.CompletedOrWin, EventId: not "_CombatReward" and not "ScheduleSelection"} && 
                                                                GameDb.EventsRepository.GetEventData(state.EventId)!.EventTypeId == EventTypes.Combat) == 1 &&
             PlayerItems.AllItems.Any() == false) {
             Achievement.WinFinalBossWithNoToys.Progress();
