@@ -247,7 +247,7 @@ public partial class Game : Control, IEvent, IView
 		// Leaving through the back button works only once the match is over.
 		if (FavBar.IsMatchOver())
 		{
-			GetTree()?.ChangeSceneToFile("Core/StartScene/StartScene");
+			GetTree()?.ChangeSceneToFile("res://Core/StartScene/StartScene.tscn");
 		}
 	}
 

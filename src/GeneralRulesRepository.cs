@@ -37,9 +37,9 @@ public class GeneralRulesRepository : CSVReader
         FeverRequirementForMultiplierIncrease = int.Parse(_rules["FeverRequirementForMultiplierIncrease"]);
         MaxFever = int.Parse(_rules["MaxFever"]);
         StealTriggersOnDraw = bool.Parse(_rules["StealTriggersOnDraw"]);
-        // Reads key "HoloStickerUnlockPhase"; the other unlock phases and MaxHandSize keep their
-        // defaults.
-        HoloUnlockPhase = int.Parse(_rules["HoloStickerUnlockPhase"]);
+        MaxHandSize = int.Parse(_rules["MaxHandSize"]);
+        // The other unlock phases keep their defaults.
+        HoloUnlockPhase = int.Parse(_rules["HoloUnlockPhase"]);
         SuddenShowdownStartRound = int.Parse(_rules["SuddenShowdownStartRound"]);
         SuddenShowdownWarningRounds = int.Parse(_rules["SuddenShowdownWarningRounds"]);
     }

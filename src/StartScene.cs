@@ -87,6 +87,9 @@ public partial class StartScene : Control, ISave
 		CoroutineRunner.Run(Initialize());
 	}
 
+	// The data is read before any child's _Ready, which already uses it.
+	public override void _EnterTree() => Preload();
+
 	public override void _Ready()
 	{
 		if (Engine.IsEditorHint())
@@ -310,7 +313,7 @@ public partial class StartScene : Control, ISave
 		globalEventScenes.AddRange(otherEventScenes);
 		// some things aren't a part of any event type they just implement IEvent like win and loss screens
 		globalEventScenes.Add("res://Core/TransitionScreen/ScheduleTransition.tscn");
-		globalEventScenes.Add("res://Core/TransitionScreen/ScheduleSelection.tscn");
+		globalEventScenes.Add("res://Core/ScheduleSelection/ScheduleSelection.tscn");
 		globalEventScenes.Add("res://Core/RunEndScreen/RunWinScreen.tscn");
 		globalEventScenes.Add("res://Core/RunEndScreen/RunLoseScreen.tscn");
 		return globalEventScenes;
@@ -1382,7 +1385,8 @@ public partial class StartScene : Control, ISave
 				Node parentNode;
 				try
 				{
-					// Saved parent paths are stored with '@', but this lookup uses '_'. Any lookup
+					// Saved parent paths keep the '@' of generated node names, while a restored
+					// node's name has them as '_' (Godot replaces '@' when a name is set). Any lookup
 					// or AddChild failure is logged and rethrown, which sends the whole load to
 					// the catch block that deletes the save.
 					parentNode = GetNode(parentPath.Replace('@', '_'));
@@ -1401,7 +1405,7 @@ public partial class StartScene : Control, ISave
 					parentNode.MoveChild(newObject, (int)index);
 				}
 
-				if (nodeData.TryGetValue("Name", out var name))
+				if (nodeData.TryGetValue("name", out var name))
 				{
 					newObject.Name = (string)name;
 				}
@@ -1435,7 +1439,7 @@ public partial class StartScene : Control, ISave
 						"Parent", 
 						"PosX", 
 						"PosY", 
-						"Name", 
+						"name", 
 						"Index", 
 						"SizeX", 
 						"SizeY", 
