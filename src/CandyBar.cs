@@ -123,9 +123,4 @@ public partial class CandyBar : Control
 		}
 		UpdatePointVisuals();
 	}
-
-	/// <summary>
-	/// A discarded card drops its candy value, its cost.
-	/// </summary>
-	public int GetRequiredCandyDrop(Card card) => card.CardCost.Cost;
 }

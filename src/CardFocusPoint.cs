@@ -5,7 +5,6 @@ using System.Linq;
 public partial class CardFocusPoint : Control
 {
 	public int StackSize => _instances.Count;
-	public ICollection<Card> Cards => _instances.Keys;
 	/// <summary>
 	/// Queued cards sit behind the stack and are excluded here, so this counts only cards in the
 	/// visible offset stack.

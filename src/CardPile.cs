@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Godot;
@@ -85,12 +84,6 @@ public partial class CardPile : Control
 		}
 
 		CardAdded?.Invoke(card);
-	}
-
-	public IEnumerator AddCardWithDelay(Card card)
-	{
-		AddCard(card);
-		yield return new WaitForSeconds(0.1f);
 	}
 
 	public void RemoveCard(Card card)

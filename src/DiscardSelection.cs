@@ -27,23 +27,6 @@ public partial class DiscardSelection : Control
 	[Export] private OutlineRichTextLabel DiscardDescriptionLabel { get; set; }
 	[Export] private OutlineRichTextLabel EffectDescriptionLabel { get; set; }
 
-	/// <summary>
-	/// How many pick slots have been flipped so far.
-	/// </summary>
-	public int PickAmount { get; set; }
-
-	public bool AllowCancel => CancelButton.GetParentControl().Visible;
-
-	public void FlipNext()
-	{
-		PickAmount++;
-	}
-
-	public void ResetView()
-	{
-		PickAmount = 0;
-	}
-
 	public override void _Ready()
 	{
 		base._Ready();

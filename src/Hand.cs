@@ -821,14 +821,6 @@ public partial class Hand : CardPile
 		}
 	}
 
-	public void ShowCards(bool show)
-	{
-		foreach (var card in _cards)
-		{
-			card.Visible = show;
-		}
-	}
-
 	public void SetCardsSelectable(bool selectable)
 	{
 		foreach (Card card in _cards)

@@ -5,17 +5,6 @@ using static Godot.Control;
 public partial class ObjectFocusPoint : Control {
   public bool CenterObjects = true;
 
-  // The card held at this point, or null.
-  public void GetFocusCard(out Node focusCard) {
-    focusCard = null;
-    foreach (var child in GetChildren()) {
-      if (child is Card) {
-        focusCard = child;
-        return;
-      }
-    }
-  }
-
   public void AddObject(Node n) {
     // reparent if needed
     if (n.GetParent() != null) {

@@ -7,8 +7,6 @@ using Godot;
 public static class RunInfo
 {
     public static int MaxHandSize { get; set; } = 5;
-    // Index of the current combat station of the run: the number of combats won so far.
-    public static int CurrentStationIndex => RunInfoStats.GetCardBattleWinCount();
     private static int _coins;
 
     /// <summary>

@@ -106,7 +106,6 @@ public partial class Sticker : Control, ISave, IHoverable
     public event Action? EventHoverStop;
     
     public AnimationPlayer? AnimationPlayer { get; private set; }
-    public StickerAnimationToken AnimationState { get; set; } = StickerAnimationToken.Idle;
 
     public StickerEffectResource Resource { get; private set; }
     public Effect StickerEffect => Resource.StickerEffect;

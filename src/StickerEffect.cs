@@ -52,7 +52,6 @@ public partial class StickerEffect : Control, ISave
     public int Priority { get; set; }
     public string StickerResourceType { get; set; }
     public AnimationPlayer AnimationPlayer { get; private set; }
-    public StickerEffectAnimationToken AnimationState { get; set; } = StickerEffectAnimationToken.Idle;
     public bool IsHovered { get; private set; }
     public bool RelatedStickerIsHovered { get; set; }
     public bool IsBeingDragged { get; private set; }

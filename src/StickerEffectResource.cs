@@ -140,28 +140,4 @@ public abstract class StickerEffectResource
         return card.GetAllStickers().Count(x => x.Resource.GetType() == GetType());
     }
 
-    /// <summary>
-    /// Whether a card may be picked for this effect's discard; any card by default.
-    /// </summary>
-    public virtual bool IsDiscardable(Card card, Game game) => true;
-
-    /// <summary>
-    /// While cards are picked for this effect's discard, its stickers on the resolving card play
-    /// their activated animation.
-    /// </summary>
-    public virtual void PlayDiscardStickersAnimations(Card card, int quantity, List<Card> cardsToDiscard)
-    {
-        if (card == null || cardsToDiscard.Count == 0)
-            return;
-        foreach (var sticker in card.GetAllStickers().Where(x => x.StickerId == StickerId))
-            sticker.Play_Activated_Animation(false);
-    }
-
-    public virtual void ResetDiscardStickersAnimations(Card card)
-    {
-        if (card == null)
-            return;
-        foreach (var sticker in card.GetAllStickers().Where(x => x.StickerId == StickerId))
-            sticker.AnimationPlayer?.Stop();
-    }
 }
