@@ -139,5 +139,4 @@ public abstract class StickerEffectResource
     {
         return card.GetAllStickers().Count(x => x.Resource.GetType() == GetType());
     }
-
 }
