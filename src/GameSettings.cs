@@ -102,8 +102,8 @@ public class GameSettings
         }
 
         var locale = TranslationServer.Singleton.GetLocale();
-        // Locales "jp" and "zh" use a larger base font size of 30 instead of 27.
-        var nonWesternLetters = locale is "jp" or "zh";
+        // Japanese and Chinese use a larger base font size of 30 instead of 27.
+        var nonWesternLetters = locale is "ja" or "zh_Hans" or "zh_Hant";
         _useFontSize = nonWesternLetters ? AsiaDefaultFontSize : DefaultFontSize;
     }
     

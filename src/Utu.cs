@@ -254,9 +254,10 @@
                     GD.Print("User OS locale: " + steamLocaleCode);
                 }
 
-                // Only the part before the first '_' is compared, e.g. OS locale "de_DE" becomes
-                // "de". Anything not found in Locales falls back to English.
-                var firstCode = steamLocaleCode.Split('_')[0];
+                // A code in Locales is used whole (e.g. "zh_Hans"); otherwise only the part before the
+                // first '_' is compared, e.g. OS locale "de_DE" becomes "de". Anything not found in
+                // Locales falls back to English.
+                var firstCode = TryGetLocaleData(steamLocaleCode, out var _) ? steamLocaleCode : steamLocaleCode.Split('_')[0];
 
                 TranslationServer.SetLocale(TryGetLocaleData(firstCode, out var _) ? firstCode : (string)Locales[Language.English].Code);
             }
