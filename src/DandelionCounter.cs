@@ -37,7 +37,7 @@ public class DandelionCounter : TurnStartedCounterBase
     {
         // Grows by one each turn. Source is PlayerEvent for the player area and OpponentEvent for
         // anything else, including Global.
-        yield return Game.AddCounters<DandelionCounter>(new DandelionCounter(Area), 1, Area == Counter.Area.Player ? Source.PlayerEvent : Source.OpponentEvent);
+        yield return Game.AddCounters<DandelionCounter>(new DandelionCounter(Area), 1, Area == Counter.Area.Player ? Source.Player : Source.Opponent);
     }
 
     public override IEnumerator OnQuantityIncrement(int quantity)

@@ -33,16 +33,7 @@ public partial class Game : Control, IEvent, IView
 	{
 		GlobalEffect,
 		Player,
-		Opponent,
-		NPC = Opponent,
-		Npc = Opponent,
-		NpcSticker = Opponent,
-		NPCCounter = Opponent,
-		OpponentEvent = Opponent,
-		Dealer = Opponent,
-		PlayerSticker = Player,
-		PlayerCounter = Player,
-		PlayerEvent = Player
+		Opponent
 	}
 
 	public enum Turn

@@ -55,7 +55,7 @@ public partial class Game : Control, IEvent, IView
 		var globalCounter = GetNode("%CounterBar_Global") as CounterBar;
 
 		_effectBars.Add(PlayerFlags.Player, playerCounter);
-		_effectBars.Add(PlayerFlags.Opponent, npcCounter);
+		_effectBars.Add(PlayerFlags.NPC, npcCounter);
 		_effectBars.Add(PlayerFlags.Both, globalCounter);
 	}
 
@@ -70,7 +70,7 @@ public partial class Game : Control, IEvent, IView
 		{
 			stars.AddRange(_playerFavPointBar.Stars);
 		}
-		if (flags.HasFlag(PlayerFlags.Opponent))
+		if (flags.HasFlag(PlayerFlags.NPC))
 		{
 			stars.AddRange(_npcFavPointBar.Stars);
 		}

@@ -14,9 +14,7 @@ public enum SpecialFieldEffectType
     Snake_Opponent,
     Crocodile,
     Shark,
-    Stegosaurus,
-    PlayerSnakeCounter = Snake_Player,
-    OpponentSnakeCounter = Snake_Opponent
+    Stegosaurus
 }
 
 /// <summary>
@@ -29,7 +27,6 @@ public enum PlayerFlags : short
     None = 0,
     Player = 1,
     NPC = 2,
-    Opponent = NPC,
     Both = Player | NPC
 }
 

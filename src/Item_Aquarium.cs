@@ -24,7 +24,7 @@ public class Item_Aquarium : ItemResource
 
     public override IEnumerator OnTrigger()
     {
-        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.NPC;
+        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return Game.AddCounters<FishCounter>(new FishCounter(Counter.Area.Global), 3, source, true);
     }
 }

@@ -28,7 +28,7 @@ public class Item_BugJar : ItemResource
     /// </summary>
     public override IEnumerator OnTrigger()
     {
-        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.NPC;
+        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return Game.AddCounters<BugCounter>(new BugCounter(Counter.Area.Global), 3, source, true);
     }
 }

@@ -36,7 +36,7 @@ public class Item_GoldFish : ItemResource
     /// </summary>
     public override IEnumerator OnTrigger()
     {
-        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.NPC;
+        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return Game.AddCounters<FishCounter>(new FishCounter(Counter.Area.Global), 1, source, true);
     }
 }

@@ -29,7 +29,7 @@ public class Item_Guitar : ItemResource
     public override IEnumerator OnTrigger()
     {
         Counter.Area area = IsPlayer ? Counter.Area.Player : Counter.Area.Opponent;
-        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.NPC;
+        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return Game.AddCounters<MusicNoteCounter>(new MusicNoteCounter(area), 1, source, true);
     }
 }

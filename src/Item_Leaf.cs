@@ -34,7 +34,7 @@ public class Item_Leaf : ItemResource
     public override IEnumerator OnTrigger()
     {
         Counter.Area area = IsPlayer ? Counter.Area.Player : Counter.Area.Opponent;
-        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.NPC;
+        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return Game.AddCounters<RoseCounter>(new RoseCounter(area), 1, source, true);
     }
 }

@@ -28,7 +28,7 @@ public class Item_ShyPetTurtle : ItemResource
     public override IEnumerator OnTrigger()
     {
         Counter.Area area = IsPlayer ? Counter.Area.Player : Counter.Area.Opponent;
-        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.NPC;
+        Game.Source source = IsPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return Game.AddCounters<ShieldCounter>(new ShieldCounter(area), 10, source, true);
     }
 }

@@ -37,7 +37,7 @@ public class StickerEffect_BlackHole : StickerEffectResource, IResolvable
             // player is hit three times in four.
             var randFav = RunInfo.RNG.RandiRange(1, totalStars);
             var targetPlayer = randFav <= playerStars;
-            var playerStarFav = game.GetStars(targetPlayer ? PlayerFlags.Player : PlayerFlags.Opponent);
+            var playerStarFav = game.GetStars(targetPlayer ? PlayerFlags.Player : PlayerFlags.NPC);
             // The effect is only drawn when the target has a star node, but the star is removed
             // either way.
             if (playerStarFav.Count > 0)

@@ -61,7 +61,7 @@ public class StickerEffect_ChaosWand : StickerEffectResource, IResolvable
 			if (percentage == 100) StickerEffect = Sticker.Effect.Holographic;
 
 			string stickerID = spell.Id;
-			Game.Source source = isPlayer ? Game.Source.Player : Game.Source.Dealer; // attributes effects to proper owner
+			Game.Source source = isPlayer ? Game.Source.Player : Game.Source.Opponent; // attributes effects to proper owner
 			StickerEffectResource stickerEffectResource = GameDb.StickerRepository.CreateResource(stickerID, StickerEffect); // copy sticker effect to evaluate effect
 
 			// Forces counters and other effects from the copy to be attributed to this wand's

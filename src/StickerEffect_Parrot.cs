@@ -24,7 +24,7 @@ public class StickerEffect_Parrot :
     {
         // Parrots go to the resolving side's own area, with one token per stacked sticker.
         var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
-        var source = isPlayer ? Game.Source.Player : Game.Source.Npc;
+        var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return game.AddCounters<ParrotCounter>(
             new ParrotCounter(area), quantity, source,
             true);

@@ -36,7 +36,7 @@ public class StickerEffect_Penguin : StickerEffectResource,
             game.GetCounterCountOfType<FishCounter>(Counter.AreaFlags.Global));
         var snowflakesToAdd =
             fishToRemove * GainHowManySnowflakesPerFish + (quantity - 1);
-        var source = isPlayer ? Game.Source.Player : Game.Source.Npc;
+        var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return game.AddCounters<FishCounter>(
             new FishCounter(Counter.Area.Global), -fishToRemove,
             source, true);

@@ -24,7 +24,7 @@ public class StickerEffect_Poop :
     
     public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        var source = isPlayer ? Game.Source.Player : Game.Source.Npc;
+        var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         // Bugs go to the global area, GainHowManyBugs per stacked sticker.
         yield return game.AddCounters<BugCounter>(
             new BugCounter(Counter.Area.Global),

@@ -31,7 +31,7 @@ public class StickerEffect_PrayingMantis :
             yield break;
         }
 
-        var source = isPlayer ? Game.Source.Player : Game.Source.Npc;
+        var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return game.AddCounters<BugCounter>(new BugCounter(Counter.Area.Global), -BugsToConvert,
             source, true);
 

@@ -25,7 +25,7 @@ public partial class StickerEffect_Raccoon : StickerEffectResource, IResolvable
 
     public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        Game.Source source = isPlayer ? Game.Source.PlayerSticker : Game.Source.NpcSticker;
+        Game.Source source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         // Adds quantity * GainHowManyTokens candy tax counters, e.g. 2 stickers with a value of 1
         // add 2, with the source set by which side played.
         yield return game.AddCounters<CandyTaxCounter>(new CandyTaxCounter(), quantity * GainHowManyTokens, source, true);

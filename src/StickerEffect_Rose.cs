@@ -38,7 +38,7 @@ public partial class StickerEffect_Rose : StickerEffectResource, IResolvable
     {
 
         Counter.Area area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
-        Game.Source source = isPlayer ? Game.Source.PlayerSticker : Game.Source.NpcSticker;
+        Game.Source source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         // Roses go to the playing side's area, not the global one.
         yield return game.AddCounters<RoseCounter>(new RoseCounter(area), quantity, source, true);
     }

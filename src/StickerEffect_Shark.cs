@@ -57,7 +57,7 @@ public partial class StickerEffect_Shark : StickerEffectResource, IResolvable
         }
 
         List<FieldEffect_Fish> allFish = game.GetFish();
-        Game.Source source = isPlayer ? Game.Source.PlayerSticker : Game.Source.NpcSticker;
+        Game.Source source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return game.AddCounters<FishCounter>(new FishCounter(Counter.Area.Global), -FishToConvert, source, true);
         int favToAdd = GetStarsToAdd(quantity);
         // One star sprite per fish at most, so few fish show fewer sprites, yet the full favToAdd

@@ -53,7 +53,7 @@ public class StickerEffect_StrawHat : StickerEffectResource, IResolvable
 			yield return game.AddCandy(gainCandyTotal, isPlayer, true);
 		}
 
-		var source = isPlayer ? Game.Source.Player : Game.Source.Npc;
+		var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
 		// One marigold counter is added for each candy that is about to leave.
 		yield return game.AddCounters(new MarigoldCounter(area), candyCount, source, true);
 		// Removing from the owner and then adding to the other side moves the same amount between

@@ -46,7 +46,7 @@ public class StickerEffect_Synthesizer : StickerEffectResource, IResolvable
 
 		int drawCount = GetDrawHowManyCardsPerCombo(quantity) * comboConvertCount;
 		var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
-		var source = isPlayer ? Game.Source.Player : Game.Source.Npc;
+		var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
 
         // Streaks are removed from the owner's side only, even though global streaks were counted.
         yield return game.AddCounters(new StreakCounter(area), -comboConvertCount, source, true);

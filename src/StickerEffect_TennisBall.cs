@@ -26,7 +26,7 @@ public class StickerEffect_TennisBall : StickerEffectResource, IResolvable
 	public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
 	{
         var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
-        var source = isPlayer ? Game.Source.Player : Game.Source.Npc;
+        var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return game.AddCounters(new TennisBallCounter(area), quantity, source, true);
     }
 }

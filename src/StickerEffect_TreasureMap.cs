@@ -30,7 +30,7 @@ public class StickerEffect_TreasureMap : StickerEffectResource, IResolvable
 	{
 		var from = isPlayer ? Counter.AreaFlags.Opponent : Counter.AreaFlags.Player;
         var to = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
-        var source = isPlayer ? Game.Source.Player : Game.Source.Npc;
+        var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         for (int i = 0; i < quantity; i++)
         {
             var counters = game.GetCounters(from);

@@ -47,7 +47,7 @@ public class TulipCounter : TurnStartedCounterBase
     protected override IEnumerator OnTurnStarted()
     {
         _hasBloomed = true;
-        var source = Area == Area.Player ? Game.Source.PlayerCounter : Game.Source.NPCCounter;
+        var source = Area == Area.Player ? Game.Source.Player : Game.Source.Opponent;
         yield return Game.AddCounters(new TulipCounter(Area), -Quantity, source, true);
     }
 

@@ -47,7 +47,7 @@ public class WaterLilyCounter : TurnStartedCounterBase
     protected override IEnumerator OnTurnStarted()
     {
         var isPlayer = Area == Area.Player;
-        var source = isPlayer ? Game.Source.PlayerCounter : Game.Source.NPCCounter;
+        var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
 
         // Bugs are added only if a bug counter already exists in some area. Fish follow the same
         // rule, so a lily alone creates neither.

@@ -46,14 +46,14 @@ public class SnakeCounter : CounterResource, IEndOfTurnResolvable
             throw new NotImplementedException();
         }
 
-        SpecialFieldEffectType field = Area == Counter.Area.Player ? SpecialFieldEffectType.PlayerSnakeCounter : SpecialFieldEffectType.OpponentSnakeCounter;
+        SpecialFieldEffectType field = Area == Counter.Area.Player ? SpecialFieldEffectType.Snake_Player : SpecialFieldEffectType.Snake_Opponent;
         Game.SetSpecialFieldEffectVisibility(field, true);
         yield break;
     }
 
     public override IEnumerator OnVisualRepresentationDestroyed()
     {
-        SpecialFieldEffectType field = Area == Counter.Area.Player ? SpecialFieldEffectType.PlayerSnakeCounter : SpecialFieldEffectType.OpponentSnakeCounter;
+        SpecialFieldEffectType field = Area == Counter.Area.Player ? SpecialFieldEffectType.Snake_Player : SpecialFieldEffectType.Snake_Opponent;
         Game.SetSpecialFieldEffectVisibility(field, false);
         yield break;
     }
@@ -72,7 +72,7 @@ public class SnakeCounter : CounterResource, IEndOfTurnResolvable
         if (bugs <= 0)
             yield break;
 
-        SpecialFieldEffectType field = isPlayer ? SpecialFieldEffectType.PlayerSnakeCounter : SpecialFieldEffectType.OpponentSnakeCounter;
+        SpecialFieldEffectType field = isPlayer ? SpecialFieldEffectType.Snake_Player : SpecialFieldEffectType.Snake_Opponent;
         Game.Source source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         // The bound is evaluated each pass, but Quantity is unchanged by the loop body, so it runs
         // min(bugs, snakes) times.

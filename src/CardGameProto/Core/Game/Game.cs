@@ -381,9 +381,9 @@ public partial class Game : Control, IEvent, IView {
             _ => throw new ArgumentOutOfRangeException()
         };
         var effectBar = counter.Area switch {
-            Counter.Area.Global => _effectBars[PlayerFlags.Player | PlayerFlags.Opponent],
+            Counter.Area.Global => _effectBars[PlayerFlags.Player | PlayerFlags.NPC],
             Counter.Area.Player => _effectBars[PlayerFlags.Player],
-            Counter.Area.Opponent => _effectBars[PlayerFlags.Opponent],
+            Counter.Area.Opponent => _effectBars[PlayerFlags.NPC],
             _ => throw new ArgumentOutOfRangeException()
         };
         Type counterType = counter.GetType();
