@@ -59,19 +59,19 @@ public class RepositoryTests
         {
             ["StartCandy"] = "11", ["GainCandyEachTurn"] = "12", ["StartHandSize"] = "13",
             ["FeverRequirementForMultiplierIncrease"] = "14", ["MaxFever"] = "15",
-            ["StealTriggersOnDraw"] = "true", ["HoloStickerUnlockPhase"] = "16",
-            ["SuddenShowdownStartRound"] = "17", ["SuddenShowdownWarningRounds"] = "18",
+            ["StealTriggersOnDraw"] = "true", ["HoloUnlockPhase"] = "16",
+            ["SuddenShowdownStartRound"] = "17", ["SuddenShowdownWarningRounds"] = "18", ["MaxHandSize"] = "19",
         };
         foreach (var (key, value) in rows)
             ReadLine(repository, key, value);
 
         repository.InitValues();
-        Assert.Equal(new[] { 11, 12, 13, 14, 15, 16, 17, 18 }, new[]
+        Assert.Equal(new[] { 11, 12, 13, 14, 15, 16, 17, 18, 19 }, new[]
         {
             repository.StartCandy, repository.GainCandyEachTurn, repository.StartHandSize,
             repository.FeverRequirementForMultiplierIncrease, repository.MaxFever,
             repository.HoloUnlockPhase, repository.SuddenShowdownStartRound,
-            repository.SuddenShowdownWarningRounds,
+            repository.SuddenShowdownWarningRounds, repository.MaxHandSize,
         });
         Assert.True(repository.StealTriggersOnDraw);
 
