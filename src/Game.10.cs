@@ -445,6 +445,11 @@ public partial class Game : Control, IEvent, IView
 		if (cancelled)
 			yield break;
 
+		yield return DiscardSelectedCards(cardsToDiscard);
+	}
+
+	private IEnumerator DiscardSelectedCards(List<Card> cardsToDiscard)
+	{
 		foreach (Card card in cardsToDiscard)
 		{
 			card.SetSelected(false);

@@ -835,25 +835,7 @@ public partial class Game : Control, IEvent, IView
 			}
 		}
 
-		foreach (Card card in cardsToDiscard)
-		{
-			card.SetSelected(false);
-			card.SetSelectable(false);
-			if (card.HasDiscardEffects())
-			{
-				yield return PlayCard(card, true, Card.PlayCardMode.DiscardEffectsOnly);
-			}
-
-			PlayerDiscard.AddCard(card);
-			card.ResetHoldableStates();
-			if (PlayerDiscardedCard != null)
-			{
-				foreach (Func<Card, IEnumerator> handler in PlayerDiscardedCard.GetInvocationList().Cast<Func<Card, IEnumerator>>())
-				{
-					yield return handler?.Invoke(card);
-				}
-			}
-		}
+		yield return DiscardSelectedCards(cardsToDiscard);
 
 		// Costs and labels are refreshed once after all discards rather than per card.
 		UpdateAllCardCosts();
