@@ -52,6 +52,7 @@ public class StorySelection_ReplaceNextEvent : StorySelection
                 State = CoreLoopSectionState.EState.Incomplete,
                 Day = RunInfo.Day
             };
+            RunInfo.CoreLoopState.SectionStates.Insert(index + 2, nextSection);
         }
 
         // Assumes a section already exists after the active one; at the end of the list this index
