@@ -30,6 +30,7 @@ public class FlowerVfx
 			Counter.FlowerRemoveType.Prickly => "Prickly",
 			_ => throw new ArgumentOutOfRangeException()
 		});
+		_flower.GetParent()?.RemoveChild(_flower);
 		_flower.QueueFree();
 	}
 

@@ -375,6 +375,7 @@ public partial class Game : Control, IEvent, IView
 		}
 
 		_discardSelection.OnDiscardPressed -= OnDiscardPressed;
+		_discardSelection.Visible = false;
 		foreach (Card card in PlayerHand.Cards)
 		{
 			card.SelectionChanged -= OnSelectionChanged;

@@ -231,6 +231,14 @@ public partial class Game : Control, IEvent, IView
 	{
 		return _effectBars[playerFlag];
 	}
+
+	CounterBar GetEffectBar(Counter.Area area) => GetEffectBar(area switch
+	{
+		Counter.Area.Global => PlayerFlags.Both,
+		Counter.Area.Player => PlayerFlags.Player,
+		Counter.Area.Opponent => PlayerFlags.NPC,
+		_ => throw new ArgumentOutOfRangeException()
+	});
 	
 	private CounterBar[] GetAllEffectBars()
 	{

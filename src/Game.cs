@@ -787,6 +787,7 @@ public partial class Game : Control, IEvent, IView
 		// Handlers are unhooked before cards leave the temporary hand, so late selection events
 		// can't change the list.
 		_discardSelection.OnDiscardPressed -= OnDiscardPressed;
+		_discardSelection.Visible = false;
 		foreach (Card card in hand.Cards)
 		{
 			card.SelectionChanged -= OnSelectionChanged;

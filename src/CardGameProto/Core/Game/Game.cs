@@ -266,10 +266,14 @@ public partial class Game : Control, IEvent, IView {
         Func<CounterResource, IEnumerator> onSelected, string? title, Func<CounterResource, bool>? canRemoveCheck) {
         // Each counter the player picks loses one token before onSelected runs for it.
         yield return CounterSelection(max, areaFlags, title ?? Utu.Tr("GAME_REMOVE_COUNTERS_TAY_DEFAULT_TITLE"), RemoveSelectedCounter, min, canRemoveCheck);
+        // CounterSelection moved the picked counters onto its panel; those still standing go back.
+        foreach (var counter in _counterSelection.CardPoint.GetChildren().OfType<Counter>().Where(c => !c.IsQueuedForDeletion())) {
+            counter.Reparent(GetEffectBar(counter.CounterResource.Area).Container);
+        }
 
         IEnumerator RemoveSelectedCounter(CounterResource counter) {
             yield return AddCounters(counter, -1, Source.Player);
-            yield return onSelected(counter);
+            yield return onSelected?.Invoke(counter);
         }
     }
 
@@ -306,6 +310,7 @@ public partial class Game : Control, IEvent, IView {
                 if (childContainer.GetChildCount() == 0) {
                     var effect = flowerEffectPrefab.Instantiate();
                     childContainer.AddChild(effect);
+                    _flowerAnimationPlayers.Add(effect.GetNode<AnimationPlayer>("AnimationPlayer"));
                     effects.Add(effect.AsVfx().Play());
                     break;
                 }
@@ -332,6 +337,7 @@ public partial class Game : Control, IEvent, IView {
             var child = children[i];
             if (child.GetChildCount() > 0) {
                 var effect = child.GetChild(0);
+                _flowerAnimationPlayers.Remove(effect.GetNode<AnimationPlayer>("AnimationPlayer"));
                 effects.Add(effect.AsVfx().Remove(removeType));
             }
         }
@@ -380,12 +386,7 @@ public partial class Game : Control, IEvent, IView {
             Counter.Area.Opponent => _opponentCounters,
             _ => throw new ArgumentOutOfRangeException()
         };
-        var effectBar = counter.Area switch {
-            Counter.Area.Global => _effectBars[PlayerFlags.Player | PlayerFlags.NPC],
-            Counter.Area.Player => _effectBars[PlayerFlags.Player],
-            Counter.Area.Opponent => _effectBars[PlayerFlags.NPC],
-            _ => throw new ArgumentOutOfRangeException()
-        };
+        var effectBar = GetEffectBar(counter.Area);
         Type counterType = counter.GetType();
         if (!counters.TryGetValue(counterType, out Counter existingCounter)) {
             // A zero or negative amount never creates a new visual for a token type that is
