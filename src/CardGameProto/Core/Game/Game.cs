@@ -347,9 +347,11 @@ public partial class Game : Control, IEvent, IView {
     
     /**
      * Adds amount tokens of the counter's type to its area: the intercept hooks run first and may
-     * change the amount, then the visual is created if the type is absent, then the quantity is added
+     * change the amount, then the visual is created if the type is absent, then the quantity is added.
+     * The counter's own increment and decrement effects run unless triggerEffects is false, as in
+     * Counter.AddQuantity.
      */
-    public IEnumerator AddCounters<T>(T counter, int amount, Source source, bool triggerEffects = false) where T : CounterResource {
+    public IEnumerator AddCounters<T>(T counter, int amount, Source source, bool triggerEffects = true) where T : CounterResource {
         if (InterceptAddCounters != null) {
             // Each intercept handler is invoked separately so every one can yield its own coroutine
             // and adjust the amount before the next sees it. Once a hook has reduced the amount to
