@@ -500,26 +500,6 @@ public partial class Card : Control, ISave
         }
     }
 
-    /// <summary>
-    /// Shows the sticker of the given effect on this card activating, for the card picked while
-    /// that effect resolves.
-    /// </summary>
-    public IEnumerator AddStickerOnTopCard(StickerEffectResource stickerEffectResource)
-    {
-        var sticker = GetAllStickers().FirstOrDefault(s => s.Resource == stickerEffectResource)
-                      ?? GetAllStickers().FirstOrDefault(s => s.Resource.GetType() == stickerEffectResource.GetType());
-        if (sticker == null)
-        {
-            yield break;
-        }
-        sticker.Play_Activated_Animation(false);
-        GetStickerEffect(sticker)?.Play_StickerEffect_Activated_Animation();
-        while (sticker.AnimationPlayer.IsPlaying())
-        {
-            yield return null;
-        }
-    }
-
     public void UpdateAllLabels()
     {
         foreach (var stickerEffect in GetStickerEffects())
@@ -968,10 +948,8 @@ public partial class Card : Control, ISave
                 {
                     continue;
                 }
-                var luckyQuantity = GetQuantity(stickers[j]);
-                RunInfoStats.Data.RegisterStickerActivation(stickers[j].Sticker.Resource, luckyQuantity, isPlayer);
                 yield return lucky.OnStickerResolve_Resolve(game, isPlayer, quantity, this, data.Sticker, i,
-                    GetEffect(resource, mode, game, isPlayer, quantity), luckyQuantity);
+                    Repeat(resource, quantity), GetQuantity(stickers[j]));
             }
         }
 
@@ -1013,6 +991,13 @@ public partial class Card : Control, ISave
             }
         }
         _stopCardResolve = false;
+
+        // A lucky sticker that repeats an effect counts as one more activation of it.
+        IEnumerator Repeat(StickerEffectResource repeated, int repeatedQuantity)
+        {
+            RunInfoStats.Data.RegisterStickerActivation(repeated, repeatedQuantity, isPlayer);
+            yield return GetEffect(repeated, mode, game, isPlayer, repeatedQuantity);
+        }
     }
 
     // ---------------------------------------------------------------- saving

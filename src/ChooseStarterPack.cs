@@ -23,14 +23,6 @@ public partial class ChooseStarterPack : Control, IEvent, IView
 		_starterPack.Pressed += OnStarterPackPressed;
 	}
 
-	public override void _UnhandledInput(InputEvent @event)
-	{
-		if (@event.IsActionPressed("ui_left"))
-			_carousel.SelectLeft();
-		else if (@event.IsActionPressed("ui_right"))
-			_carousel.SelectRight();
-	}
-
 	private void OnSelectedPack(StarterPackData data)
 	{
 		_starterPack.Initialize(data.Id);

@@ -19,7 +19,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 
 		((Game)Base).PlayerDraw.AddCard(card);
 
-		CoroutineRunner.Run(((Game)Base).DrawCards(true, 1));
+		CoroutineRunner.Run(((Game)Base).DrawCards(true));
 	}
 
 	public void AddItem(string itemId, bool isPlayer)
@@ -61,7 +61,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 			((Game)Base).NPCDraw.AddCard(card);
 		}
 
-		CoroutineRunner.Run(((Game)Base).DrawCards(isPlayer, 1));
+		CoroutineRunner.Run(((Game)Base).DrawCards(isPlayer));
 	}
 
 	public void OpponentPlayCard(string stickerIds, bool enableHolo = true)
@@ -108,7 +108,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 			((Game)Base).NPCDraw.AddCard(card);
 		}
 
-		CoroutineRunner.Run(((Game)Base).DrawCards(isPlayer, 1));
+		CoroutineRunner.Run(((Game)Base).DrawCards(isPlayer));
 	}
 
 
@@ -198,7 +198,7 @@ public partial class Game_DevConsoleContext : DevConsoleContext
 	public void SetFavCaps(int amount)
 	{
 		var game = (Game)Base;
-		game.FavBar.SetFavCap(amount, true);
+		game.FavBar.SetFavCap(amount);
 		game.FavBar.SetFavCap(amount, isPlayer: false);
 	}
 
