@@ -5,7 +5,7 @@ using System.Text.Json;
 
 /// <summary>
 /// Asks whether to play the tutorial; the prompt checkpoint is saved either way, so it is shown
-/// only once.
+/// only once, and declining completes "Start" as playing it does.
 /// </summary>
 public class Checkpoint_StartPrompt : TutorialCheckpoint
 {
@@ -47,6 +47,7 @@ public class Checkpoint_StartPrompt : TutorialCheckpoint
 		TutorialRunner.CompleteCheckpoint(entry.Id);
 		if (skipTutorial) {
 			TutorialRunner.Running = false;
+			TutorialRunner.CompleteCheckpoint("Start");
 			yield break;
 		}
 		
@@ -54,15 +55,8 @@ public class Checkpoint_StartPrompt : TutorialCheckpoint
 		TutorialRunner.Running = true;
 
 		// Started as its own coroutine so this checkpoint finishes now; when "Start" completes the
-		// game returns to the main menu.
-		CoroutineRunner.Run(TutorialRunner.TryRun("Start", null, () => {
-			CoroutineRunner.Run(ReturnToMainMenu());
-			IEnumerator ReturnToMainMenu() {
-				yield return startScene.OpenTransition();
-				startScene.BackToMenu(false, true);
-				yield return startScene.HideTransition();
-			}
-		}));
+		// game returns to the main menu, as OnPlayTutorialPressed does.
+		CoroutineRunner.Run(TutorialRunner.TryRun("Start", null, () => startScene.BackToMenu(false, true)));
 	}
 	
 	private PackedScene LoadEvent(out EventsRepository.EventData evtData)

@@ -172,13 +172,36 @@ public partial class StartScene : Control, ISave
 			StartScene = this
 		});
 
-		if (!TutorialRunner.HasCompletedCheckpoint("Start-Prompt"))
+		// Until a language has been chosen once, its popup comes first and the start goes on when
+		// it completes.
+		if (!GameSettings.Instance.LanguageSelected)
 		{
-			CoroutineRunner.Run(FirstOpen());
+			var languageSelection = GD.Load<PackedScene>("res://Art/UI/PopupBox_LanguageSelection.tscn").Instantiate<PopupBox_LanguageSelection>();
+			MainMenu.DarkenPanel.Visible = true;
+			languageSelection.Completed += () =>
+			{
+				MainMenu.DarkenPanel.Visible = false;
+				languageSelection.QueueFree();
+				ShowStart();
+			};
+			AddChild(languageSelection);
+			languageSelection.GlobalPosition = GetViewportRect().Size / 2 - languageSelection.Size / 2;
 		}
 		else
 		{
-			ShowUnlocks();
+			ShowStart();
+		}
+
+		void ShowStart()
+		{
+			if (!TutorialRunner.HasCompletedCheckpoint("Start-Prompt"))
+			{
+				CoroutineRunner.Run(FirstOpen());
+			}
+			else
+			{
+				ShowUnlocks();
+			}
 		}
 	}
 

@@ -53,7 +53,7 @@ public class StarterPackRepository : CSVReader
 
     /// <summary>
     /// When newAchievements is null, this returns every pack that is already unlocked. Otherwise it
-    /// returns a pack when all of one of its requirement lists is inside newAchievements.
+    /// returns a pack when all of one of its non-empty requirement lists is inside newAchievements.
     /// </summary>
     public IEnumerable<StarterPackData> GetNewUnlockedStarterPacks(string[] newAchievements = null)
     {
@@ -67,9 +67,9 @@ public class StarterPackRepository : CSVReader
                 continue;
             }
             
-            // The lists are never null after ReadLine. An empty list passes this check, so a pack
-            // with no requirements is always returned.
-            if (starterPack.UnlockRequirements != null)
+            // The lists are never null after ReadLine. An empty list unlocks nothing, so a pack
+            // with no requirements is never new.
+            if (starterPack.UnlockRequirements.Any())
             {
                 bool all = true;
                 foreach (string unlockRequirement in starterPack.UnlockRequirements)
@@ -88,7 +88,7 @@ public class StarterPackRepository : CSVReader
                 }
             }
 
-            if (starterPack.AnyOneOfUnlockRequirements != null)
+            if (starterPack.AnyOneOfUnlockRequirements.Any())
             {
                 // Here the "any one of" list also needs every entry to be present.
                 bool all = true;

@@ -153,13 +153,14 @@ public class StickerRepository : CSVReader
 
     /// <summary>
     /// Unlike GetUnlockedStickers, disabled stickers are skipped here, and newAchievements is
-    /// passed on to the unlock check.
+    /// passed on to the unlock check. A sticker with no requirement at all is never new.
     /// </summary>
     public IEnumerable<StickerData> GetNewUnlockedStickers(string[] newAchievements = null)
     {
         foreach (var sticker in _stickers.Values)
         {
-            if (!sticker.Enabled || !sticker.IsUnlocked(newAchievements: newAchievements))
+            if (!sticker.Enabled || !sticker.IsUnlocked(newAchievements: newAchievements)
+                || (!sticker.UnlockRequirements.Any() && !sticker.AnyOneOfUnlockRequirements.Any()))
             {
                 continue;
             }

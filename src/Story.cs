@@ -93,7 +93,7 @@ public partial class Story : Control, IEvent, IView
     private IEnumerator Run()
     {
         DialogueRunner.EndDialogueEvent();
-        DialogueRunner.StartDialogueEvent(_storyEvent.DialogueEvent);
+        DialogueRunner.StartDialogueEvent(EventTypes.Story, _storyEvent.DialogueEvent);
 
         // A story marked skippable plays its opening dialogue only until it has been seen once.
         var checkpoint = _storyEvent.GetCheckpoint();

@@ -52,7 +52,7 @@ public abstract class StorySelection
         if (!string.IsNullOrEmpty(Entry.DialogueEvent))
         {
             DialogueRunner.EndDialogueEvent();
-            DialogueRunner.StartDialogueEvent(Entry.DialogueEvent);
+            DialogueRunner.StartDialogueEvent(EventTypes.Story, Entry.DialogueEvent);
         }
 
         var dialoguePhase = Outcome == 1 ? Entry.DialogueOutcome1 : Entry.DialogueOutcome2;

@@ -14,7 +14,7 @@ public partial class StorySelectionTooltip : Control
     }
 
     /// <summary>
-    /// Shows a copy, so the deck's own card node stays where it is.
+    /// Shows a copy, so the deck's own card node stays where it is (and hidden between events).
     /// </summary>
     public void SetCard(Card card)
     {
@@ -24,8 +24,9 @@ public partial class StorySelectionTooltip : Control
             child.QueueFree();
         }
 
-        var cardCopy = (Card)card.Duplicate();
+        var cardCopy = CardFactory.CreateCopy(card);
         CardContainer.AddChild(cardCopy);
+        cardCopy.Visible = true;
         cardCopy.Position = Vector2.Zero;
     }
 }

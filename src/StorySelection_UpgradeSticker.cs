@@ -1,4 +1,6 @@
+using System;
 using System.Collections;
+using System.Linq;
 using Godot;
 
 public class StorySelection_UpgradeSticker : StorySelection
@@ -10,9 +12,27 @@ public class StorySelection_UpgradeSticker : StorySelection
     /// </summary>
     int PercentageChance0100 => int.Parse(Entry.Parameters[2]);
 
+    /// <summary>
+    /// A roll from 1 to 100 at or under the chance gives outcome 1, the upgrade.
+    /// </summary>
+    protected override int EvaluateOutcome => RunInfo.RNG.RandiRange(1, 100) <= PercentageChance0100 ? 1 : 2;
+
+    /// <summary>
+    /// On outcome 1 one plain sticker of the run's cards, picked at random, gets the effect, as
+    /// StickerUpgrade applies its upgrade.
+    /// </summary>
     public override IEnumerator Run()
     {
-        
-        yield break;
+        var stickers = RunInfo.PlayerCards.SelectMany(card => card.GetAllStickers().Where(sticker => sticker.StickerEffect == Sticker.Effect.None).Select(sticker => (card, sticker))).ToList();
+        if (Outcome != 1 || stickers.Count == 0)
+        {
+            yield break;
+        }
+
+        var (card, toUpgrade) = stickers[RunInfo.RNG.RandiRange(0, stickers.Count - 1)];
+        toUpgrade.Initialize(toUpgrade.StickerId, (Sticker.Effect)Enum.Parse(typeof(Sticker.Effect), StickerEffect, true));
+        card.AllowRefreshing = true;
+        card.RefreshCardEffects(null);
+        card.AllowRefreshing = false;
     }
 }

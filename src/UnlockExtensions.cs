@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using Godot;
 
@@ -12,8 +13,8 @@ public static class UnlockExtensions {
 			return false;
 		}
 
-		// Achievements in newAchievements count as completed too.
-		var completed = RunInfo.CompletedAchievements.Concat(newAchievements ?? Array.Empty<string>());
+		// Given newAchievements, the requirements are checked against them alone.
+		var completed = newAchievements ?? (IEnumerable<string>)RunInfo.CompletedAchievements;
 
 		// Every all-of requirement must be completed, and at least one any-of requirement must be
 		// completed. An empty list imposes no condition.
