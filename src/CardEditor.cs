@@ -564,6 +564,10 @@ public partial class CardEditor : Control, IEvent, IView
         newStickerBook.Initialize();
         StickerBook = newStickerBook;
         Hand.Initialize(RunInfo.PlayerCards);
+        foreach (var card in Hand.Cards)
+        {
+            card.RequestPlay += OnRequestPlay;
+        }
         
         SetAllCardAndStickerInteraction(true);
         var itemSlotScene = GD.Load<PackedScene>("res://Core/CardEditor/ItemSlot.tscn");
@@ -627,6 +631,15 @@ public partial class CardEditor : Control, IEvent, IView
         SortDeckView(_deckViewOrder, _deckViewSortType);
     }
 
+    private void OnRequestPlay(Card card)
+    {
+        // Table cards raise RequestPlay too when dragged up; only a hand card is moved.
+        if (!Hand.Cards.Contains(card)) return;
+        card.Reparent(CardArea);
+        Hand.RemoveCard(card);
+        CoroutineRunner.Run(MoveCardToEditArea(card, _newCardArea.GlobalPosition + _cardPointSampler.GenerateNextPoint()));
+    }
+
     private IEnumerator MoveCardToEditArea(Card card, Vector2 globalPosition)
     {
         var target = globalPosition;
@@ -666,7 +679,7 @@ public partial class CardEditor : Control, IEvent, IView
         AddChild(instance);
         // Execution waits until the reward overlay finishes before the card is reparented from it
         // onto the table.
-        yield return instance.ShowReward(card);
+        yield return instance.ShowReward(card, detachAfter: false);
 
         card.Reparent(CardArea);
         RemoveChild(instance);
@@ -723,6 +736,7 @@ public partial class CardEditor : Control, IEvent, IView
         foreach (var card in RunInfo.PlayerCards)
         {
             card.AllowRefreshing = false;
+            card.RequestPlay -= OnRequestPlay;
         }
         // The list is cleared before it is refilled from the live nodes. Without the clear, every
         // card would be stored twice.

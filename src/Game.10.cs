@@ -216,6 +216,7 @@ public partial class Game : Control, IEvent, IView
 		}
 
 		_counterSelection.CancelButton.Pressed += OnClick;
+		_counterSelection.OnDiscardPressed += OnClick;
 		int selectedCounters = 0;
 		Coroutine selectionCoroutine = null;
 		void OpenSelection(Counter counter)
@@ -269,6 +270,7 @@ public partial class Game : Control, IEvent, IView
 		// Handlers are unsubscribed before waiting on the last coroutine, so late clicks cannot
 		// start another selection.
 		_counterSelection.CancelButton.Pressed -= OnClick;
+		_counterSelection.OnDiscardPressed -= OnClick;
 		foreach (Counter counter in counters)
 		{
 			counter.OnClick -= OpenSelection;

@@ -18,17 +18,14 @@ public partial class Game : Control, IEvent, IView
 	}
 
 	/// <summary>
-	/// Stops the end-dialogue coroutine and its stack first, then resets dialogue, tutorial and
-	/// music state before listeners of EventCompleted run.
+	/// Resets music and dialogue points, then ends the match through Win, which also stops the
+	/// match's coroutines before listeners of EventCompleted run.
 	/// </summary>
 	private void OnEventCompleted()
 	{
-		CoroutineRunner.StopStackListCoroutineStackContainingCoroutine(_endDialogueCoroutine);
-		DialogueRunner.EndDialogueEvent();
-		TutorialRunner.Running = false;
 		MusicManager.PlayMusic("Music_OutOfCombat");
 		DialogueRunner.ClearDialoguePointsAndAnimations();
-		EventCompleted?.Invoke();
+		Win();
 	}
 
 	

@@ -896,6 +896,11 @@ public partial class Game : Control, IEvent, IView
 		CardPile discardPile = isPlayer ? PlayerDiscard : NPCDiscard;
 		foreach (Card card in cards)
 		{
+			// A card that an earlier card's discard effect already moved out of the hand is skipped.
+			if (!(isPlayer ? GetPlayerHandAndPlayQueueCards() : NPCHand.Cards).Contains(card))
+			{
+				continue;
+			}
 			// Clearing again catches cards that entered the queue after the first clear.
 			if (isPlayer && IsCardInPlayQueue(card))
 			{

@@ -135,6 +135,13 @@ public partial class SettingsMenu : Control, IView
             return;
         GD.Print("INITIALIZE -> " + this.GetHierarchy());
         GD.Print(new Exception().StackTrace);
+        _popupApply.Apply += OnApplyAndClosePressed;
+        _popupApply.Revert += OnCancelPressed;
+        _applyAutoRevert.Apply += OnConfirmApply;
+        _applyAutoRevert.Revert += OnAutoRevert;
+        _popupDefault.DefaultAll += OnDefaultAll;
+        _popupDefault.DefaultThese += OnDefaultThese;
+        _popupDefault.Back += OnPopupBack;
         CoroutineRunner.Run(Initialize());
     }
 

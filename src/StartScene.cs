@@ -399,6 +399,7 @@ public partial class StartScene : Control, ISave
 		CloseAllEventScenes();
 
 		MainMenu.Visible = true;
+		GetTree().Root.PropagateNotification(UtuNotifications.EnteringMainMenu);
 		MusicManager.PlayMusic("Music_MainMenu");
 		TutorialRunner.IsOnTutorialRun = false;
 		TutorialRunner.Running = false;
@@ -821,7 +822,7 @@ public partial class StartScene : Control, ISave
 				AdditionalStateInfoObject = JsonSerializer.Serialize(combatData),
 				State = CoreLoopSectionState.EState.Incomplete
 			};
-			RunInfo.CoreLoopState.SectionStates.Add(evt);
+			RunInfo.CoreLoopState.SectionStates.Insert(0, evt);
 		}
 
 		if(!evtData.TryGetSceneOverride(out var eventScene))

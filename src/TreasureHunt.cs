@@ -57,7 +57,7 @@ public partial class TreasureHunt : Control, IEvent, IView
 			}
 			PanelOverlay.Visible = false;
 
-			if (!repositoryEntry.TryGetRandom(null, unique ? null : [.. idsPicked], out var reward))
+			if (!repositoryEntry.TryGetRandom(null, unique ? [.. idsPicked] : null, out var reward))
 			{
 				throw new Exception("Failed to get reward");
 			}
