@@ -819,8 +819,10 @@ public partial class StartScene : Control, ISave
 			RunInfo.StickerBook.AddSticker(randSticker.StickerId, RunInfo.RNG.Randf() > 0.9f ? Sticker.Effect.Holographic : Sticker.Effect.None);
 		}
 
-		// Add standard starter pack.
+		// Add standard starter pack. Its section, the schedule's first, is then done, so a schedule
+		// selection reads its own section.
 		ChooseStarterPack.RecordSelection(GameDb.StarterPackRepository.GetAllStarterPacks().First().Id);
+		RunInfo.CoreLoopState.SectionStates[0].State = CoreLoopSectionState.EState.CompletedOrWin;
 
 		// Add standard 3 items.
 		RunInfo.SelectedItemIds.Add("Markers");
