@@ -87,9 +87,7 @@ public partial class StickerUpgrade : Control, IEvent, IView
 	
 	private void RandomizeStickerSelection()
 	{
-		// Only stickers with no finish are candidates, collected across every card together with
-		// the card that owns each one.
-		var stickers = RunInfo.PlayerCards.SelectMany(card => card.GetAllStickers().Where(sticker => sticker.StickerEffect == Sticker.Effect.None).Select(sticker => (card, sticker))).ToList();
+		var stickers = GetPlainStickers();
 		for (var i = 0; i < _stickerCount; i ++)
 		{
 			// The chosen entry is removed after each pick, so the same sticker never shows twice.
@@ -101,6 +99,13 @@ public partial class StickerUpgrade : Control, IEvent, IView
 			stickers.RemoveAt(idx);
 		}
 	}
+
+	/// <summary>
+	/// Only stickers with no finish are candidates, collected across every card together with
+	/// the card that owns each one.
+	/// </summary>
+	public static List<(Card card, Sticker sticker)> GetPlainStickers() =>
+		RunInfo.PlayerCards.SelectMany(card => card.GetAllStickers().Where(sticker => sticker.StickerEffect == Sticker.Effect.None).Select(sticker => (card, sticker))).ToList();
 	
 	private void InitializeStickerSelection(Sticker original, Card card)
 	{
@@ -281,9 +286,12 @@ public partial class StickerUpgrade : Control, IEvent, IView
 	{
 		// The key is the display copy built for the event; Item1 is the sticker on the player's
 		// card, so the real deck is what changes here.
-		var toUpgrade = _stickerSelection[_selectedSticker].Item1;
+		Upgrade(_stickerSelection[_selectedSticker].Item3, _stickerSelection[_selectedSticker].Item1, effect);
+	}
+
+	public static void Upgrade(Card card, Sticker toUpgrade, Sticker.Effect effect)
+	{
 		toUpgrade.Initialize(toUpgrade.StickerId, effect);
-		var card = _stickerSelection[_selectedSticker].Item3;
 		// Refreshing is switched on only around this call and then back off, so the card
 		// recomputes its effects once for the new finish.
 		card.AllowRefreshing = true;

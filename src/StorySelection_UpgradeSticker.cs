@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Linq;
 using Godot;
 
 public class StorySelection_UpgradeSticker : StorySelection
@@ -23,16 +22,13 @@ public class StorySelection_UpgradeSticker : StorySelection
     /// </summary>
     public override IEnumerator Run()
     {
-        var stickers = RunInfo.PlayerCards.SelectMany(card => card.GetAllStickers().Where(sticker => sticker.StickerEffect == Sticker.Effect.None).Select(sticker => (card, sticker))).ToList();
+        var stickers = StickerUpgrade.GetPlainStickers();
         if (Outcome != 1 || stickers.Count == 0)
         {
             yield break;
         }
 
-        var (card, toUpgrade) = stickers[RunInfo.RNG.RandiRange(0, stickers.Count - 1)];
-        toUpgrade.Initialize(toUpgrade.StickerId, (Sticker.Effect)Enum.Parse(typeof(Sticker.Effect), StickerEffect, true));
-        card.AllowRefreshing = true;
-        card.RefreshCardEffects(null);
-        card.AllowRefreshing = false;
+        var (card, sticker) = stickers[RunInfo.RNG.RandiRange(0, stickers.Count - 1)];
+        StickerUpgrade.Upgrade(card, sticker, (Sticker.Effect)Enum.Parse(typeof(Sticker.Effect), StickerEffect, true));
     }
 }
