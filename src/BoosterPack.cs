@@ -103,8 +103,8 @@ public partial class BoosterPack : Control, IHoverable
     public event Action EventHoverStop;
 
     /// <summary>
-    /// Input is global, so a press is raised on any mouse button release while hovered, including a
-    /// release that began elsewhere.
+    /// Input is global, so a press is raised on any mouse button release (wheel excluded) while hovered,
+    /// including a release that began elsewhere.
     /// </summary>
     public override void _Input(InputEvent @event)
     {
@@ -112,7 +112,11 @@ public partial class BoosterPack : Control, IHoverable
         {
             if (@event is InputEventMouseButton mouseEvent)
             {
-                if (mouseEvent.Pressed == false) //Click release
+                if (mouseEvent.Pressed == false
+                    && mouseEvent.ButtonIndex != MouseButton.WheelUp
+                    && mouseEvent.ButtonIndex != MouseButton.WheelDown
+                    && mouseEvent.ButtonIndex != MouseButton.WheelLeft
+                    && mouseEvent.ButtonIndex != MouseButton.WheelRight) //Click release
                 {
                     Pressed?.Invoke(this);
                 }
