@@ -48,7 +48,7 @@ public partial class CardEditor_DevConsoleContext: DevConsoleContext
     {
         // Copies the last card in hand; throws if the hand is empty.
         var toCopy = ((CardEditor)Base).Hand.Cards.Last();
-        var toAdd = CardFactory.CreateCopy(toCopy);
+        var toAdd = CardFactory.CreateCopy(toCopy, true);
         toAdd.SetEditMode(false);
         ((CardEditor)Base).Hand.AddCard(toAdd);
         toAdd.Visible = true;
