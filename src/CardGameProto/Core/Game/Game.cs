@@ -7,6 +7,12 @@ using Vector2 = Godot.Vector2;
 
 public partial class Game : Control, IEvent, IView {
     public IEnumerator AddFav(int amount, bool isPlayer, bool skipCardAnimation = false, bool shielded = false) {
+        // count the number of fav lost by opponent on this turn
+        if (_turn is Turn.Player && !isPlayer && amount < 0) {
+            // cannot remove more stars than we currently have
+            _opponentStarsRemovedDuringPlayerTurn += Mathf.Min(Mathf.Abs(amount), GetFav(false));
+        }
+
         // Per-point animation runs only for the side whose turn it is. Gains or losses on the
         // other side go straight to the fav point bar below.
         if (!skipCardAnimation && (
@@ -17,12 +23,6 @@ public partial class Game : Control, IEvent, IView {
             if (TryGetActivaFavPointCounter(out var counter, amount > 0)) {
                 if (isPlayer && amount > 0) {
                     RunInfoStats.Data.FavGenerated += amount;
-                }
-
-                // count the number of fav lost by opponent on this turn
-                if (_turn is Turn.Player && !isPlayer) {
-                    // cannot remove more stars than we currently have
-                    _opponentStarsRemovedDuringPlayerTurn += Mathf.Min(Mathf.Abs(amount), GetFav(false));
                 }
 
                 // Thins the collapse sound so only every playInterval-th point plays it. With
@@ -198,8 +198,8 @@ public partial class Game : Control, IEvent, IView {
         // removed. min is not used on this path.
         for (int i = 0; i < max; i++) {
             var counter = _opponentAI.EvaluateCounterToRemove(this);
-            // The check is invoked before the null test, so canRemoveCheck may receive null.
-            if ((canRemoveCheck?.Invoke(counter) ?? true) == false || counter is null) {
+            // The null test comes first, so canRemoveCheck never receives null.
+            if (counter is null || (canRemoveCheck?.Invoke(counter) ?? true) == false) {
                 break;
             }
             
