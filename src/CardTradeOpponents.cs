@@ -178,7 +178,7 @@ public partial class CardTradeOpponents : Control
 			PawEnable.Visible = true;
 		}
 
-		for (int i = 0; i < OpponentCount; i++)
+		for (int i = 0; i < Math.Min(OpponentCount, cards.Count); i++)
 		{
 			Card card = cards[i];
 			// With the paw enabled, the second offer goes to the paw slot and its own container
