@@ -34,8 +34,7 @@ public class Boss1_AIAgent : AIAgent
 
     protected override Card GetMandatoryDiscard(Game game, IEnumerable<Card> hand)
     {
-        // Ordering is by the CardCost object itself, not its Cost number as in the play choice.
-        var array = hand.OrderBy(c => c.CardCost).ToArray();
+        var array = hand.OrderBy(c => c.CardCost.Cost).ToArray();
         // The discard order is the reverse of the play order, so the card it least wants to play
         // goes first.
         if (TryGetCard<StickerEffect_Dandelion>(array, out Card card) || TryGetCard<StickerEffect_Rose>(array, out card) ||

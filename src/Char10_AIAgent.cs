@@ -106,7 +106,7 @@ public class Char10_AIAgent : AIAgent
 
     protected override Card GetMandatoryDiscard(Game game, IEnumerable<Card> hand)
     {
-        var array = hand.OrderBy(c => c.CardCost).ToArray();
+        var array = hand.OrderBy(c => c.CardCost.Cost).ToArray();
         if (TryGetCard<StickerEffect_Dandelion>(array, out Card card) || TryGetCard<StickerEffect_Rose>(array, out card) ||
             TryGetCard<StickerEffect_Tulip>(array, out card))
             return card;
