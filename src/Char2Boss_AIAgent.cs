@@ -39,8 +39,9 @@ public class Char2Boss_AIAgent : AIAgent
 
         // Whale and MolaMola come before finishers, but TryGetFishGeneration holds them back when
         // a finisher would then be unaffordable.
-        if (TryGetFishGeneration<StickerEffect_Whale>(cardsArray, candyCount, bugCounter, opponentCardCount, out card)
-         || TryGetFishGeneration<StickerEffect_MolaMola>(cardsArray, candyCount, bugCounter, opponentCardCount, out card))
+        var fishGenCards = fishCounter > 50 ? cardsArray : cardsArray.Where(c => !c.HasStickerEffect<StickerEffect_Shark>() && !c.HasStickerEffect<StickerEffect_FishingRod>()).ToArray();
+        if (TryGetFishGeneration<StickerEffect_Whale>(fishGenCards, candyCount, bugCounter, opponentCardCount, out card)
+         || TryGetFishGeneration<StickerEffect_MolaMola>(fishGenCards, candyCount, bugCounter, opponentCardCount, out card))
         {
             return card;
         }
@@ -91,10 +92,8 @@ public class Char2Boss_AIAgent : AIAgent
 
     private bool CanPayForFishGeneration(int candyCount, int bugs, int opponentCards, Card[] cards)
     {
-        // Worm counts as fish generation only once there are at least 4 bugs.
-        return cards.Where(c => (bugs >= 4 && c.HasStickerEffect<StickerEffect_Worm>())
-        || c.HasStickerEffect<StickerEffect_Whale>()
-        || c.HasStickerEffect<StickerEffect_WaterLily>()
+        // Only the fish generators this agent plays (Whale and MolaMola) are counted.
+        return cards.Where(c => c.HasStickerEffect<StickerEffect_Whale>()
         || c.HasStickerEffect<StickerEffect_MolaMola>()).Any(c => c.CardCost.Cost <= candyCount);
     }
 
