@@ -39,7 +39,7 @@ public class Char2_AIAgent : AIAgent
         var count = pile.Cards.Count();
 
         // Costliest affordable card first; Moustache only as the last card in hand.
-        foreach (var card in pile.Cards.Where(c => !c.HasStickerEffect<NightCounter>()).OrderByDescending(c => c.CardCost.Cost))
+        foreach (var card in pile.Cards.Where(c => !c.HasStickerEffect<StickerEffect_Night>()).OrderByDescending(c => c.CardCost.Cost))
         {
             if (card.CardCost.Cost <= candyCount)
             {
