@@ -302,10 +302,10 @@ public class CoreLoopState
                 return true;
         
         var matches = 0;
-        // Indexes the calendar by rolled position, so the calendar must be at least as long as the
-        // rolled list.
+        // Indexes the calendar by rolled position; rolled positions past the calendar's end never
+        // match.
         for (var i = 0; i < rolledEvents.Count; i++)
-            if (rolledEvents[i].EventId == calendar[i])
+            if (i < calendar.Length && rolledEvents[i].EventId == calendar[i])
                 matches++;
 
         return matches == rolledEvents.Count;
@@ -377,7 +377,7 @@ public class CoreLoopState
                     
                 selectedEvents.Add(entry);
             }
-        } while (AreEqualCalendars(selectedEvents, previousCalendar, newNames?.First(), previousOpponent));
+        } while (AreEqualCalendars(selectedEvents, previousCalendar, newNames?.FirstOrDefault(), previousOpponent));
         
         opponentNames = newNames?.ToArray();
 
