@@ -23,7 +23,7 @@ public class CoroutineList : ICoroutineCollection
         builder.AppendLine("CoroutineStackList");
         foreach (var coroutines in _list)
         {
-            builder.AppendLine($"{id}    - {coroutines.GetCurrent().GetType().ToString()}");
+            builder.AppendLine($"{id}    - {coroutines.GetCurrent()?.GetType().ToString() ?? "null"}");
             id++;
         }
 
