@@ -24,7 +24,7 @@ public class CoroutineQueue : ICoroutineCollection
         builder.AppendLine("CoroutineQueue");
         foreach (var queues in _queue)
         {
-            builder.AppendLine($"{id}    - {queues.GetCurrent().GetType().ToString()}");
+            builder.AppendLine($"{id}    - {queues.GetCurrent()?.GetType().ToString()}");
             id++;
         }
 
