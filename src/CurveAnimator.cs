@@ -142,7 +142,7 @@ public partial class CurveAnimator : Node
 				_animatedObjects.RemoveAt(i);
 			}
 		}
-		foreach (var animatedObject in _animatedObjects)
+		foreach (var animatedObject in _animatedObjects.ToArray())
 		{
 			if (!animatedObject.IsAnimating()) continue;
 			newStopped = true;
