@@ -74,6 +74,7 @@ public partial class FavPointBar : Control
             {
                 favPoint = _starPool[1];
                 _starPool.RemoveAt(1);
+                favPoint.AutoDisable = false;
             }
             else
             {
@@ -101,6 +102,14 @@ public partial class FavPointBar : Control
     /// <returns>True if the destroyed point dealt damage.</returns>
     private bool DestroyFavPoint()
     {
+        // Visible stars show the newest points in collection order, so the last star matches the
+        // point that DestroyPoint takes.
+        for (int i = 0; i < _stars.Count; ++i)
+        {
+            _stars[i].FavPointData = FavCollection.FavPoints[Points - _stars.Count + i];
+            _stars[i].RefreshView();
+        }
+
         var currentStar = _stars[_stars.Count - 1];
         int pointCountBeforeDestruction = Points;
         // Must run before Points is read again: a shielded last point only loses its shield and
@@ -263,7 +272,7 @@ public partial class FavPointBar : Control
 
     public IEnumerator ClearPoints()
     {
-        return AddPoints(amount: -Points);
+        return AddPoints(amount: -BattleHealth);
     }
 }
 
