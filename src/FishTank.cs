@@ -299,8 +299,8 @@ public partial class FishTank : Control
                     nextPoint += direction;
                     currCount++;
 
-					// j never reaches 5 here, so every ring point is kept.
-					if (j != 5 || k <= i - 1)
+					// The final step of the ring lands back on its first point, so it is not added again.
+					if (j != 4 || k < i - 1)
                     {
                         resultPositions.Add(target + nextPoint);
 					}
