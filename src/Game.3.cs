@@ -379,7 +379,7 @@ public partial class Game : Control, IEvent, IView
 			counters = GetCounters(Counter.AreaFlags.All);
 			foreach (var counter in counters)
 			{
-				if (counter.CounterResource is IEndOfRoundResolvable counterResource)
+				if (counter.Quantity > 0 && counter.CounterResource is IEndOfRoundResolvable counterResource)
 				{
 					yield return counterResource.EndOfRoundResolve_BeforeFavBattle();
 				}
