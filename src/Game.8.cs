@@ -340,7 +340,14 @@ public partial class Game : Control, IEvent, IView
 			// pair's removal, then unregistered before the next pair.
 			_discardSelection.CancelButton.Pressed += OnCancel;
 			_onCancel += OnCancel;
-			yield return pair.Key.AddQuantity(-pair.Value);
+			bool confirmed = false;
+			void OnConfirm() => confirmed = true;
+			_discardSelection.Button.Pressed += OnConfirm;
+			while (!confirmed && !cancelled)
+				yield return null;
+			_discardSelection.Button.Pressed -= OnConfirm;
+			if (!cancelled)
+				RemoveCounter(pair.Key.CounterResource, pair.Value, source, triggerEffects: triggerEffects);
 
 			_discardSelection.CancelButton.Pressed -= OnCancel;
 			_onCancel -= OnCancel;
