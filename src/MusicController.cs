@@ -46,6 +46,7 @@ public partial class MusicController : Node
 		if (CurrentMusic != null)
 		{
 			_soundPlayers[CurrentMusic]?.Stop();
+			CurrentMusic = null;
 		}
 	}
 
@@ -56,6 +57,7 @@ public partial class MusicController : Node
 			var tween = CreateTween();
 
 			var currentPlayer = _soundPlayers[CurrentMusic];
+			var fadingMusic = CurrentMusic;
 			// The volume is restored after the fade so the next play of this track starts at its
 			// configured level.
 			var originalDB = _soundPlayers[CurrentMusic].VolumeDb;
@@ -66,6 +68,10 @@ public partial class MusicController : Node
 							{
 								currentPlayer.Stop();
 								currentPlayer.VolumeDb = originalDB;
+								if (CurrentMusic == fadingMusic)
+								{
+									CurrentMusic = null;
+								}
 								if (nextMusic != null)
 								{
 									PlayMusic(nextMusic);
