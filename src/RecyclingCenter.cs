@@ -16,6 +16,7 @@ public partial class RecyclingCenter : Control, IEvent, IView
 
 	private int _quantityToRecycle;
 	private bool _retainStickers;
+	private bool _eventCompleted;
 
 	public override void _Ready()
 	{
@@ -35,6 +36,7 @@ public partial class RecyclingCenter : Control, IEvent, IView
 	/// </summary>
 	public void InitializeEvent(string poolId, string[] parameters)
 	{
+		_eventCompleted = false;
 		var cardsToChooseFrom = new List<Card>();
 		cardsToChooseFrom.AddRange(RunInfo.PlayerCards);
 		
@@ -201,6 +203,9 @@ public partial class RecyclingCenter : Control, IEvent, IView
 
 	private void OnEventCompleted()
 	{
+		if (_eventCompleted)
+			return;
+		_eventCompleted = true;
 		TutorialRunner.Running = false;
 		// Unsubscribe before clearing the hand so removed cards no longer call back into this
 		// event.
