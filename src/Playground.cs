@@ -69,7 +69,7 @@ public partial class Playground : Control, IEvent, IView
         if (Engine.IsEditorHint())
             return;
 
-        if (@event is InputEventMouseButton { Pressed: true })
+        if (@event is InputEventMouseButton { Pressed: true, ButtonIndex: MouseButton.Left })
         {
             GD.Print("Selected motivation");
             // Motivation is capped at 3, so with 2 held and a gain of 2 it becomes 3, not 4.
@@ -83,7 +83,7 @@ public partial class Playground : Control, IEvent, IView
         if (Engine.IsEditorHint())
             return;
 
-        if (@event is InputEventMouseButton { Pressed: true })
+        if (@event is InputEventMouseButton { Pressed: true, ButtonIndex: MouseButton.Left })
         {
             GD.Print("Selected FAV");
             CoroutineRunner.Run(ShowReward(FavTexture, "FAV"));

@@ -31,7 +31,7 @@ public partial class Reward : Control
             {
                 // Only the release picks the reward, and it is marked handled so nothing else
                 // reacts to the same release.
-                if (!me.Pressed)
+                if (!me.Pressed && me.ButtonIndex == MouseButton.Left)
                 {
                     GetViewport().SetInputAsHandled();
                     Selected?.Invoke(_reward);
