@@ -238,10 +238,10 @@ public static class UtuNotifications
     //UI
     public const int CoinsChanged = 60001;
     /// <summary>
-    /// MotivationChanged has the same value as CoinsChanged, so any receiver that switches on the
-    /// value cannot tell the two apart.
+    /// MotivationChanged has its own value, so receivers that switch on the value can tell it
+    /// apart from CoinsChanged.
     /// </summary>
-    public const int MotivationChanged = 60001;
+    public const int MotivationChanged = 60009;
     public const int DayScheduleChanged = 60002;
     public const int FontSizeChanged = 60003;
     public const int LocalizationChanged = 60004;

@@ -106,7 +106,7 @@ public partial class StartScene : Control, ISave
 
 		Input.SetCustomMouseCursor(CursorTexture, Input.CursorShape.Arrow, CursorHotspot);
 		RunInfo.CoinsChanged += () => GetTree().Root.PropagateNotification(60001);
-		RunInfo.MotivationChanged += () => GetTree().Root.PropagateNotification(60001);
+		RunInfo.MotivationChanged += () => GetTree().Root.PropagateNotification(UtuNotifications.MotivationChanged);
 		RunInfo.StickerBook = StickerBook;
 
 		if (ClearStickerBook)

@@ -152,7 +152,7 @@ public partial class TopBar : Control
 			UpdateCoins();
 		if (what == UtuNotifications.ItemsChanged)
 			UpdateItems();
-		if (what == 60001)
+		if (what == UtuNotifications.MotivationChanged)
 			UpdateMotivation();
 		if (what == 60002)
 			UpdateEvents();
