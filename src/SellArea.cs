@@ -91,9 +91,9 @@ public partial class SellArea : Control, IStickerArea
         AnimationPlayer.Play("Shop_SellArea_Appear_Animation");
         AnimationPlayer.Queue("Shop_SellArea_Default_Animation");
         IsHovered = false;
-        // Starting in Hover lets _Process switch to Default on the next frame if no sticker is
-        // over the area.
-        _animationState = AnimationState.Hover;
+        // Starting in Default matches the queued default clip, so the appear animation plays out
+        // unless a sticker hovers after it finishes.
+        _animationState = AnimationState.Default;
         Visible = true;
         MouseFilter = MouseFilterEnum.Stop;
         StartShow?.Invoke();
