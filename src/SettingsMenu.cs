@@ -663,7 +663,7 @@ public partial class SettingsMenu : Control, IView
     private IEnumerator UpdateWindow()
     {
         yield return GameSettings.Instance.UpdateWindow();
-        SetSelectedResolutionAsWindowSize();
+        InitResolutionSettings();
     }
 
     private void OnWindowmodeSelected(long selected)
@@ -739,7 +739,7 @@ public partial class SettingsMenu : Control, IView
     private void SetSelectedResolutionAsWindowSize()
     {
         // FindIndex returns -1 when the window size is not in the list, and OnResolutionSelected
-        // then indexes the list with that value. The list is normally rebuilt with the current
+        // then indexes the list with that value. The list is always rebuilt with the current
         // window size just before this call, which keeps the size present.
         var index = _resolutionValues.FindIndex(r => r == DisplayServer.WindowGetSize());
         _resolutions.Selected = index;
