@@ -12,7 +12,7 @@ public partial class SteamManager : Node2D
         AppId = _appId;
         try
         {
-            SteamClient.Init(AppId, true);
+            SteamClient.Init(AppId, false);
             if (!SteamClient.IsValid)
             {
                 throw new System.InvalidOperationException("Steam client not valid!");
