@@ -602,7 +602,7 @@ public partial class Sticker : Control, ISave, IHoverable
         _originalSize = _draggedInstance.Size;
         // The origin parent's global scale is applied to the temporary drag parent, so the sticker
         // keeps its on-screen size while detached.
-        _originScale = ((Control)_draggedInstance.GetParent()).GetGlobalScale();
+        _originScale = _draggedInstance.GetParent() is Control originControl ? originControl.GetGlobalScale() : Vector2.One;
         _grabLocation = _draggedInstance.GetLocalMousePosition();
 
         if (_draggedInstance is {IsOwnedByPlayer: false} && RunInfo.Coins < _draggedInstance.Resource.Cost)
@@ -612,6 +612,10 @@ public partial class Sticker : Control, ISave, IHoverable
 
             ((StickerTooltip)_draggedInstance.Texture).MouseFilter = MouseFilterEnum.Pass;
             
+            if (_duplicateMode)
+            {
+                _draggedInstance.QueueFree();
+            }
             _draggedInstance = null;
             if (IsInstanceValid(MessageCard.Instance))
             {
