@@ -29,15 +29,13 @@ public class StickerEffect_Alien : StickerEffectResource, IResolvable
     {
         var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
 
-        // The check uses the fever multiplier, not raw fever. Below the required count, nothing is
-        // granted at all, not even the quest token.
-        if (game.FeverBar.FeverMultiplier < RequiredCount)
-        {
-            yield break;
-        }
-
+        // The check uses the fever multiplier, not raw fever. Below the required count, no candy is
+        // granted, but the quest token still is.
         var source = GetSource(isPlayer);
-        yield return game.AddCandy(quantity * GainHowManyCandy, isPlayer, true);
+        if (game.FeverBar.FeverMultiplier >= RequiredCount)
+        {
+            yield return game.AddCandy(quantity * GainHowManyCandy, isPlayer, true);
+        }
         // The quest token amount does not scale with quantity, while the candy amount does.
         yield return game.AddCounters(new QuestCounter(area), GainHowQuestTokens, source, true);
     }
