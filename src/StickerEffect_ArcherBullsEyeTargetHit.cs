@@ -23,7 +23,7 @@ public class StickerEffect_ArcherBullsEyeTargetHit : StickerEffectResource, IOnD
     public IEnumerator OnDraw_Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
         // Runs when the card is drawn, lowering fever for the drawing side.
-        yield return game.FeverBar.AddFever(-ReduceHowMuchFever, isPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.Opponent);
+        yield return game.FeverBar.AddFever(-ReduceHowMuchFever * quantity, isPlayer ? FeverBar.FeverSource.Player : FeverBar.FeverSource.Opponent);
 
         // Stars go to the other side, the one that played the bow, and only when the multiplier is
         // 1 or lower after the reduction.
