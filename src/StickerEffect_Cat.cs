@@ -29,7 +29,7 @@ public class StickerEffect_Cat : StickerEffectResource, IResolvable
         var area = isPlayer ? Counter.Area.Opponent : Counter.Area.Player;
 
         var source = GetSource(isPlayer);
-        // Adds one token per copy; CounterHowManyCards only feeds the description.
-        yield return game.AddCounters<CatCounter>(new CatCounter(area), quantity, source);
+        // Adds CounterHowManyCards tokens per copy, matching the description.
+        yield return game.AddCounters<CatCounter>(new CatCounter(area), quantity * CounterHowManyCards, source);
     }
 }
