@@ -38,9 +38,10 @@ public class StickerEffect_Cockroach : StickerEffectResource, IResolvable, INega
 
 	public System.Collections.IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
 	{
-		// Targets the opposing hand. An empty hand makes the upper bound -1, so the index is
-		// invalid.
+		// Targets the opposing hand; an empty hand gets no sticker.
 		var cards = game.GetHand(!isPlayer).Cards.ToList();
+		if (cards.Count == 0)
+			yield break;
 		var cardHashSet = new HashSet<Card>();
 
 		for (int i = 0; i < HowManyStickers * quantity; i++)
