@@ -41,9 +41,9 @@ public class StickerEffect_Loon : StickerEffectResource, IResolvable
     {
         var candyToConvert = Mathf.Min(game.GetCandyCount(isPlayer), UpToHowManyTimes);
         yield return game.AddCandy(-candyToConvert, isPlayer);
-        // Extra copies add a flat fish each rather than raising the per-candy rate, so some fish
-        // come even with no candy.
-        var fishAmount = GainFishPerCandy * candyToConvert + (quantity - 1);
+        // Extra copies raise the per-candy rate by one fish each, so no fish
+        // come without candy.
+        var fishAmount = (GainFishPerCandy + (quantity - 1)) * candyToConvert;
         var source = GetSource(isPlayer);
         yield return game.AddCounters(new FishCounter(Counter.Area.Global), fishAmount, source, true);
     }
