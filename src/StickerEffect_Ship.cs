@@ -41,7 +41,7 @@ public class StickerEffect_Ship : StickerEffectResource, IResolvable, IOnSticker
 	public IEnumerator OnStickerEndTurnResolvable_Resolve(Game game, bool isPlayer, int quantity, Card card)
 	{
 		// Growth scales with quantity, so a stack of two grows twice as fast each turn end.
-		IncrementCount += HowManyTimesIncrementPerUse * quantity;
+		IncrementCount += quantity;
 		card.UpdateAllLabels();
 		yield break;
 	}
