@@ -54,8 +54,8 @@ public class StickerEffect_StrawHat : StickerEffectResource, IResolvable
 		}
 
 		var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
-		// One marigold counter is added for each candy that is about to leave.
-		yield return game.AddCounters(new MarigoldCounter(area), candyCount, source, true);
+		// Marigold counters are added for each candy that is about to leave.
+		yield return game.AddCounters(new MarigoldCounter(area), candyCount * HowManyMarigoldPerCandy, source, true);
 		// Removing from the owner and then adding to the other side moves the same amount between
 		// the two bars.
 		yield return game.AddCandy(-candyCount, isPlayer, true);
