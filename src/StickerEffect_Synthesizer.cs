@@ -36,8 +36,8 @@ public class StickerEffect_Synthesizer : StickerEffectResource, IResolvable
 
 	public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
 	{
-		// Streaks are counted from the global area and the owner's side.
-		var areaFlags = isPlayer ? Counter.AreaFlags.Global | Counter.AreaFlags.Player : Counter.AreaFlags.Global | Counter.AreaFlags.Opponent;
+		// Streaks are counted from the owner's side.
+		var areaFlags = isPlayer ? Counter.AreaFlags.Player : Counter.AreaFlags.Opponent;
 		var streakCount = game.GetCounterCountOfType<StreakCounter>(areaFlags);
 		var times = GetUpToHowManyTimes(quantity);
 
@@ -48,7 +48,7 @@ public class StickerEffect_Synthesizer : StickerEffectResource, IResolvable
 		var area = isPlayer ? Counter.Area.Player : Counter.Area.Opponent;
 		var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
 
-        // Streaks are removed from the owner's side only, even though global streaks were counted.
+        // Streaks are removed from the owner's side, where they were counted.
         yield return game.AddCounters(new StreakCounter(area), -comboConvertCount, source, true);
 		yield return game.DrawCards(isPlayer, drawCount);
     }
