@@ -321,12 +321,12 @@ public partial class TopBar : Control
 		// interpolates between them.
 		var parent = (Control)to.GetParent();
 		// A control that already sits in the target's parent was prepared before, so a second call
-		// is a no-op; running it again would multiply the scale by the parent's scale twice.
+		// is a no-op; running it again would divide the scale by the parent's scale twice.
 		if (c.GetParent() == parent)
 			return;
 		// The global scale is captured before reparenting so the control keeps its on-screen size.
 		// For example, a card at global scale 0.8 moved under a parent at global scale 0.5 gets a
-		// local scale of 0.4.
+		// local scale of 1.6.
 		var s = c.GetGlobalScale();
 		// The anchors are copied from the target before the reparent, so the control's Position is
 		// measured against the same anchor frame as the target's Position.
@@ -338,7 +338,7 @@ public partial class TopBar : Control
 		c.Reparent(parent);
 		c.PivotOffset    = Vector2.Zero;
 		var t            = parent.GetGlobalScale();
-		c.Scale          = t * s;
+		c.Scale          = s / t;
 	}
 	public IEnumerator AnimateStickerGained(Control c, bool disposeAfter = true)
 	{
