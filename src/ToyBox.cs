@@ -74,6 +74,11 @@ public partial class ToyBox : Control, IEvent, IView
 
     private void OnSkipped()
     {
+        if (_selected)
+        {
+            return;
+        }
+
         EventCompleted?.Invoke();
     }
 
