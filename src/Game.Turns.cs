@@ -468,7 +468,7 @@ public partial class Game : Control, IEvent, IView
 
 #if PLAYER_TURN_PROTOTYPE
 	// An older form of the player's turn, kept out of the build: TurnUpdate runs StartTurnPlayer
-	// (Game.10.cs), and this one calls a dozen members that exist nowhere.
+	// (Game.PlayerTurn.cs), and this one calls a dozen members that exist nowhere.
 	private System.Collections.IEnumerator PlayerTurn()
 	{
 		// Resets per-turn state before the turn popup appears.
