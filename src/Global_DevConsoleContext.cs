@@ -74,7 +74,7 @@ public partial class Global_DevConsoleContext : DevConsoleContext
     public void AddCoins(int amount)
     {
         RunInfo.Coins += amount;
-        (Base as Node)?.GetTree().Root.PropagateNotification(60001);
+        (Base as Node)?.GetTree().Root.PropagateNotification(UtuNotifications.CoinsChanged);
     }
 
     public void PrintCoroutines()

@@ -33,7 +33,7 @@ public partial class KeywordTooltip : Control
 
 	public override void _Notification(int what)
 	{
-		if(what == 60003)
+		if(what == UtuNotifications.FontSizeChanged)
 		{
 			UpdateFontSize();
 		}

@@ -25,7 +25,7 @@ public partial class PopupBox_LanguageSelection : Control
             GameSettings.Instance.LanguageCode = locale.Code;
             TranslationServer.Singleton.SetLocale(locale.Code);
             // Notifies every node under the root of the locale change.
-            GetTree().Root.PropagateNotification(60004);
+            GetTree().Root.PropagateNotification(UtuNotifications.LocalizationChanged);
 
             return;
         };

@@ -242,7 +242,7 @@ public partial class ScheduleSelection : Control, IEvent, IView
             GD.Print($"Inserted run info record: {orderedState}");
 
 		// Finally, propagate notification through tree for self and descendants.
-        GetTree().Root.PropagateNotification(60002);
+        GetTree().Root.PropagateNotification(UtuNotifications.DayScheduleChanged);
     }
 
     /// <summary>

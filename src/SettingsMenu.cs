@@ -692,7 +692,7 @@ public partial class SettingsMenu : Control, IView
         InitAll();
         // Other nodes get a notification so they can refresh translated text; InitAll above
         // rebuilds the option lists in the new language.
-        GetTree().Root.PropagateNotification(60004);
+        GetTree().Root.PropagateNotification(UtuNotifications.LocalizationChanged);
     }
 
     private void OnDisplaySelected(long index)
@@ -784,7 +784,7 @@ public partial class SettingsMenu : Control, IView
         {
             GameSettings.Instance.TextSizeMultiplier = (float)value;
             _anySettingChanged = true;
-            GetTree().Root.PropagateNotification(60003);
+            GetTree().Root.PropagateNotification(UtuNotifications.FontSizeChanged);
         }
     }
 
@@ -793,7 +793,7 @@ public partial class SettingsMenu : Control, IView
         GameSettings.Instance.TextSizeMultiplier = 1f;
         _textSize.Value = GameSettings.Instance.TextSizeMultiplier;
         _anySettingChanged = true;
-        GetTree().Root.PropagateNotification(60003);
+        GetTree().Root.PropagateNotification(UtuNotifications.FontSizeChanged);
     }
 
     private void InitCardTextSizeSettings()

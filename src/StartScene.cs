@@ -105,7 +105,7 @@ public partial class StartScene : Control, ISave
 		_onceTransitionHidesScreen = new Stack<Action>();
 
 		Input.SetCustomMouseCursor(CursorTexture, Input.CursorShape.Arrow, CursorHotspot);
-		RunInfo.CoinsChanged += () => GetTree().Root.PropagateNotification(60001);
+		RunInfo.CoinsChanged += () => GetTree().Root.PropagateNotification(UtuNotifications.CoinsChanged);
 		RunInfo.MotivationChanged += () => GetTree().Root.PropagateNotification(UtuNotifications.MotivationChanged);
 		RunInfo.StickerBook = StickerBook;
 
@@ -1015,7 +1015,7 @@ public partial class StartScene : Control, ISave
 			GetTree().Quit();
 		}
 
-		if(what == 60004)
+		if(what == UtuNotifications.LocalizationChanged)
 		{
 			UpdateButtons();
 		}

@@ -87,7 +87,7 @@ public partial class StickerEffect : Control, ISave
 
     public override void _Notification(int what)
     {
-        if (what == 60003)
+        if (what == UtuNotifications.FontSizeChanged)
         {
             UpdateFontSize();
             UpdateDescription();

@@ -54,7 +54,7 @@ public partial class StorySelection_Battle : StorySelection
          RunInfo.CoreLoopState.SectionStates.Insert(currentIdx+2, combatRewardState);
 
         //Need to run through the remaining selection entries before we move to the new battle
-        Story.GetTree().Root.PropagateNotification(60002);
+        Story.GetTree().Root.PropagateNotification(UtuNotifications.DayScheduleChanged);
         yield break;
     }
 }

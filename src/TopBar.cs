@@ -148,13 +148,13 @@ public partial class TopBar : Control
 	{
 		if (Engine.IsEditorHint())
 			return;
-		if (what == 60001)
+		if (what == UtuNotifications.CoinsChanged)
 			UpdateCoins();
 		if (what == UtuNotifications.ItemsChanged)
 			UpdateItems();
 		if (what == UtuNotifications.MotivationChanged)
 			UpdateMotivation();
-		if (what == 60002)
+		if (what == UtuNotifications.DayScheduleChanged)
 			UpdateEvents();
 		base._Notification(what);
 	}

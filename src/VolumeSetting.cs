@@ -40,7 +40,7 @@ public partial class VolumeSetting : HBoxContainer
     public override void _Notification(int what)
     {
         // The label text is re-read from translation whenever this notification arrives.
-        if (what == 60004)
+        if (what == UtuNotifications.LocalizationChanged)
         {
             UpdateLabel();
         }
