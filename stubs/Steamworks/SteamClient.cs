@@ -15,10 +15,10 @@ namespace Steamworks
         public static SteamId SteamId { get; private set; }
 
         /// <summary>
-        /// Signs in the user logged on to this machine. The flag is accepted as callers pass it;
-        /// callbacks are always delivered by RunCallbacks.
+        /// Signs in the user logged on to this machine. asyncCallbacks is accepted as callers pass
+        /// it; callbacks are always delivered by RunCallbacks.
         /// </summary>
-        public static void Init(uint appId, bool flag)
+        public static void Init(uint appId, bool asyncCallbacks)
         {
             Name = Environment.UserName;
             SteamId = new SteamId(AccountIdOf(Name));
