@@ -68,8 +68,7 @@ public class EventTypeRepository : CSVReader
     
     public string GetSceneName(StringName eventTypeId)
     {
-        var scene = _eventTypes[eventTypeId].ScenePath;
-        return scene;
+        return _eventTypes[eventTypeId].ScenePath;
     }
 
     protected override void ReadLine(string[] line)
