@@ -9,7 +9,7 @@ using Godot;
 
 public partial class Game : Control, IEvent, IView
 {
-	private sealed partial class wk<T> : IEnumerator<object>, IEnumerator, IDisposable where T : CounterResource
+	private sealed partial class AddCountersIterator<T> : IEnumerator<object>, IEnumerator, IDisposable where T : CounterResource
 	{
 		/// <summary>
 		/// Resumable step that adds a quantity of one token type to its area. State 0 runs setup, 1
@@ -20,58 +20,58 @@ public partial class Game : Control, IEvent, IView
 		{
 			try
 			{
-				Game game = ecp;
+				Game game = thisGame;
 				bool counterReady = false;
-				switch (ecn)
+				switch (state)
 				{
 				case 0:
-					ecn = -1;
-					ecq = new vz<T>();
-					ecq.eaw = ecp;
-					ecq.counter = counter;
+					state = -1;
+					locals = new AddCountersLocals<T>();
+					locals.game = thisGame;
+					locals.counter = counter;
 					if (game.InterceptAddCounters != null)
 					{
 						// Each intercept handler is invoked separately so every one can yield its
 						// own coroutine and adjust the amount before the next sees it.
-						ecs = game.InterceptAddCounters.GetInvocationList().Cast<Func<CounterResource, int, Source, (IEnumerator, InterceptAddCountersResult)>>().GetEnumerator();
-						ecn = -3;
+						intercepts = game.InterceptAddCounters.GetInvocationList().Cast<Func<CounterResource, int, Source, (IEnumerator, InterceptAddCountersResult)>>().GetEnumerator();
+						state = -3;
 					}
 					break;
 				case 1:
-					ecn = -3;
+					state = -3;
 					// The adjusted count from the hook that just finished replaces the amount
 					// passed to the remaining hooks and to the add itself.
-					amount = ect.Value.Item2.AdjustedCountersCount;
-					ect = null;
+					amount = interceptResult.Value.Item2.AdjustedCountersCount;
+					interceptResult = null;
 					break;
 				case 2:
-					ecn = -1;
+					state = -1;
 					// The new visual is wired and registered only after its creation coroutine
 					// finishes, so listeners never see a half-built token.
-					ecq.existingCounter.QuantityDecremented += ecq.eax;
-					ecq.counters.Add(ecq.counterType, ecq.existingCounter);
-					ecr.Container.AddChild(ecq.existingCounter);
+					locals.existingCounter.QuantityDecremented += locals.onQuantityDecremented;
+					locals.counters.Add(locals.counterType, locals.existingCounter);
+					effectBar.Container.AddChild(locals.existingCounter);
 					// Egg, chicken and hen tokens are pinned to child slots 0, 1 and 2 so the
 					// chain reads in order in the bar.
-					switch (ecq.counter)
+					switch (locals.counter)
 					{
 					case ChickenEggCounter _:
-						ecq.existingCounter.GetParent().MoveChild(ecq.existingCounter, 0);
+						locals.existingCounter.GetParent().MoveChild(locals.existingCounter, 0);
 						break;
 					case ChickenCounter _:
-						ecq.existingCounter.GetParent().MoveChild(ecq.existingCounter, 1);
+						locals.existingCounter.GetParent().MoveChild(locals.existingCounter, 1);
 						break;
 					case HenCounter _:
-						ecq.existingCounter.GetParent().MoveChild(ecq.existingCounter, 2);
+						locals.existingCounter.GetParent().MoveChild(locals.existingCounter, 2);
 						break;
 					}
 					counterReady = true;
 					break;
 				case 3:
-					ecn = -1;
+					state = -1;
 					// Runs after the quantity animation, so cost updates and achievement checks
 					// see the new count.
-					game.CheckUpdateCardCosts(ecq.counter);
+					game.CheckUpdateCardCosts(locals.counter);
 					if (game.PlayerItems.AllItems.Any((Item x) => x.ItemId == Utils.ItemId.JackOLantern.ToString()) && game.GetCounterCountOfType<SpiderWebCounter>(Counter.AreaFlags.Player) >= 5)
 					{
 						Achievement.HaveJackOLanternAndFiveSpiders.Progress();
@@ -90,27 +90,27 @@ public partial class Game : Control, IEvent, IView
 				}
 				if (!counterReady)
 				{
-					if (ecs != null)
+					if (intercepts != null)
 					{
-						if (ecs.MoveNext())
+						if (intercepts.MoveNext())
 						{
-							Func<CounterResource, int, Source, (IEnumerator, InterceptAddCountersResult)> current = ecs.Current;
+							Func<CounterResource, int, Source, (IEnumerator, InterceptAddCountersResult)> intercept = intercepts.Current;
 							// Once a hook has reduced the amount to zero, the rest of the hooks
 							// are skipped and the add is abandoned.
 							if (amount == 0)
 							{
-								ecu();
+								DisposeIntercepts();
 								return false;
 							}
-							// A null handler would leave ect null, and reading Item1 would then
-							// throw.
-							ect = current?.Invoke(ecq.counter, amount, source);
-							eco = ect.Value.Item1;
-							ecn = 1;
+							// A null handler would leave interceptResult null, and reading Item1
+							// would then throw.
+							interceptResult = intercept?.Invoke(locals.counter, amount, source);
+							current = interceptResult.Value.Item1;
+							state = 1;
 							return true;
 						}
-						ecu();
-						ecs = null;
+						DisposeIntercepts();
+						intercepts = null;
 					}
 					if (amount == 0)
 					{
@@ -120,37 +120,37 @@ public partial class Game : Control, IEvent, IView
 					{
 						TokenKey key = new TokenKey
 						{
-							Area = ecq.counter.Area,
-							TokenId = ecq.counter.Id
+							Area = locals.counter.Area,
+							TokenId = locals.counter.Id
 						};
 						// Per-turn totals are kept only during the player's turn, keyed by area
 						// and token id. They accumulate across calls, so a second add of 6 after
 						// an add of 4 reaches the snowflake threshold of 10.
 						game._playerTurnTokenChangeTracker.TryAdd(key, 0);
 						int turnTotal = game._playerTurnTokenChangeTracker[key] += amount;
-						if (ecq.counter.Id == "Snowflake" && turnTotal >= 10)
+						if (locals.counter.Id == "Snowflake" && turnTotal >= 10)
 						{
 							Achievement.AddTenSnowflakesDuringSingleTurn.Progress();
 						}
 					}
 					// Dictionary and effect bar are picked by area. Global uses the bar for both
 					// sides combined.
-					ecq.counters = ecq.counter.Area switch
+					locals.counters = locals.counter.Area switch
 					{
 						Counter.Area.Global => game._sharedCounters,
 						Counter.Area.Player => game._playerCounters,
 						Counter.Area.Opponent => game._opponentCounters,
 						_ => throw new ArgumentOutOfRangeException()
 					};
-					ecr = ecq.counter.Area switch
+					effectBar = locals.counter.Area switch
 					{
 						Counter.Area.Global => game._effectBars[PlayerFlags.Player | PlayerFlags.Opponent],
 						Counter.Area.Player => game._effectBars[PlayerFlags.Player],
 						Counter.Area.Opponent => game._effectBars[PlayerFlags.Opponent],
 						_ => throw new ArgumentOutOfRangeException()
 					};
-					ecq.counterType = ecq.counter.GetType();
-					if (!ecq.counters.TryGetValue(ecq.counterType, out ecq.existingCounter))
+					locals.counterType = locals.counter.GetType();
+					if (!locals.counters.TryGetValue(locals.counterType, out locals.existingCounter))
 					{
 						// A zero or negative amount never creates a new visual for a token type
 						// that is absent. A negative amount on an existing token still goes
@@ -159,15 +159,15 @@ public partial class Game : Control, IEvent, IView
 						{
 							return false;
 						}
-						(Counter, IEnumerator) visual = ecq.counter.CreateVisualRepresentation(game);
-						ecq.existingCounter = visual.Item1;
-						eco = visual.Item2;
-						ecn = 2;
+						(Counter, IEnumerator) visual = locals.counter.CreateVisualRepresentation(game);
+						locals.existingCounter = visual.Item1;
+						current = visual.Item2;
+						state = 2;
 						return true;
 					}
 				}
-				eco = ecq.existingCounter.AddQuantity(amount, triggerEffects);
-				ecn = 3;
+				current = locals.existingCounter.AddQuantity(amount, triggerEffects);
+				state = 3;
 				return true;
 			}
 			catch
@@ -177,10 +177,10 @@ public partial class Game : Control, IEvent, IView
 			}
 		}
 
-		private void ecu()
+		private void DisposeIntercepts()
 		{
-			ecn = -1;
-			ecs?.Dispose();
+			state = -1;
+			intercepts?.Dispose();
 		}
 
 		object IEnumerator<object>.Current
@@ -188,7 +188,7 @@ public partial class Game : Control, IEvent, IView
 			[DebuggerHidden]
 			get
 			{
-				return eco;
+				return current;
 			}
 		}
 
@@ -203,7 +203,7 @@ public partial class Game : Control, IEvent, IView
 			[DebuggerHidden]
 			get
 			{
-				return eco;
+				return current;
 			}
 		}
 	}
@@ -214,7 +214,7 @@ public partial class Game : Control, IEvent, IView
 	/// a player or opponent listener. -3 and -4 mark listener enumeration in progress, so Dispose
 	/// can release it.
 	/// </summary>
-	private sealed class wr : IEnumerator<object>, IEnumerator, IDisposable
+	private sealed class DiscardAllCardsIterator : IEnumerator<object>, IEnumerator, IDisposable
 	{
 		private int state;
 
@@ -222,9 +222,9 @@ public partial class Game : Control, IEvent, IView
 
 		public bool isPlayer;
 
-		public Game edw;
+		public Game thisGame;
 
-		private vn locals;
+		private DiscardAllCardsLocals locals;
 
 		public Action<Card> onDiscard;
 
@@ -241,7 +241,7 @@ public partial class Game : Control, IEvent, IView
 		private IEnumerator<Func<Card, IEnumerator>> handlers;
 
 		[DebuggerHidden]
-		public wr(int initialState)
+		public DiscardAllCardsIterator(int initialState)
 		{
 			state = initialState;
 		}
@@ -272,7 +272,7 @@ public partial class Game : Control, IEvent, IView
 				}
 				break;
 			}
-			locals = default(vn);
+			locals = default(DiscardAllCardsLocals);
 			hand = null;
 			discardPile = null;
 			cards = null;
@@ -286,14 +286,14 @@ public partial class Game : Control, IEvent, IView
 			try
 			{
 				int resume = state;
-				Game game = edw;
+				Game game = thisGame;
 				switch (resume)
 				{
 				case 0:
 				{
 					state = -1;
 					locals.isPlayer = isPlayer;
-					locals.eaa = edw;
+					locals.game = thisGame;
 					if (locals.isPlayer)
 					{
 						// The queue is cleared before the snapshot because the player's snapshot
@@ -334,7 +334,7 @@ public partial class Game : Control, IEvent, IView
 						}
 						card = cards[index];
 						// Cards rejected by the filter stay in hand and are skipped.
-						if (!game.apm(card, ref locals))
+						if (!game.IsStillInHand(card, ref locals))
 						{
 							index++;
 							continue;
@@ -455,13 +455,13 @@ public partial class Game : Control, IEvent, IView
 	/// States: 1 is dealing, 2 waiting for a choice, 3 and 4 focus animations, 5 discard effects, 6
 	/// listeners.
 	/// </summary>
-	private sealed class xq : IEnumerator<object>, IEnumerator, IDisposable
+	private sealed class PlayerDiscardCardsFromSelectionIterator : IEnumerator<object>, IEnumerator, IDisposable
 	{
 		private int state;
 
 		private object current;
 
-		public Game ekg;
+		public Game thisGame;
 
 		public StickerEffectResource stickerEffectResource;
 
@@ -475,7 +475,7 @@ public partial class Game : Control, IEvent, IView
 
 		public List<Card> cards;
 
-		private vj selection;
+		private DiscardSelectionLocals selection;
 
 		public Action<Card> onDiscard;
 
@@ -488,7 +488,7 @@ public partial class Game : Control, IEvent, IView
 		private IEnumerator<Func<Card, IEnumerator>> handlers;
 
 		[DebuggerHidden]
-		public xq(int initialState)
+		public PlayerDiscardCardsFromSelectionIterator(int initialState)
 		{
 			state = initialState;
 		}
@@ -554,7 +554,7 @@ public partial class Game : Control, IEvent, IView
 			try
 			{
 				int resume = state;
-				Game game = ekg;
+				Game game = thisGame;
 				if (resume < 0 || resume > 6)
 				{
 					return false;
@@ -564,8 +564,8 @@ public partial class Game : Control, IEvent, IView
 					if (resume == 0)
 					{
 						state = -1;
-						selection = new vj();
-						selection.dzs = ekg;
+						selection = new DiscardSelectionLocals();
+						selection.game = thisGame;
 						selection.stickerEffectResource = stickerEffectResource;
 						selection.stickerQuantity = stickerQuantity;
 						selection.discardMin = discardMin;
@@ -605,15 +605,15 @@ public partial class Game : Control, IEvent, IView
 					// it. A selection of 2 out of 5 keeps those 2 and discards 3.
 					selection.cardsToDiscard = ((!selection.inverseSelection) ? new List<Card>() : new List<Card>(cards));
 					selection.selectionCount = 0;
-					selection.dzt();
+					selection.UpdateDescriptions();
 					selection.hand.SetCardsSelectable(selectable: true);
 					foreach (Card card3 in selection.hand.Cards)
 					{
-						card3.SelectionChanged += selection.dzu;
+						card3.SelectionChanged += selection.OnSelectionChanged;
 						card3.Play_Default_Animation();
 						card3.Visible = true;
 					}
-					game._discardSelection.OnDiscardPressed += selection.dzv;
+					game._discardSelection.OnDiscardPressed += selection.OnDiscardPressed;
 				}
 				if (resume <= 2)
 				{
@@ -627,10 +627,10 @@ public partial class Game : Control, IEvent, IView
 					}
 					// Handlers are unhooked before cards leave the temporary hand, so late
 					// selection events can't change the list.
-					game._discardSelection.OnDiscardPressed -= selection.dzv;
+					game._discardSelection.OnDiscardPressed -= selection.OnDiscardPressed;
 					foreach (Card card4 in selection.hand.Cards)
 					{
-						card4.SelectionChanged -= selection.dzu;
+						card4.SelectionChanged -= selection.OnSelectionChanged;
 						card4.SetSelected(value: false);
 						card4.SetSelectable(value: false);
 					}
@@ -825,13 +825,13 @@ public partial class Game : Control, IEvent, IView
 		}
 	}
 
-	private sealed partial class xt : IEnumerator<object>, IEnumerator, IDisposable
+	private sealed partial class DiscardCardsFromHandIterator : IEnumerator<object>, IEnumerator, IDisposable
 	{
-		private int ekw;
+		private int state;
 
-		private object ekx;
+		private object current;
 
-		public Game eky;
+		public Game thisGame;
 
 		public Action onCancel;
 
@@ -843,7 +843,7 @@ public partial class Game : Control, IEvent, IView
 
 		public int discardMin;
 
-		private vo ekz;
+		private DiscardFromHandLocals locals;
 
 		public bool allowCancel;
 
@@ -863,18 +863,18 @@ public partial class Game : Control, IEvent, IView
 
 		private float elg;
 
-		private IEnumerator<Card> elh;
+		private IEnumerator<Card> firstEnumerator;
 
-		private Card eli;
+		private Card card;
 
-		private List<Card>.Enumerator elj;
+		private List<Card>.Enumerator discardEnumerator;
 
-		private IEnumerator<Func<Card, IEnumerator>> elk;
+		private IEnumerator<Func<Card, IEnumerator>> handlers;
 
 		[DebuggerHidden]
-		public xt(int initialState)
+		public DiscardCardsFromHandIterator(int initialState)
 		{
-			ekw = initialState;
+			state = initialState;
 		}
 
 		/// <summary>
@@ -884,7 +884,7 @@ public partial class Game : Control, IEvent, IView
 		[DebuggerHidden]
 		void IDisposable.Dispose()
 		{
-			switch (ekw)
+			switch (state)
 			{
 			case -3:
 			case 5:
@@ -893,7 +893,7 @@ public partial class Game : Control, IEvent, IView
 				}
 				finally
 				{
-					ell();
+					FinishFirstEnumerator();
 				}
 				break;
 			case -5:
@@ -902,29 +902,29 @@ public partial class Game : Control, IEvent, IView
 			case 7:
 				try
 				{
-					if (ekw == -5 || ekw == 7)
+					if (state == -5 || state == 7)
 					{
 						try
 						{
 						}
 						finally
 						{
-							eln();
+							FinishHandlers();
 						}
 					}
 				}
 				finally
 				{
-					elm();
+					FinishDiscarding();
 				}
 				break;
 			}
-			ekz = null;
-			elh = null;
-			eli = null;
-			elj = default(List<Card>.Enumerator);
-			elk = null;
-			ekw = -2;
+			locals = null;
+			firstEnumerator = null;
+			card = null;
+			discardEnumerator = default(List<Card>.Enumerator);
+			handlers = null;
+			state = -2;
 		}
 	}
 }
