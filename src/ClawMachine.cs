@@ -157,16 +157,16 @@ public partial class ClawMachine : Control, IEvent, IView
 
     private System.Collections.IEnumerator ShowTutorialBoxes()
     {
-        var tt = TutorialPoint.GetChildren().Where(c => c is TextBox).Cast<TextBox>();
-        foreach (var t in tt)
-            yield return t.Appear();
+        var textBoxes = TutorialPoint.GetChildren().Where(c => c is TextBox).Cast<TextBox>();
+        foreach (var textBox in textBoxes)
+            yield return textBox.Appear();
     }
 
     private System.Collections.IEnumerator HideTutorialBoxes()
     {
-        var tt = TutorialPoint.GetChildren().Where(c => c is TextBox).Cast<TextBox>();
-        foreach (var t in tt)
-            yield return t.Disappear();
+        var textBoxes = TutorialPoint.GetChildren().Where(c => c is TextBox).Cast<TextBox>();
+        foreach (var textBox in textBoxes)
+            yield return textBox.Disappear();
     }
 
     private System.Collections.IEnumerator StartClaw(Control control, RewardPoolRepository.RewardPoolRepositoryEntry reward)

@@ -319,10 +319,10 @@ public partial class Sticker : Control, ISave, IHoverable
         bit.CreateFromImageAlpha(img, 0.1f);
 
         var col = bit.OpaqueToPolygons(img.GetUsedRect(), 2);
-        foreach (var lol in col)
+        foreach (var polygon in col)
         {
             var collider = new CollisionPolygon2D();
-            collider.Polygon = lol;
+            collider.Polygon = polygon;
             _collisionBody!.AddChild(collider);
             _collisionObjects.Add(collider);
         }
@@ -824,30 +824,30 @@ public partial class Sticker : Control, ISave, IHoverable
         Rect2 globalRect = new Rect2(control.GlobalPosition, control.Size * control.GetGlobalScale());
         globalRect = globalRect.Grow(-20);
 
-        foreach (var lol in _collisionObjects!)
+        foreach (var collider in _collisionObjects!)
         {
-            foreach (var polygon in lol.Polygon)
+            foreach (var vertex in collider.Polygon)
             {
-                var lol2 = (lol.GetGlobalTransformWithCanvas() * polygon);
+                var globalVertex = (collider.GetGlobalTransformWithCanvas() * vertex);
 
                 Vector2 differenceVector = new Vector2();
 
-                if (lol2.X > globalRect.End.X)
+                if (globalVertex.X > globalRect.End.X)
                 {
-                    differenceVector.X = lol2.X - globalRect.End.X;
+                    differenceVector.X = globalVertex.X - globalRect.End.X;
                 }
-                else if (lol2.X < globalRect.Position.X)
+                else if (globalVertex.X < globalRect.Position.X)
                 {
-                    differenceVector.X = lol2.X - globalRect.Position.X;
+                    differenceVector.X = globalVertex.X - globalRect.Position.X;
                 }
 
-                if (lol2.Y > globalRect.End.Y)
+                if (globalVertex.Y > globalRect.End.Y)
                 {
-                    differenceVector.Y = lol2.Y - globalRect.End.Y;
+                    differenceVector.Y = globalVertex.Y - globalRect.End.Y;
                 }
-                else if (lol2.Y < globalRect.Position.Y)
+                else if (globalVertex.Y < globalRect.Position.Y)
                 {
-                    differenceVector.Y = lol2.Y - globalRect.Position.Y;
+                    differenceVector.Y = globalVertex.Y - globalRect.Position.Y;
                 }
 
                 if (differenceVector.Length() < distance)
@@ -928,13 +928,13 @@ public partial class Sticker : Control, ISave, IHoverable
     {
         Rect2 globalRect = new Rect2(control.GlobalPosition, control.Size * control.GetGlobalScale());
         var vertices = 0;
-        foreach (var lol in _collisionObjects!)
+        foreach (var collider in _collisionObjects!)
         {
-            foreach (var polygon in lol.Polygon)
+            foreach (var vertex in collider.Polygon)
             {
-                var lol2 = polygon.Rotated(lol.GlobalRotation);
-                lol2 *= lol.GlobalScale;
-                if (globalRect.HasPoint(_collisionBody!.GlobalPosition + lol2))
+                var offset = vertex.Rotated(collider.GlobalRotation);
+                offset *= collider.GlobalScale;
+                if (globalRect.HasPoint(_collisionBody!.GlobalPosition + offset))
                 {
                     vertices++;
                 }
