@@ -644,7 +644,7 @@ public partial class Card : Control, ISave
     {
         var size = StickersContainer?.Size ?? Size;
         var position = new Vector2((float)GD.RandRange(0, size.X), (float)GD.RandRange(0, size.Y));
-        var rotation = Mathf.DegToRad((float)GD.RandRange(-15, 15));
+        var rotation = Mathf.DegToRad(GD.RandRange(-15, 15));
         var sticker = AddSticker(stickerId, stickerEffect, shouldMove, position, rotation);
         // Centres the sticker on the random spot and keeps it inside the area.
         sticker.Position -= sticker.DesiredSize / 2f;

@@ -28,7 +28,7 @@ public partial class MusicController : Node
 			soundPlayer.Stream = sd.Stream;
 			soundPlayer.MaxPolyphony = sd.MaxPolyphony;
 			soundPlayer.VolumeDb = sd.VolumeDB;
-			soundPlayer.MixTarget = (AudioStreamPlayer.MixTargetEnum)sd.MixTarget;
+			soundPlayer.MixTarget = sd.MixTarget;
 			soundPlayer.PitchScale = sd.PitchScale;
 			soundPlayer.Bus = sd.Bus;
 

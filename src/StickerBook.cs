@@ -183,7 +183,7 @@ public partial class StickerBook : Control
         {
             // Relaxation only applies while this is the container's only child; the spread grows
             // with tries, from at least 0.3 up to 1. With more stickers the spread is always 1.
-            float?multiplier01 = instance.GetParent().GetChildCount() <=1 ? Mathf.Max(0.3f, 1 * (float)tries / (float)maxTries) : 1;
+            float?multiplier01 = instance.GetParent().GetChildCount() <=1 ? Mathf.Max(0.3f, 1 * (float)tries / maxTries) : 1;
             tries++;
             
             float x = center.X + (float)GD.RandRange(-center.X, center.X) * multiplier01.Value - stickerSize.X / 2;
@@ -193,7 +193,7 @@ public partial class StickerBook : Control
             pos = new Vector2(
                 Mathf.Clamp(x, 0, Mathf.Max(0, this.Size.X - stickerSize.X)),
                 Mathf.Clamp(y, 0, Mathf.Max(0, this.Size.Y - stickerSize.Y)));
-        } while (!IsFarEnough(pos, 1-(float)tries / (float)maxTries) && tries < maxTries);
+        } while (!IsFarEnough(pos, 1-(float)tries / maxTries) && tries < maxTries);
 
         instance.Position = pos;
     }

@@ -24,7 +24,7 @@ public class StickerEffect_PartyPotion : StickerEffectResource, ICardResultResol
 
         // Bonus is a percentage of the fever gained, truncated toward zero: 25% * 2 stickers on 10
         // fever gives 5.
-        var result = (int)((float)BoostPercentage * (float)quantity / 100 *
+        var result = (int)((float)BoostPercentage * quantity / 100 *
                            card.GetCardResults(game, isPlayer).FeverGained);
         yield return game.FeverBar.AddFever(result, isPlayer
             ? FeverBar.FeverSource.Player

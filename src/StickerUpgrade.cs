@@ -173,7 +173,7 @@ public partial class StickerUpgrade : Control, IEvent, IView
 				IsFree = resource.CandyCost <= 0,
 			},
 		};
-		(sticker.Texture as Control).TooltipText = JsonSerializer.Serialize(upgradeData);
+		sticker.Texture.TooltipText = JsonSerializer.Serialize(upgradeData);
 		tooltip.UseUpgradeScene = true;
 		sticker.IsOwnedByPlayer = true;
 		sticker.SetEditMode(false);
