@@ -102,14 +102,6 @@ public partial class FavPointBar : Control
     /// <returns>True if the destroyed point dealt damage.</returns>
     private bool DestroyFavPoint()
     {
-        // Visible stars show the newest points in collection order, so the last star matches the
-        // point that DestroyPoint takes.
-        for (int i = 0; i < _stars.Count; ++i)
-        {
-            _stars[i].FavPointData = FavCollection.FavPoints[Points - _stars.Count + i];
-            _stars[i].RefreshView();
-        }
-
         var currentStar = _stars[_stars.Count - 1];
         int pointCountBeforeDestruction = Points;
         // Must run before Points is read again: a shielded last point only loses its shield and
@@ -198,6 +190,14 @@ public partial class FavPointBar : Control
         }
         else
         {
+            // Visible stars show the newest points in collection order, so the last star matches
+            // the point that DestroyPoint takes. Each destruction below keeps that order.
+            for (int i = 0; i < _stars.Count; ++i)
+            {
+                _stars[i].FavPointData = FavCollection.FavPoints[Points - _stars.Count + i];
+                _stars[i].RefreshView();
+            }
+
             int dealtDamage = 0;
 
             for (int i = 0; i < Mathf.Abs(amount); ++i)
