@@ -21,9 +21,9 @@ public partial class CandyBar : Control
 	/// </summary>
 	public void VisualizeCardCost(int cardCost)
 	{
+		_currentCardCost = cardCost;
 		// With no candy the list may still be empty, so indexing below would fail.
 		if (CandyCount == 0) return;
-		_currentCardCost = cardCost;
 		// Candies that stay after paying, e.g. 3 candy and cost 2 leaves 1 default and 2 marked.
 		int neutralizedCandyCount = Math.Max(0, CandyCount - cardCost);
 		if (CandyCount <= MaxVisibleCandy)

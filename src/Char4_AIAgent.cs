@@ -162,8 +162,8 @@ public class Char4_AIAgent : AIAgent
             TryFindHoldableCardToPlay(cards, out card) ||
 	        TryFindCardWithStickerEffect<StickerEffect_Mouse>(cards, out card))
         {
-	        // IsAllowedToPlayCard refuses CandyFloss and every holdable card, so cards picked
-	        // through those branches are never returned here.
+	        // IsAllowedToPlayCard refuses CandyFloss, so a card picked through that branch is never
+	        // returned here.
 	        if (IsAllowedToPlayCard(card, game, candyCount)) return card;
         }
 
@@ -221,8 +221,8 @@ public class Char4_AIAgent : AIAgent
 		    return false;
 	    }
 	    
-	    // Holdable
-	    if (IsHoldableCard(card))
+	    // Holdable, while it is still being held
+	    if (ShouldHoldCard(card))
 	    {
 		    return false;
 	    }

@@ -619,13 +619,13 @@ public partial class Game : Control, IEvent, IView
 			var portraitPopup = res.Instantiate<Control>();
 			portraitPopup.Name = "Portrait";
 			// The popups take their own instances of the portrait scene, named "Portrait", so the
-			// previous one can be found by name and freed when visuals are set again.
-			_playerTurnChangePopup.PortraitContainer.GetNodeOrNull("Portrait")?.QueueFree();
+			// previous one can be found by name and freed at once, leaving the name to the new one.
+			_playerTurnChangePopup.PortraitContainer.GetNodeOrNull("Portrait")?.Free();
 			portraitPopup.GetParent()?.RemoveChild(portraitPopup);
 			_playerTurnChangePopup.PortraitContainer.AddChild(portraitPopup);
 			var portraitPopupBattleStart = res.Instantiate<Control>();
 			portraitPopupBattleStart.Name = "Portrait";
-			_battleStartPopup.PortraitContainerPlayer.GetNodeOrNull("Portrait")?.QueueFree();
+			_battleStartPopup.PortraitContainerPlayer.GetNodeOrNull("Portrait")?.Free();
 			portraitPopupBattleStart.GetParent()?.RemoveChild(portraitPopupBattleStart);
 			_battleStartPopup.PortraitContainerPlayer.AddChild(portraitPopupBattleStart);
 		}
@@ -660,12 +660,12 @@ public partial class Game : Control, IEvent, IView
 			tooltipPortrait.MouseFilter = MouseFilterEnum.Stop;
 			var portraitPopup = res.Instantiate<Control>();
 			portraitPopup.Name = "Portrait";
-			_opponentTurnChangePopup.PortraitContainer.GetNodeOrNull("Portrait")?.QueueFree();
+			_opponentTurnChangePopup.PortraitContainer.GetNodeOrNull("Portrait")?.Free();
 			portraitPopup.GetParent()?.RemoveChild(portraitPopup);
 			_opponentTurnChangePopup.PortraitContainer.AddChild(portraitPopup);
 			var portraitPopupBattleStart = res.Instantiate<Control>();
 			portraitPopupBattleStart.Name = "Portrait";
-			_battleStartPopup.PortraitContainerOpponent.GetNodeOrNull("Portrait")?.QueueFree();
+			_battleStartPopup.PortraitContainerOpponent.GetNodeOrNull("Portrait")?.Free();
 			portraitPopupBattleStart.GetParent()?.RemoveChild(portraitPopupBattleStart);
 			_battleStartPopup.PortraitContainerOpponent.AddChild(portraitPopupBattleStart);
 		}

@@ -18,23 +18,29 @@ public class Item_Excavator : ItemResource
     }
 
     /// <summary>
-    /// Each side discards one random card from hand; discard effects run first, and only the
-    /// player's discard-effect card is sent to discards.
+    /// Each side with a card in hand discards one at random; its discard effects run first, then
+    /// it is sent to that side's discards.
     /// </summary>
     public override IEnumerator OnTrigger()
     {
         Card playerCard = Game.PlayerHand.DrawRandomCardIfAny();
-        if (playerCard.HasDiscardEffects())
+        if (playerCard != null)
         {
-            yield return Game.PlayCard(playerCard, isPlayer: true, Card.PlayCardMode.DiscardEffectsOnly);
+            if (playerCard.HasDiscardEffects())
+            {
+                yield return Game.PlayCard(playerCard, isPlayer: true, Card.PlayCardMode.DiscardEffectsOnly);
+            }
+            Game.PlayerDiscard.AddCard(playerCard);
         }
-        Game.PlayerDiscard.AddCard(playerCard);
 
         Card npcCard = Game.NPCHand.DrawRandomCardIfAny();
-        if (npcCard.HasDiscardEffects())
+        if (npcCard != null)
         {
-            yield return Game.PlayCard(npcCard, isPlayer: false, Card.PlayCardMode.DiscardEffectsOnly);
+            if (npcCard.HasDiscardEffects())
+            {
+                yield return Game.PlayCard(npcCard, isPlayer: false, Card.PlayCardMode.DiscardEffectsOnly);
+            }
+            Game.NPCDiscard.AddCard(npcCard);
         }
-        Game.NPCDiscard.AddCard(npcCard);
     }
 }

@@ -9,8 +9,7 @@ public class StickerEffect_Penguin : StickerEffectResource,
     public int FishMaxLimit => int.Parse(Data.Parameters[1]);
     public override string GetDescription(int quantity)
     {
-        // The description shows the per-fish rate plus quantity - 1, while Resolve adds quantity -
-        // 1 once in total, not per fish.
+        // Each extra sticker adds one snowflake per fish.
         return Utu.Tr("STICKER_GENERIC_CONVERT_EACH_UP_TO",
             "[icon=fish]", GainHowManySnowflakesPerFish + quantity - 1,
             "[icon=snowflake]", FishMaxLimit
@@ -30,12 +29,11 @@ public class StickerEffect_Penguin : StickerEffectResource,
 
     public IEnumerator Resolve(Game game, bool isPlayer, int quantity, Card card)
     {
-        // Converts at most FishMaxLimit of the global fish; with no fish, only the quantity - 1
-        // extra snowflakes are added.
+        // Converts at most FishMaxLimit of the global fish; with no fish, no snowflakes are added.
         var fishToRemove = Mathf.Min(FishMaxLimit,
             game.GetCounterCountOfType<FishCounter>(Counter.AreaFlags.Global));
         var snowflakesToAdd =
-            fishToRemove * GainHowManySnowflakesPerFish + (quantity - 1);
+            fishToRemove * (GainHowManySnowflakesPerFish + quantity - 1);
         var source = isPlayer ? Game.Source.Player : Game.Source.Opponent;
         yield return game.AddCounters<FishCounter>(
             new FishCounter(Counter.Area.Global), -fishToRemove,

@@ -31,16 +31,16 @@ public class TennisBallCounter : CounterResource
         {
             // Global, player and opponent each get their own text, and the plural form is used
             // only when quantity is above 1.
-            return quantity > 1 ? Utu.Tr("COUNTER_BASEBALL_MULTIPLE", GiveHowManyStars, quantity) : Utu.Tr("COUNTER_BASEBALL", GiveHowManyStars);
+            return quantity > 1 ? Utu.Tr("COUNTER_TENNISBALL_MULTIPLE", GiveHowManyStars, quantity) : Utu.Tr("COUNTER_TENNISBALL", GiveHowManyStars);
 
         }
         else if (Area == Area.Player)
         {
-            return quantity > 1 ? Utu.Tr("COUNTER_BASEBALL_PLAYER_MULTIPLE", GiveHowManyStars, quantity) : Utu.Tr("COUNTER_BASEBALL_PLAYER", GiveHowManyStars);
+            return quantity > 1 ? Utu.Tr("COUNTER_TENNISBALL_PLAYER_MULTIPLE", GiveHowManyStars, quantity) : Utu.Tr("COUNTER_TENNISBALL_PLAYER", GiveHowManyStars);
         }
         else
         {
-            return quantity > 1 ? Utu.Tr("COUNTER_BASEBALL_OPPONENT_MULTIPLE", GiveHowManyStars, quantity) : Utu.Tr("COUNTER_BASEBALL_OPPONENT", GiveHowManyStars);
+            return quantity > 1 ? Utu.Tr("COUNTER_TENNISBALL_OPPONENT_MULTIPLE", GiveHowManyStars, quantity) : Utu.Tr("COUNTER_TENNISBALL_OPPONENT", GiveHowManyStars);
         }
 
     }
