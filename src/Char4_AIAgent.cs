@@ -221,11 +221,6 @@ public class Char4_AIAgent : AIAgent
 		    return false;
 	    }
 	    
-	    // Holdable, while it is still being held
-	    if (ShouldHoldCard(card))
-	    {
-		    return false;
-	    }
 	    // Shield effects that, placed before an Armadillo or Pangolin sticker, let it be played
 	    // with fewer than 3 shield counters on the board.
 	    List<Type> shieldEffects = new List<Type>()
